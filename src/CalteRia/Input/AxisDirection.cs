@@ -1,0 +1,11 @@
+namespace CalteRia.Input
+{
+    public enum AxisDirection
+    {
+        /// <summary>
+        /// Which half of an axis a binding reads, sign of the value.
+        /// </summary>
+        Positive,
+        Negative
+    }
+}

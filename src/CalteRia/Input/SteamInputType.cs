@@ -1,0 +1,8 @@
+namespace CalteRia.Input
+{
+    public enum SteamInputType
+    {
+        // Custom
+        SteamController = 13,
+    }
+}

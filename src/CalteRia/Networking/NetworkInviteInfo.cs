@@ -1,0 +1,26 @@
+using System;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace CalteRia.Networking
+{
+  public class NetworkInviteInfo
+	{
+		public NetworkUserInfo User { get; private set; }
+		public string	InviteID { get; private set; }
+		public string	LobbyID { get; private set; }
+		public DateTime ReceivedTime { get; private set; }
+
+		public string	PlatformIcon { get { return User.PlatformIconName; } }
+
+		public bool		Expired { get { return (DateTime.Now - ReceivedTime).TotalSeconds > 120; } }
+
+		public NetworkInviteInfo(NetworkUserInfo user, string inviteid, string lobbyid)
+		{
+			User		= user;
+			InviteID	= inviteid;
+			LobbyID		= lobbyid;
+			ReceivedTime = DateTime.Now;
+		}
+	}
+}

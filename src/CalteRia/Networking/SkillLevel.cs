@@ -1,0 +1,12 @@
+namespace CalteRia.Networking
+{
+    public enum SkillLevel
+    {
+        /// <summary>
+        /// Ordered easiest to hardest.
+        /// </summary>
+        Beginner,
+        Intermediate,
+        Advanced
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using Microsoft.Xna.Framework;
+using CalteRia.Components;
+using CalteRia.System.Serializer;
+
+namespace CalteRia.System
+{
+    /// <summary>
+    /// CreateID builds a CollectionID from a source id and a string.
+    /// </summary>
+    public interface ICollectionIDProvider
+    {
+        bool CacheList { get; }
+
+        Type IDType { get; }
+
+        CollectionID CreateID(CollectionID source, string id);
+
+        IEnumerable<string> GetValues(CollectionID source);
+    }
+}

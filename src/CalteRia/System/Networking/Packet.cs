@@ -1,0 +1,9 @@
+namespace CalteRia.System.Networking
+{
+	public class Packet
+	{
+		public int Size;
+		public byte[] Payload;
+		public NetworkUserInfo User { get; set; }
+	}
+}
