@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System;
+using CalteRia.Helper;
 
 namespace CalteRia
 {

@@ -5,7 +5,7 @@ using System.Text;
 using Discord;
 using NLog;
 using CalteRia.Data;
-using CalteRia.System.Localisation;
+using CalteRia.Localisation;
 
 namespace CalteRia
 {

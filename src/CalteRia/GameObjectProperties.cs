@@ -30,38 +30,4 @@ namespace CalteRia
             ClassOptions = new List<PropertyData>();
         }
     }
-
-
-    #region Animation Messages
-    /// <summary>
-    /// Represents a message that will be editable in the animator, and sent into the 
-    /// animation events when the respective key is reached.
-    /// </summary>
-    [SyrirenSerializable]
-    public abstract class AnimationMessage
-    {
-        protected AnimationMessage() { }
-    }
-
-    public class AnimationStringMessage : AnimationMessage
-    {
-        public string Data { get; set; } = "";
-    }
-
-    public class AnimationAudioMessage : AnimationMessage
-    {
-        /// <summary>
-        /// Only the filename is serialised; SoundID is rebuilt from it through the SoundFilename
-        /// setter.
-        /// </summary>
-        [XmlIgnore]
-        public CalteRia.Audio.SoundID SndID { get { return _sndID; } }
-        /// <summary>
-        /// This reads and writes the ID of the single SoundID instance that this message holds.
-        /// </summary>
-        public string SoundFilename { get { return _sndID.ID; } set { _sndID.ID = value; } }
-        CalteRia.Audio.SoundID _sndID = new Audio.SoundID();
-    }
-
-    #endregion
 }

@@ -7,8 +7,7 @@ using NLog;
 using CalteRia.Context;
 using CalteRia.GameObject;
 using CalteRia.Scene;
-using CalteRia.System;
-using Syriren.System.Utilities;
+using CalteRia.Utilities;
 
 namespace CalteRia
 {

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using NLog;
 using CalteRia.Data;
-using Syriren.Extension;
 
 #endregion
 

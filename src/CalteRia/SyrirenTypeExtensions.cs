@@ -2,7 +2,6 @@ using FNAInput = Microsoft.Xna.Framework.Input;
 using FNAGraphics = Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Graphics;
 
-using Syriren.Assets;
 
 namespace CalteRia
 {

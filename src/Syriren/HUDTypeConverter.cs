@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.ComponentModel;
 
-using CalteRia.System.Helper;
+using CalteRia.Helper;
 using CalteRia.Scene.HUD;
 
 namespace Syriren

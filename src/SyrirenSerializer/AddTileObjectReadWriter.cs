@@ -6,10 +6,8 @@ using Syriren;
 using CalteRia;
 using CalteRia.GameObject;
 using CalteRia.Graphics;
-using CalteRia.Graphics.SpriteAnimation;
 using CalteRia.Graphics.Playfield;
 using CalteRia.Physic;
-using CalteRia.SyrirenUtils;
 
 using Microsoft.Xna.Framework;
 

@@ -3,10 +3,8 @@ using System.IO;
 using System.Collections.Generic;
 using CalteRia;
 using CalteRia.Graphics.Font;
-using CalteRia.Collision;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
-using CalteRia.Graphics.StateInterpolator;
 using Microsoft.Xna.Framework;
 
 namespace SyrirenSerializer

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 using CalteRia;
-using CalteRia.Graphics.Camera;
-using CalteRia.Collision;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using Microsoft.Xna.Framework;

@@ -3,7 +3,6 @@ namespace SyrirenSerializer {
 	using System.Collections.Generic;
 	using System.IO;
 	using CalteRia;
-	using CalteRia.System;
 
 	/// <summary>
 	/// Only the SyrirenObject base data is stored; PlayerManager fields are not written.

@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using Syriren;
 using CalteRia;
-using CalteRia.System.Helper;
+using CalteRia.Helper;
 using CalteRia.Scene;
 using CalteRia.Physic;
 using CalteRia.Graphics.Playfield;

@@ -7,7 +7,6 @@ using Syriren;
 using CalteRia;
 using CalteRia.GameObject;
 using CalteRia.Graphics;
-using CalteRia.Graphics.SpriteAnimation;
 using CalteRia.Graphics.Playfield;
 using CalteRia.Physic;
 

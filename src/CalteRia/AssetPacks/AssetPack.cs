@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using CalteRia.Adapters;
 using CalteRia.Attributes;
 using CalteRia.Data;
 using CalteRia.Localisation;

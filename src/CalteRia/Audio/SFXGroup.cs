@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using CalteRia.Game.Data;
-using Syriren.System.Data;
-using Syriren.System.Utilities;
+using CalteRia.Helper;
 
 namespace CalteRia.Audio
 {

@@ -1,5 +1,4 @@
 using CalteRia.Context;
-using CalteRia.Exceptions;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using CalteRia.Utilities;

@@ -4,13 +4,10 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using Newtonsoft.Json;
 using CalteRia.Controller;
-using CalteRia.GameSaved;
 using CalteRia.Graphics;
 using CalteRia.Input;
 using CalteRia.Messaging;
 using CalteRia.Networking;
-using CalteRia.Options;
-using CalteRia.Utility;
 using Syriren.Game;
 
 namespace CalteRia.Context

@@ -9,9 +9,8 @@ using Microsoft.Xna.Framework.Input;
 using NLog;
 using CalteRia.Save;
 using CalteRia.Scene;
-using CalteRia.System;
-using Syriren.Extension;
-using Syriren.System.Input;
+using CalteRia.Helper;
+using CalteRia.Input;
 
 #endregion
 

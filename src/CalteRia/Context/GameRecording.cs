@@ -8,7 +8,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using CalteRia.Save;
 using CalteRia.Scene;
-using CalteRia.System;
+using CalteRia.Helper;
 using CalteRia.Graphics.Playfield;
 using NLog;
 

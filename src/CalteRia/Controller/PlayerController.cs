@@ -6,8 +6,6 @@ using CalteRia.Context;
 using CalteRia.Data;
 using CalteRia.Graphics;
 using CalteRia.Input;
-using CalteRia.Inventory;
-using CalteRia.Utility;
 using Syriren.Game;
 
 namespace CalteRia.Controller

@@ -1,7 +1,5 @@
 using CalteRia.Audio;
-using CalteRia.Camera.Shake;
 using CalteRia.Data;
-using CalteRia.Graphics.Drawable.Mesh;
 using CalteRia.Helper;
 using CalteRia.Input;
 using CalteRia.Localisation;
@@ -9,7 +7,6 @@ using CalteRia.Menu;
 using CalteRia.Menu.Control;
 using CalteRia.Messaging;
 using CalteRia.Player;
-using CalteRia.Programmability;
 using System.Collections.Generic;
 
 namespace CalteRia.Cutscenes

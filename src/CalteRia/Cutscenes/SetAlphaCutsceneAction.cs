@@ -6,7 +6,6 @@ using CalteRia.Context;
 using CalteRia.Input;
 using CalteRia.Save;
 using CalteRia.Scene;
-using CalteRia.UI;
 
 namespace CalteRia.Cutscenes
 {

@@ -1,5 +1,4 @@
 using CalteRia.Localisation;
-using CalteRia.Screen;
 using System.ComponentModel;
 using System.IO;
 

@@ -8,7 +8,6 @@ using CalteRia.Helper;
 using CalteRia.Input;
 using CalteRia.Save;
 using CalteRia.Scene;
-using CalteRia.UI;
 
 namespace CalteRia.Cutscenes
 {

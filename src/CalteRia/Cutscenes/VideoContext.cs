@@ -8,7 +8,6 @@ using CalteRia.Graphics;
 using CalteRia.Graphics.FX;
 using CalteRia.Input;
 using CalteRia.Menu;
-using CalteRia.Programmability;
 
 namespace CalteRia.Cutscenes
 {

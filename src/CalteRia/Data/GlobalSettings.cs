@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using CalteRia.Context;
 using CalteRia.Attributes;
 using CalteRia.Helper;
-using CalteRia.Logging;
 
 namespace CalteRia.Data
 {

@@ -1,4 +1,4 @@
-using CalteRia.System.Serializer;
+using CalteRia.Serializer;
 
 namespace CalteRia.Gameplay
 {

@@ -2,10 +2,7 @@ using System;
 using NLog;
 using Steamworks;
 using CalteRia.Networking;
-using CalteRia.GameUtilities;
 using System.Collections.Generic;
-using CalteRia.Logging;
-using CalteRia.GameScreens;
 
 namespace CalteRia.Leaderboards
 {

@@ -4,7 +4,6 @@ using System;
 using Microsoft.Xna.Framework.Input;
 using CalteRia.Controller;
 using CalteRia.Data;
-using CalteRia.Debug;
 using CalteRia.Graphics;
 using CalteRia.Helper;
 using CalteRia.Player;

@@ -8,7 +8,6 @@ using CalteRia.Graphics;
 using CalteRia.Helper;
 using CalteRia.Input;
 using CalteRia.Player;
-using CalteRia.Serialization;
 using CalteRia.Stages;
 using CalteRia.Types;
 using System;

@@ -5,16 +5,14 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using NLog;
 using CalteRia.Data;
-using CalteRia.System;
 using CalteRia.Graphics;
 using CalteRia.Audio;
 using CalteRia.Controller;
 using CalteRia.Menu.Control;
-using Syriren.System.Input;
-using Syriren.System.FSM;
+using CalteRia.Input;
 using CalteRia.Context;
 using CalteRia.Graphics.Shaders;
-using CalteRia.System.Localisation;
+using CalteRia.Localisation;
 
 namespace CalteRia.Menu
 {

@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using CalteRia.Attributes;
 using CalteRia.Controller;
-using CalteRia.Cursor;
 using CalteRia.Graphics;
 using CalteRia.Localisation;
 using static CalteRia.Attributes.GameObjectAttributes;

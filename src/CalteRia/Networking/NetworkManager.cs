@@ -9,7 +9,6 @@ using CalteRia.Input;
 using CalteRia.Localisation;
 using CalteRia.Menu;
 using CalteRia.Player;
-using CalteRia.QueryServices;
 using CalteRia.Types;
 using CalteRia.Utilities;
 using System;

@@ -17,7 +17,6 @@ namespace CalteRia.Physic
     using CalteRia.Scene;
     using CalteRia.Types;
     using CalteRia.Utilities;
-    using CalteRia.World;
     using NLog;
 
     public class CollisionManager

@@ -1,5 +1,4 @@
 using CalteRia.Graphics;
-using CalteRia.Serializers;
 using PropertyChanged;
 using System;
 using System.Collections.ObjectModel;

@@ -3,10 +3,9 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Microsoft.Xna.Framework;
-using CalteRia.Components;
-using CalteRia.System.Serializer;
+using CalteRia.Serializer;
 
-namespace CalteRia.System
+namespace CalteRia
 {
     /// <summary>
     /// CreateID builds a CollectionID from a source id and a string.

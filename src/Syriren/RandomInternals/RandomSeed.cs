@@ -1,4 +1,5 @@
 using System;
+using CalteRia.Helper;
 
 namespace Syriren.RandomInternals
 {

@@ -1,10 +1,9 @@
 using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using CalteRia.Game.Data;
-using Syriren.System.Utilities;
+using CalteRia.Helper;
 
-namespace CalteRia.Game.Data
+namespace CalteRia.Data
 {
     /// <summary>
     /// Container class for an 'a' property and a 'b' property.

@@ -3,9 +3,6 @@ using System.Xml.Serialization;
 
 using CalteRia.Audio;
 using CalteRia.Data;
-using CalteRia.Physics;
-using CalteRia.Objects;
-using CalteRia.System;
 
 namespace CalteRia.Graphics.Animations
 {

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
-using Syriren.System;
-using Syriren.System.Helper;
+using CalteRia.Helper;
 using System;
 using CalteRia.Audio;
 using CalteRia.Data;

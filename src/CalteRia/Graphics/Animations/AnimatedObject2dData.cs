@@ -5,8 +5,8 @@ using System.Xml.Serialization;
 using CalteRia.Context;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Shaders;
-using Syriren.System.Helper;
-using Syriren.System.Utilities;
+using CalteRia.Helper;
+using CalteRia.Utilities;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

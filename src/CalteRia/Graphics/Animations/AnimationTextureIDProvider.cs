@@ -4,7 +4,6 @@ namespace CalteRia.Graphics.Animations
     using System.Collections.Generic;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
-    using CalteRia.Content;
 
     class AnimationTextureIDProvider : CollectionIDStringProvider
     {

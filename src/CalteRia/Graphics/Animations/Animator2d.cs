@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using NLog;
 using CalteRia.Audio;
 using CalteRia.Context;
-using CalteRia.Debug;
 using CalteRia.Graphics.Resource;
 using CalteRia.Helper;
 using CalteRia.Scene;

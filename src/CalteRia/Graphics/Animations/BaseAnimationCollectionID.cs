@@ -2,7 +2,6 @@ namespace CalteRia.Graphics.Animations
 {
     using Microsoft.Xna.Framework;
     using CalteRia.Attributes;
-    using CalteRia.Content;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

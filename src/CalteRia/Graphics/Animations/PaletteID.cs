@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using CalteRia.System;
-using CalteRia.System.Localisation;
+using CalteRia.Localisation;
 
 namespace CalteRia.Graphics.Animations
 {

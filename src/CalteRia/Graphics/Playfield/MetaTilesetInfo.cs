@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Microsoft.Xna.Framework;
+using CalteRia.Helper;
 
 namespace CalteRia.Graphics.Playfield
 {

@@ -5,7 +5,6 @@ using CalteRia.Graphics;
 using CalteRia;
 using System.Xml.Serialization;
 using CalteRia.Physic;
-using CalteRia.Sprites;
 using CalteRia.Helper;
 
 namespace CalteRia.Graphics.Playfield

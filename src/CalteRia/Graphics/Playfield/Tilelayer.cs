@@ -12,7 +12,6 @@ using CalteRia.Graphics;
 using CalteRia.Helper;
 using CalteRia.Physic;
 using CalteRia.Scene;
-using CalteRia.UI.Debug;
 
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

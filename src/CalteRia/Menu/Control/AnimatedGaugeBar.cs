@@ -6,9 +6,7 @@ using CalteRia.Context;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Helper;
-using CalteRia.Menu.Components;
 using Microsoft.Xna.Framework;
-using CalteRia.Options;
 using CalteRia.Utilities;
 
 namespace CalteRia.Menu.Control

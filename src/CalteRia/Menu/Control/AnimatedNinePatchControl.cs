@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using CalteRia.Attributes;
-using CalteRia.Exceptions;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Graphics.Font;

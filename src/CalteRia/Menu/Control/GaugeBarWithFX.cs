@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using CalteRia.Attributes;
-using CalteRia.Resources;
 using Microsoft.Xna.Framework;
 using NLog;
 using CalteRia.Graphics;

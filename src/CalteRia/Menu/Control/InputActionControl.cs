@@ -13,7 +13,6 @@ using CalteRia.Graphics.Font;
 using CalteRia.Helper;
 using CalteRia.Localisation;
 using CalteRia.Types;
-using Syriren.File;
 using static CalteRia.Attributes.GameObjectAttributes;
 namespace CalteRia.Menu.Control
 {

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using Microsoft.Xna.Framework;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Font;
-using CalteRia.System.Localisation;
+using CalteRia.Localisation;
 using static CalteRia.Graphics.Renderer;
 
 namespace CalteRia.Menu.Control;

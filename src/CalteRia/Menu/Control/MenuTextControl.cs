@@ -2,7 +2,6 @@ using CalteRia.Attributes;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Font;
 using static CalteRia.Graphics.Renderer;
-using CalteRia.Interface;
 using CalteRia.Localisation;
 using CalteRia.Types;
 using System.ComponentModel;

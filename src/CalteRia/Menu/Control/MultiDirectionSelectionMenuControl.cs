@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
-using CalteRia.Cursor;
 using CalteRia.Helper;
 using CalteRia.Input;
 using static CalteRia.Attributes.GameObjectAttributes;

@@ -2,7 +2,6 @@ using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
 using CalteRia.Graphics.Font;
 using CalteRia.Helper;
-using CalteRia.JSON;
 using CalteRia.Networking;
 using Microsoft.Xna.Framework;
 using CalteRia.Context;

@@ -1,10 +1,7 @@
 using CalteRia.Attributes;
 using CalteRia.Audio;
 using CalteRia.Context;
-using CalteRia.Game;
 using CalteRia.Graphics;
-using CalteRia.Maths;
-using CalteRia.UI;
 using Microsoft.Xna.Framework;
 using System.ComponentModel;
 using static CalteRia.Attributes.GameObjectAttributes;

@@ -1,10 +1,7 @@
 using CalteRia.Attributes;
 using CalteRia.Context;
-using CalteRia.Game;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
-using CalteRia.Maths;
-using CalteRia.UI;
 using Microsoft.Xna.Framework;
 using System;
 using System.ComponentModel;

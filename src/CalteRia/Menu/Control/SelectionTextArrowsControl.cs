@@ -1,10 +1,8 @@
 using System.Linq;
 using System.ComponentModel;
 using CalteRia.Graphics;
-using CalteRia.Graphics.Primitives;
 using Microsoft.Xna.Framework;
 using CalteRia.Graphics.Animations;
-using CalteRia.Text;
 using CalteRia.Context;
 using CalteRia.Attributes;
 using Microsoft.Xna.Framework.Graphics;

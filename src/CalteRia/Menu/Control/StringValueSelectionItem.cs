@@ -1,8 +1,6 @@
 using CalteRia.Graphics;
 using CalteRia.Graphics.Font;
 using CalteRia.Localisation;
-using CalteRia.Maths;
-using CalteRia.UI;
 using Microsoft.Xna.Framework;
 
 namespace CalteRia.Menu.Control

@@ -1,5 +1,5 @@
 using Microsoft.Xna.Framework;
-using Syriren.System.Input;
+using CalteRia.Input;
 
 namespace CalteRia.Menu.Control;
 

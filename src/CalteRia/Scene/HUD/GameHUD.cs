@@ -1,7 +1,6 @@
 using System.IO;
 using Microsoft.Xna.Framework;
 using CalteRia;
-using CalteRia.Back;
 using CalteRia.Controller;
 using CalteRia.Data;
 using CalteRia.Graphics;

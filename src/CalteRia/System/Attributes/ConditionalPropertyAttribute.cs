@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-namespace CalteRia.System.Attributes
+namespace CalteRia.Attributes
 {
     public class ConditionalPropertyAttribute : Attribute
     {

@@ -1,6 +1,6 @@
 using System;
 
-namespace CalteRia.System.Attributes
+namespace CalteRia.Attributes
 {
     /// <summary>
     /// Marker attribute with no data; its meaning comes only from code that looks for it.

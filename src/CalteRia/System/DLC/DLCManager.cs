@@ -3,13 +3,13 @@ using CalteRia.Controller;
 using CalteRia.Data;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
-using CalteRia.System.Localisation;
-using Syriren.System.FSM;
+using CalteRia.Localisation;
+using CalteRia.Helper;
 using Steamworks;
 using System;
 using System.Collections.Generic;
 
-namespace CalteRia.System.DLC
+namespace CalteRia.DLC
 {
     /// <summary>
     /// Menu overlay that tracks owned add-ons and, when content needs a locked one, shows a store

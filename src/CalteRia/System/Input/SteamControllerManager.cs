@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Input;
 using System.Runtime.InteropServices;
 using NLog;
 
-namespace CalteRia.System.Input
+namespace CalteRia.Input
 {   
     public class SteamControllerManager
     {

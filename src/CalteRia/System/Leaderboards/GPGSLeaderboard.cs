@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System;
 
-namespace CalteRia.System.Leaderboards
+namespace CalteRia.Leaderboards
 {
 
     /// <summary>

@@ -1,7 +1,7 @@
 using NLog;
 using System;
 
-namespace CalteRia.System.Networking
+namespace CalteRia.Networking
 {
 	/// <summary>
 	/// Per-player network state shared by the Steam and Epic subclasses. A local user is always

@@ -1,4 +1,4 @@
-namespace CalteRia.System.Networking
+namespace CalteRia.Networking
 {
 	// Used for host to POSITIVELY REJECT connection locally.
 	// Might also be used for network simulation at some point.

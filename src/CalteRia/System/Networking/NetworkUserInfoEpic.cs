@@ -4,8 +4,9 @@ using Epic.OnlineServices.Logging;
 using Epic.OnlineServices.Lobby;
 using Epic.OnlineServices.Presence;
 using Epic.OnlineServices.UserInfo;
+using CalteRia.Helper;
 
-namespace CalteRia.System.Networking
+namespace CalteRia.Networking
 {
 	public class NetworkUserInfoEpic : NetworkUserInfo
 	{

@@ -1,6 +1,6 @@
 using Steamworks;
 
-namespace CalteRia.System.Networking
+namespace CalteRia.Networking
 {
 	public class NetworkUserInfoSteam : NetworkUserInfo
 	{

@@ -1,9 +1,9 @@
 using NLog;
-using Syriren.System.Utilities;
+using CalteRia.Menu;
 using System;
 using System.IO;
 
-namespace CalteRia.System.Networking
+namespace CalteRia.Networking
 {
 	// Base class to implement a packet
 	public abstract class PacketBase

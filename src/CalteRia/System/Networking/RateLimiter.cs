@@ -1,4 +1,4 @@
-namespace CalteRia.System.Networking
+namespace CalteRia.Networking
 {
 	// Rate Limiter
 	public class RateLimiter

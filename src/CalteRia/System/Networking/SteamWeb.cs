@@ -1,11 +1,10 @@
 using Newtonsoft.Json;
-using CalteRia.Visuals.Sprites;
 using System;
 using System.IO;
 using Steamworks;
 using System.Collections.Generic;
 
-namespace CalteRia.System.Networking
+namespace CalteRia.Networking
 {
 	/// <summary>
 	/// The field names are serialized as-is into the JSON request, so they must match the web API's

@@ -1,6 +1,6 @@
 using System.IO;
 
-namespace CalteRia.System.Networking
+namespace CalteRia.Networking
 {
 	/// <summary>
 	/// LogMode turns on per-call tracing in SyrirenBinaryWriter and SyrirenBinaryReader. It is static,

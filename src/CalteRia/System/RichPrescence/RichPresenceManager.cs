@@ -1,8 +1,8 @@
 using System;
 using NLog;
-using CalteRia.System.Localisation;
+using CalteRia.Localisation;
 
-namespace CalteRia.System.RichPrescence
+namespace CalteRia.RichPrescence
 {
     public class RichPresenceManager
     {

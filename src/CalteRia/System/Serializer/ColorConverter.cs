@@ -4,7 +4,7 @@ using NLog;
 using System;
 using System.Threading;
 
-namespace CalteRia.System.Serializer
+namespace CalteRia.Serializer
 {
     public class ColorConverter : JsonConverter, IStringConverter
     {

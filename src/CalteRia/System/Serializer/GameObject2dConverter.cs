@@ -1,9 +1,8 @@
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Syriren.System.Scene;
 using System;
 
-namespace CalteRia.System.Serializer
+namespace CalteRia.Serializer
 {
     public class GameObject2dConverter : JsonConverter
     {

@@ -1,8 +1,9 @@
 using Newtonsoft.Json;
 using CalteRia.GameObject;
+using CalteRia.Serializer;
 using System;
 
-namespace CalteRia.System.Serializer
+namespace CalteRia.TypeConverters
 {
     public class GameObjectHandleTypeConverter : JsonConverter, IStringConverter
     {

@@ -2,9 +2,9 @@ using System;
 using System.IO;
 using NLog;
 using CalteRia.Context;
-using Syriren.System.Helper;
+using CalteRia.Helper;
 
-namespace CalteRia.System.Serializer
+namespace CalteRia.Serializer
 {
     public static class JsonSerializerHelper
     {

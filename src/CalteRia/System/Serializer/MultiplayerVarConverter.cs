@@ -1,12 +1,12 @@
 using Newtonsoft.Json;
 using NLog;
-using CalteRia.Game.Data;
-using CalteRia.System.Helper;
+using CalteRia.Data;
+using CalteRia.Helper;
 using System;
 using System.Linq;
 using System.Collections.Generic;
 
-namespace CalteRia.System.Serializer
+namespace CalteRia.Serializer
 {
     // writes and reads MultiplayerVar<type> objects.
     public class MultiplayerVarConverter : JsonConverter, IStringConverter

@@ -1,10 +1,9 @@
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Syriren.System.Scene;
 using System;
 using System.Collections.Generic;
 
-namespace CalteRia.System.Serializer
+namespace CalteRia.Serializer
 {
     public class PropertyDataConverter : JsonConverter
     {

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using NLog;
 using System;
 
-namespace CalteRia.System.Serializer
+namespace CalteRia.Serializer
 {
     public class RectangleConverter : JsonConverter, IStringConverter
     {

@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 using NLog;
 
-namespace CalteRia.System.Serializer
+namespace CalteRia.Serializer
 {
     // This should be applied to any List<Tile> in components or in playfield overrides.
     public class TilesConverter : JsonConverter, IStringConverter

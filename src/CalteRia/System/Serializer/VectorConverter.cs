@@ -1,13 +1,13 @@
 using Microsoft.Xna.Framework;
 using Newtonsoft.Json;
 using CalteRia.Types;
-using CalteRia.System.Helper;
+using CalteRia.Helper;
 using System;
 using NLog;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace CalteRia.System.Serializer
+namespace CalteRia.Serializer
 {
     /// <summary>
     /// Writes Vector2, PropertyVector2, Vector3, Vector4 and AnglePair as one string of

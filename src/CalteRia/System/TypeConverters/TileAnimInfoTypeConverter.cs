@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using CalteRia.System.Helper;
+using CalteRia.Helper;
 
-namespace CalteRia.System.TypeConverters
+namespace CalteRia.TypeConverters
 {
 	public class TileAnimInfoTypeConverter : StringConverter
 	{

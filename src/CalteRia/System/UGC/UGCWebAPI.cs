@@ -1,7 +1,7 @@
 using MonoGame.Framework.Utilities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CalteRia.System.Helper;
+using CalteRia.Helper;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +9,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 
-namespace CalteRia.System.UGC
+namespace CalteRia.UGC
 {
     public class UGCWebAPI
     {

@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
 
-namespace Syriren.System.Helper
+namespace CalteRia.Helper
 {
     public static class Easing
     {

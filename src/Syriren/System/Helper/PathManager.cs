@@ -4,7 +4,7 @@ using System.IO;
 using NLog;
 using CalteRia.Context;
 
-namespace Syriren.System.Helper
+namespace CalteRia.Helper
 {
     public static class PathManager
     {
