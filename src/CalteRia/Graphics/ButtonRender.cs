@@ -1566,11 +1566,11 @@ namespace CalteRia.Graphics
                         // and grey (178) otherwise, and only the caller's alpha is kept.
                         if (flash)
                         {
-                            color = new Color(255, 255, 255, color.A);
+                            color = new Color(255, 255, 255, (int)color.A);
                         }
                         else
                         {
-                            color = new Color(178, 178, 178, color.A);
+                            color = new Color(178, 178, 178, (int)color.A);
                         }
 
                         // Any forced tint is folded into the label colour by hand and then

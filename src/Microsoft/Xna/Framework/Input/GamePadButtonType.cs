@@ -5,6 +5,7 @@ namespace Microsoft.Xna.Framework.Input
     /// </summary>
     public enum GamePadButtonType
     {
+		Unknown = -1,
 		XBOX,
 		PS3,
 		PS4,
