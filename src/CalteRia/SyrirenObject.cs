@@ -215,14 +215,82 @@ namespace CalteRia
             return GetProperties(category, false, true);
         }
 
+        /// <summary>
+        /// The values of the read-write properties marked with GameObjectAttributes whose scope
+        /// meets the category, ordered by name. For saving, values still at their default are
+        /// left out; for copy and paste, properties that copy and paste excludes are left out.
+        /// </summary>
         public List<PropertyData> GetProperties(GameObjectAttributes.PropertyScope category, bool forXMLSaving, bool forCopyPaste)
         {
-			return new List<PropertyData>();
+            List<PropertyData> properties = new List<PropertyData>();
+            foreach (PropertyInfo p in GetSerializedProperties(GetType()))
+            {
+                GameObjectAttributes att = (GameObjectAttributes)Attribute.GetCustomAttribute(p, typeof(GameObjectAttributes), true);
+                if ((att.Scope & category) == 0)
+                    continue;
+
+                if (forCopyPaste && att.CopyPastePolicy != GameObjectAttributes.CopyPastePolicies.Included)
+                    continue;
+
+                object value = p.GetValue(this);
+                if (forXMLSaving && IsPropertyValueAtDefault(p, value))
+                    continue;
+
+                properties.Add(new PropertyData(p, value));
+            }
+            return properties;
         }
 
+        static IEnumerable<PropertyInfo> GetSerializedProperties(Type type)
+        {
+            return type.GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.FlattenHierarchy)
+                .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0 && Attribute.IsDefined(p, typeof(GameObjectAttributes), true))
+                .OrderBy(p => p.Name);
+        }
+
+        private Dictionary<string, object> _defaultPropertyValues;
+        static Dictionary<Type, object> _defaultInstances = new Dictionary<Type, object>();
+
+        /// <summary>
+        /// Compares with the value recorded by InitDefaultPropertyValues, or else with the value a
+        /// newly made object of the same type has.
+        /// </summary>
         public bool IsPropertyValueAtDefault(PropertyInfo property, object value)
         {
-			return false;
+            object defaultValue;
+            if (_defaultPropertyValues != null)
+            {
+                if (!_defaultPropertyValues.TryGetValue(property.Name, out defaultValue))
+                    return false;
+            }
+            else
+            {
+                object defaultInstance = GetDefaultInstance(GetType());
+                if (defaultInstance == null)
+                    return false;
+                defaultValue = property.GetValue(defaultInstance);
+            }
+            return Equals(defaultValue, value);
+        }
+
+        static object GetDefaultInstance(Type type)
+        {
+            lock (_reflectionCacheLock)
+            {
+                if (!_defaultInstances.TryGetValue(type, out object instance))
+                {
+                    try
+                    {
+                        instance = type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
+                    }
+                    catch (TargetInvocationException)
+                    {
+                        instance = null;
+                    }
+                    _defaultInstances[type] = instance;
+                }
+                return instance;
+            }
         }
 
         public void SendMessage(SyrirenObject recipient, int messageType, MessageExtraInfo param)
@@ -379,8 +447,21 @@ namespace CalteRia
             writer.BaseStream.Position = _dataStartPos + sz;
         }
 
+        /// <summary>
+        /// Records the current property values as this object's defaults (a base scene's object:
+        /// a scene built on it then saves only what it changed). Without forceResetValues, values
+        /// already recorded are kept.
+        /// </summary>
         public void InitDefaultPropertyValues(bool forceResetValues)
         {
+            if (_defaultPropertyValues != null && !forceResetValues)
+                return;
+
+            _defaultPropertyValues = new Dictionary<string, object>();
+            foreach (PropertyInfo p in GetSerializedProperties(GetType()))
+            {
+                _defaultPropertyValues[p.Name] = p.GetValue(this);
+            }
         }
     }
 }

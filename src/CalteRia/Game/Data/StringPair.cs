@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Xml.Serialization;
 using CalteRia.Helper;
+using CalteRia.Attributes;
 
 namespace CalteRia.Data
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using Microsoft.Xna.Framework;
 using CalteRia.Helper;
+using CalteRia.Attributes;
 
 namespace CalteRia.Graphics.Playfield
 {

@@ -22,7 +22,7 @@ namespace CalteRia.Menu.Control
             this.Value = value;
         }
 
-        public override byte ExtraInfoType => throw new NotImplementedException();
+        public override byte ExtraInfoType => (byte)NetworkMessageExtraInfoType.Cheat;
 
         /// <summary>
         /// Writes two 32-bit integers, eight bytes in all; ReadPacket must read them in this same

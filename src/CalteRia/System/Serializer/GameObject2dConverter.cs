@@ -17,7 +17,7 @@ namespace CalteRia.Serializer
             GameObject2d obj = (GameObject2d)value;
             Type nodeType = obj.GetType();
 
-            var props = obj.GetProperties(SyrirenObject.SerializingScope, flattenStaticObjects: true);
+            var props = obj.GetProperties(SyrirenObject.SerializingScope, true);
 
             // Don't serialize base objects with no custom properties.
             if (!obj.IsBaseSceneObject || props.Count > 1)
