@@ -63,5 +63,35 @@ namespace CalteRia
 
             return 0f;
         }
+
+        /// <summary>A colour stored as four bytes: R, G, B, A.</summary>
+        public static Microsoft.Xna.Framework.Color ReadRGBA(this System.IO.BinaryReader reader)
+        {
+            byte r = reader.ReadByte();
+            byte g = reader.ReadByte();
+            byte b = reader.ReadByte();
+            byte a = reader.ReadByte();
+            return new Microsoft.Xna.Framework.Color(r, g, b, a);
+        }
+
+        public static void WriteRGBA(this System.IO.BinaryWriter writer, Microsoft.Xna.Framework.Color color)
+        {
+            writer.Write(color.R);
+            writer.Write(color.G);
+            writer.Write(color.B);
+            writer.Write(color.A);
+        }
+
+        /// <summary>"RRGGBBAA" in upper-case hex.</summary>
+        public static string ToHexColorString(this Microsoft.Xna.Framework.Color color)
+        {
+            return color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2") + color.A.ToString("X2");
+        }
+
+        /// <summary>Upper-case hex with no separators, e.g. {0x0A, 0xFF} gives "0AFF".</summary>
+        public static string ToHexString(this byte[] bytes)
+        {
+            return System.Convert.ToHexString(bytes);
+        }
     }
 }
