@@ -7,18 +7,9 @@ namespace CalteRia.Types
     /// A closed interval [Min, Max] of floats.
     /// </summary>
     [Serializable]
-    public struct Range : IEquatable<Range>
+    public record struct Range(float Min, float Max)
     {
         public static readonly Range Zero = new Range(0, 0);
-
-        public float Min { get; set; }
-        public float Max { get; set; }
-
-        public Range(float min, float max)
-        {
-            Min = min;
-            Max = max;
-        }
 
         /// <summary>True when the two intervals share at least one point; touching ends count.</summary>
         public bool Intersects(Range other)
@@ -36,31 +27,6 @@ namespace CalteRia.Types
         public float GetRandomFloat()
         {
             return SyrirenMath.GetRandom(Min, Max);
-        }
-
-        public bool Equals(Range other)
-        {
-            return Min == other.Min && Max == other.Max;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Range other && Equals(other);
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(Min, Max);
-        }
-
-        public static bool operator ==(Range a, Range b)
-        {
-            return a.Equals(b);
-        }
-
-        public static bool operator !=(Range a, Range b)
-        {
-            return !a.Equals(b);
         }
 
         public override string ToString()
