@@ -5,6 +5,7 @@
 // the real SDK.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Epic.OnlineServices
 {
@@ -123,5 +124,51 @@ namespace Epic.OnlineServices
 		internal ExternalAccountType AccountType;
 		internal string AccountId;
 		internal string DisplayName;
+	}
+
+	/// <summary>
+	/// The notifications an interface hands out (AddNotify... / RemoveNotify...), each with the
+	/// user and socket it was asked for, if any.
+	/// </summary>
+	internal sealed class NotificationList
+	{
+		sealed class Entry
+		{
+			public ulong Id;
+			public Delegate Callback;
+			public ProductUserId User;
+			public string Socket;
+		}
+
+		static ulong _nextId;
+		readonly List<Entry> _entries = new List<Entry>();
+
+		public ulong Add(Delegate callback, ProductUserId user = null, string socket = null)
+		{
+			lock (_entries)
+			{
+				var entry = new Entry { Id = ++_nextId, Callback = callback, User = user, Socket = socket };
+				_entries.Add(entry);
+				return entry.Id;
+			}
+		}
+
+		public void Remove(ulong id)
+		{
+			lock (_entries)
+			{
+				_entries.RemoveAll(e => e.Id == id);
+			}
+		}
+
+		/// <summary>The callbacks of type T; with a user, only those asked for that user and (when they named one) that socket.</summary>
+		public T[] Of<T>(ProductUserId user = null, string socket = null) where T : Delegate
+		{
+			lock (_entries)
+			{
+				return _entries.Where(e => e.Callback is T && (user == null || (user.Equals(e.User) && (e.Socket == null || e.Socket == socket))))
+					.Select(e => (T)e.Callback).ToArray();
+			}
+		}
 	}
 }

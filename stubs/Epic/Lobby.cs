@@ -452,15 +452,8 @@ namespace Epic.OnlineServices.Lobby
 	{
 		public static readonly Utf8String SEARCH_BUCKET_ID = "bucket";
 
-		class Notification
-		{
-			public ulong Id;
-			public Delegate Callback;
-		}
-
 		readonly PlatformInterface _platform;
-		readonly List<Notification> _notifications = new List<Notification>();
-		static ulong _nextNotification;
+		readonly NotificationList _notifications = new NotificationList();
 
 		internal LobbyInterface(PlatformInterface platform)
 		{
@@ -469,28 +462,17 @@ namespace Epic.OnlineServices.Lobby
 
 		ulong AddNotify(Delegate callback)
 		{
-			lock (_notifications)
-			{
-				var notification = new Notification { Id = ++_nextNotification, Callback = callback };
-				_notifications.Add(notification);
-				return notification.Id;
-			}
+			return _notifications.Add(callback);
 		}
 
 		void RemoveNotify(ulong id)
 		{
-			lock (_notifications)
-			{
-				_notifications.RemoveAll(n => n.Id == id);
-			}
+			_notifications.Remove(id);
 		}
 
 		T[] Listeners<T>() where T : Delegate
 		{
-			lock (_notifications)
-			{
-				return _notifications.Select(n => n.Callback).OfType<T>().ToArray();
-			}
+			return _notifications.Of<T>();
 		}
 
 		static LobbyInterface InterfaceOf(ProductUserId user)

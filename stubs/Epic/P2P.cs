@@ -84,23 +84,13 @@ namespace Epic.OnlineServices.P2P
 			public byte[] Data;
 		}
 
-		class Notification
-		{
-			public ulong Id;
-			public ProductUserId LocalUserId;
-			public string Socket;
-			public Delegate Callback;
-		}
-
 		/// <summary>Who has accepted whom on which socket: "local|remote|socket".</summary>
 		static readonly HashSet<string> _accepted = new HashSet<string>();
 		static readonly HashSet<string> _requested = new HashSet<string>();
 		static readonly Dictionary<string, List<Packet>> _waiting = new Dictionary<string, List<Packet>>();
 		static readonly Dictionary<ProductUserId, List<Packet>> _inboxes = new Dictionary<ProductUserId, List<Packet>>();
-		static ulong _nextNotification;
-
 		readonly PlatformInterface _platform;
-		readonly List<Notification> _notifications = new List<Notification>();
+		readonly NotificationList _notifications = new NotificationList();
 
 		internal P2PInterface(PlatformInterface platform)
 		{
@@ -118,12 +108,7 @@ namespace Epic.OnlineServices.P2P
 			P2PInterface p2p = EosBackend.FindUser(user)?.Platform?.GetP2PInterface();
 			if (p2p == null)
 				return;
-			T[] listeners;
-			lock (p2p._notifications)
-			{
-				listeners = p2p._notifications.Where(n => n.Callback is T && user.Equals(n.LocalUserId) && (n.Socket == null || n.Socket == socket))
-					.Select(n => (T)n.Callback).ToArray();
-			}
+			T[] listeners = p2p._notifications.Of<T>(user, socket);
 			p2p._platform.Post(() =>
 			{
 				foreach (T listener in listeners)
@@ -133,12 +118,7 @@ namespace Epic.OnlineServices.P2P
 
 		ulong AddNotify(ProductUserId localUserId, SocketId? socket, Delegate callback)
 		{
-			lock (_notifications)
-			{
-				var notification = new Notification { Id = ++_nextNotification, LocalUserId = localUserId, Socket = socket?.SocketName, Callback = callback };
-				_notifications.Add(notification);
-				return notification.Id;
-			}
+			return _notifications.Add(callback, localUserId, socket?.SocketName);
 		}
 
 		static void Deliver(ProductUserId to, Packet packet)
@@ -268,10 +248,7 @@ namespace Epic.OnlineServices.P2P
 
 		void RemoveNotify(ulong id)
 		{
-			lock (_notifications)
-			{
-				_notifications.RemoveAll(n => n.Id == id);
-			}
+			_notifications.Remove(id);
 		}
 
 		public void RemoveNotifyPeerConnectionRequest(ulong notificationId) { RemoveNotify(notificationId); }

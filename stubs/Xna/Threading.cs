@@ -1,8 +1,6 @@
 // Stand-in for the XNA build's public Microsoft.Xna.Framework.Threading (MonoGame's class of that
-// name is internal). MonoGame already hands graphics work from loading threads to the UI thread
-// itself, so naming a thread's kind only records it for that thread.
-using System;
-
+// name is internal). The XNA build had to be told which threads load content; MonoGame hands the
+// graphics work of any thread to the UI thread by itself, so there is nothing to set up here.
 namespace Microsoft.Xna.Framework
 {
 	public static class Threading
@@ -13,12 +11,8 @@ namespace Microsoft.Xna.Framework
 			Other
 		}
 
-		[ThreadStatic]
-		static Type _currentThreadType;
-
 		public static void SetThreadType(Type type)
 		{
-			_currentThreadType = type;
 		}
 	}
 }
