@@ -11,6 +11,9 @@ namespace CalteRia.Types
     {
         public static readonly AnglePair Zero = new AnglePair(0, 0);
 
+        public static AnglePair operator +(AnglePair a, AnglePair b) => new AnglePair(a.Direction + b.Direction, a.Tilt + b.Tilt);
+        public static AnglePair operator *(float factor, AnglePair a) => new AnglePair(factor * a.Direction, factor * a.Tilt);
+
         public override string ToString()
         {
             return Direction + ", " + Tilt;

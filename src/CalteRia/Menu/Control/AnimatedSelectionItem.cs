@@ -1,7 +1,7 @@
 using Microsoft.Xna.Framework;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Animations;
-using CalteRia.Graphics.Renderer;
+using static CalteRia.Graphics.Renderer;
 
 namespace CalteRia.Menu.Control {
     public class AnimatedSelectionItem : SelectionItem {

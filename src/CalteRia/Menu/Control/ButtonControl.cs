@@ -3,13 +3,13 @@ using CalteRia.Attributes;
 using CalteRia.Controller;
 using CalteRia.Data;
 using CalteRia.Graphics.Font;
-using CalteRia.Graphics.Renderer;
+using CalteRia.Graphics;
 using CalteRia.Input;
 using CalteRia.Localisation;
 using CalteRia.Types;
 using System.Collections.Generic;
 using System.ComponentModel;
-using static CalteRia.Graphics.Renderer.Renderer;
+using static CalteRia.Graphics.Renderer;
 
 namespace CalteRia.Menu.Control
 {
@@ -131,7 +131,7 @@ namespace CalteRia.Menu.Control
 				// With no controller of its own, the control follows whichever controller the
 				// button renderer currently shows, so the prompt changes when the player switches
 				// devices; turning the flag off returns null instead.
-				return base.Controller == null && ReturnCurrentControlWhenControllerNotSet ? Renderer.Renderer.Singleton.ButtonRender.CurrentController : base.Controller;
+				return base.Controller == null && ReturnCurrentControlWhenControllerNotSet ? Renderer.Singleton.ButtonRender.CurrentController : base.Controller;
 			}
 			set
 			{
@@ -198,7 +198,7 @@ namespace CalteRia.Menu.Control
 			base.Render();
 
 			// Cache render 
-			Renderer.Renderer render = Renderer.Renderer.Singleton;
+			Renderer.Renderer render = Renderer.Singleton;
 			if (LineBreakSize != 0)
 			{
 				render.LineBreakSize = LineBreakSize;
@@ -302,7 +302,7 @@ namespace CalteRia.Menu.Control
 			// Text measurement is skipped for empty text; a null DisplayText would throw here.
 			if(DisplayText.Length> 0)
 			{
-				start = Renderer.Renderer.Singleton.MeasureString(TextFont.GetFontIndex(), DisplayText).X;
+				start = Renderer.Singleton.MeasureString(TextFont.GetFontIndex(), DisplayText).X;
 			}
 
 
@@ -312,7 +312,7 @@ namespace CalteRia.Menu.Control
 			InputActionID actionID = inputController.GetActionIDFromMenuAction(Action);
 			BaseController.GetDefaultButtonsForAction(controller, actionID, out Microsoft.Xna.Framework.Input.GamePadButtonType buttons, _tempButtonList);
 
-			start += Renderer.Renderer.Singleton.ButtonRender.MeasureButtonCombo(buttons, _tempButtonList, TextFont.GetFontIndex()).X + ButtonControl.BUTTON_TEXT_OFFSET;
+			start += Renderer.Singleton.ButtonRender.MeasureButtonCombo(buttons, _tempButtonList, TextFont.GetFontIndex()).X + ButtonControl.BUTTON_TEXT_OFFSET;
 			return start;
 		}
 		

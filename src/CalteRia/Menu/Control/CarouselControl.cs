@@ -4,7 +4,7 @@ using CalteRia.Attributes;
 using CalteRia.Context;
 using CalteRia.Graphics.Animations;
 using CalteRia.Graphics.Font;
-using CalteRia.Graphics.Renderer;
+using static CalteRia.Graphics.Renderer;
 using CalteRia.Helper;
 using System;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using CalteRia.Attributes;
 using System;
 using System.ComponentModel;
 using Microsoft.Xna.Framework;
