@@ -93,15 +93,5 @@ namespace CalteRia
         {
             return System.Convert.ToHexString(bytes);
         }
-
-        public static string ToLowerPreserveSpecialCode(this string text)
-        {
-            return Graphics.Font.GameFont.ToLowerPreserveSpecialCode(text);
-        }
-
-        public static string ToUpperPreserveSpecialCode(this string text)
-        {
-            return Graphics.Font.GameFont.ToUpperPreserveSpecialCode(text);
-        }
     }
 }

@@ -176,10 +176,10 @@ namespace CalteRia.Menu.Control
 				switch(Case)
 				{
 					case TextCase.Lowercase:
-						_displayTextCache = _displayTextCache.ToLowerPreserveSpecialCode();
+						_displayTextCache = GameFont.ToLowerPreserveSpecialCode(_displayTextCache);
 						break;
 					case TextCase.Uppercase:
-						_displayTextCache = _displayTextCache.ToUpperPreserveSpecialCode();
+						_displayTextCache = GameFont.ToUpperPreserveSpecialCode(_displayTextCache);
 						break;
 				}
 				_cacheCase = Case;
