@@ -1,9 +1,16 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
+using System.Linq;
 using Microsoft.Xna.Framework;
+using NLog;
 using CalteRia.Attributes;
+using CalteRia.Damage;
+using CalteRia.Data;
 using CalteRia.Graphics.Playfield;
+using CalteRia.Physic;
+using CalteRia.Scene;
 
 namespace CalteRia
 {
@@ -13,17 +20,66 @@ namespace CalteRia
     /// the one it follows, and the per-frame calls that its owner makes (Tick, Render, ...).
     /// </summary>
     [SyrirenSerializable]
-    public class GameObject2d : SyrirenObject, IGameObject
+    public class GameObject2d : SyrirenObject, IGameObject, ISubLayer
     {
+        static readonly Logger _log = LogManager.GetCurrentClassLogger();
+
         Vector3 _position;
         Vector3 _initialPosition;
         bool _horizontalFlipped;
         bool _disposed;
+        Guid _id = Guid.NewGuid();
+        Scene2d _scene;
 
         public GameObject2d GameObject => this;
 
+        /// <summary>The object's id; the scene's registry finds the object by it.</summary>
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance), Browsable(false)]
-        public Guid Id { get; set; } = Guid.NewGuid();
+        public Guid Id
+        {
+            get { return _id; }
+            set
+            {
+                _scene?.Registry.Unregister(this);
+                _id = value;
+                _scene?.Registry.Register(this);
+            }
+        }
+
+        /// <summary>The scene the object is in, which registers it under its id.</summary>
+        [Browsable(false), Newtonsoft.Json.JsonIgnore]
+        public Scene2d Scene
+        {
+            get { return _scene; }
+            set
+            {
+                if (_scene == value)
+                    return;
+                _scene?.Registry.Unregister(this);
+                _scene = value;
+                _scene?.Registry.Register(this);
+            }
+        }
+
+        public void Register(Scene2d scene)
+        {
+            Scene = scene;
+        }
+
+        public void Unregister()
+        {
+            Scene = null;
+        }
+
+        /// <summary>Where the object is drawn among the others (see RenderPriorityID); the default priority when empty.</summary>
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.All)]
+        public RenderPriorityID RenderPriority { get; set; } = new RenderPriorityID();
+
+        /// <summary>The object's sprite depth: 1 at the back, 0 in front.</summary>
+        public virtual float GetRenderPriority()
+        {
+            return RenderPriority.GetRenderPriority();
+        }
 
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.Instance)]
         public string Name { get; set; } = "";
@@ -244,6 +300,23 @@ namespace CalteRia
         {
         }
 
+        /// <summary>Whether the object also draws flat on the ground (its shadow layer in 3D scenes).</summary>
+        [Browsable(false)]
+        public virtual bool CanRenderFlat => false;
+
+        public virtual float GetRenderFlatPriority()
+        {
+            return GetRenderPriority();
+        }
+
+        public virtual void RenderFlat()
+        {
+        }
+
+        public virtual void RenderShadow()
+        {
+        }
+
         public virtual void RenderDebug()
         {
         }
@@ -303,6 +376,187 @@ namespace CalteRia
         public virtual void LogCrashInfo()
         {
         }
+
+        public virtual void LogDump()
+        {
+            _log.Info("{0} ({1}) at {2}, active {3}, disposed {4}", Name, GetType().Name, Position, Active, Disposed);
+        }
+
+        /// <summary>Sets the properties that the list names (values of another copy of the object).</summary>
+        public void InitProperties(List<PropertyData> properties)
+        {
+            foreach (PropertyData property in properties)
+            {
+                var info = GetType().GetProperty(property.Name);
+                if (info != null && info.CanWrite)
+                    info.SetValue(this, property.PropertyValue);
+            }
+        }
+
+        /// <summary>When the object was last disposed (seconds of the game's run), so that pools reuse the oldest first.</summary>
+        [Browsable(false)]
+        public double DisposedTime { get; private set; }
+
+        /// <summary>Takes a pooled object out of the scene, ready to be spawned again.</summary>
+        public virtual void Unspawn()
+        {
+            Disposed = true;
+            Active = false;
+            DisposedTime = Environment.TickCount64 / 1000.0;
+            Link = null;
+        }
+
+        #region Groups
+
+        IEnumerable<GameObjectGroup> GroupsOfType(GameObjectGroup.GroupType type)
+        {
+            if (Scene?.Groups == null)
+                return Enumerable.Empty<GameObjectGroup>();
+            return Scene.Groups.Where(g => g.Type == type && g.Members != null && g.Members.ContainsKey(Id));
+        }
+
+        public IEnumerable<GameObjectGroup> GetDifficultyGroups() => GroupsOfType(GameObjectGroup.GroupType.Difficulty);
+        public IEnumerable<GameObjectGroup> GetGameModeGroups() => GroupsOfType(GameObjectGroup.GroupType.GameMode);
+
+        /// <summary>The difficulties the object is in, one bit each; 0 when it is in every one.</summary>
+        public uint GetDifficulties()
+        {
+            uint result = 0;
+            foreach (GameObjectGroup group in GetDifficultyGroups())
+                result |= 1u << (int)group.Difficulty;
+            return result;
+        }
+
+        #endregion
+
+        #region Network
+
+        [GameObjectAttributes(GameObjectAttributes.PropertyScope.All)]
+        public bool IsNetworkObject { get; set; }
+
+        [Browsable(false)]
+        public NetworkRole Role { get; set; } = NetworkRole.Authority;
+
+        /// <summary>Whether this machine decides what the object does (always so offline).</summary>
+        [Browsable(false)]
+        public bool HasAuthority => !IsNetworkObject || Role == NetworkRole.Authority || Role == NetworkRole.SharedAuthority;
+
+        [Browsable(false)]
+        public bool ForceNetworkSync { get; set; }
+
+        [Browsable(false)]
+        public bool SendReliable { get; set; }
+
+        [Browsable(false)]
+        public virtual bool ShouldUpdateNetwork => IsNetworkObject && HasAuthority && Dirty;
+
+        [Browsable(false)]
+        public virtual bool ShouldGameSync => IsNetworkObject;
+
+        /// <summary>Seconds between two updates of the object sent over the network.</summary>
+        [Browsable(false)]
+        public virtual float UpdateNetworkFrequency => 0.1f;
+
+        public virtual void WritePacket(BinaryWriter writer, bool forGameSync)
+        {
+            NetworkHelper.Write(writer, Position);
+            writer.Write(HorizontalFlipped);
+        }
+
+        public virtual bool ReadPacket(BinaryReader reader, bool forGameSync)
+        {
+            Position = NetworkHelper.ReadVector3(reader);
+            HorizontalFlipped = reader.ReadBoolean();
+            return true;
+        }
+
+        public virtual void DoneGameSync()
+        {
+        }
+
+        #endregion
+
+        #region Physics and combat
+
+        /// <summary>The point the camera follows instead of the position, if any.</summary>
+        [Browsable(false)]
+        public virtual Vector3? CameraFollowPosition => null;
+
+        [Browsable(false)]
+        public virtual bool CanApplyGravityModifier => true;
+
+        /// <summary>Called while the object's body is over a pit, with the pit's depth.</summary>
+        public virtual void OnInsidePit(short pitHeight)
+        {
+        }
+
+        /// <summary>Whether the object's body is stopped by the other body (it is unless this says no).</summary>
+        public virtual bool OnCollision(RigidBody body, RigidBody other)
+        {
+            return true;
+        }
+
+        public virtual void HasCollidedWith(RigidBody body, RigidBody other)
+        {
+        }
+
+        /// <summary>Whether the boxes change from frame to frame (an animation): the collision manager then tests them each frame.</summary>
+        [Browsable(false)]
+        public virtual bool HasDynamicBoxes => false;
+
+        /// <summary>How many collision quadrants beyond its own an attack box reaches, across and down.</summary>
+        [Browsable(false)]
+        public virtual Vector2 AttackRange => Vector2.One;
+
+        [Browsable(false)]
+        public virtual Vector2 VulnerabilityRange => Vector2.One;
+
+        public virtual int GetAttackBoxCount() => 0;
+        public virtual Rectangle GetAttackBox(int index, bool global = true) => Rectangle.Empty;
+        public virtual CollisionFlag GetAttackBoxDefaultType() => CollisionFlag.NONE;
+        public virtual CollisionFlag GetAttackBoxType(int index) => GetAttackBoxDefaultType();
+        public virtual DamageInfo GetAttackBoxDamageInfo(int index) => new DamageInfo();
+        public virtual Types.Range Get3DAttackBoxDepth(int index) => Types.Range.Zero;
+
+        public virtual int GetVulnerabilityBoxCount() => 0;
+        public virtual Rectangle GetVulnerabilityBox(int index, bool global = true) => Rectangle.Empty;
+        public virtual CollisionFlag GetVulnerabilityBoxDefaultType() => CollisionFlag.NONE;
+        public virtual CollisionFlag GetVulnerabilityBoxType(int index) => GetVulnerabilityBoxDefaultType();
+        public virtual Types.Range Get3DVulnerabilityBoxDepth(int index) => Types.Range.Zero;
+
+        /// <summary>Whether the object cannot be hit at all now (its vulnerability boxes are not tested).</summary>
+        public virtual bool SkipVulnerabilityCheck() => false;
+
+        /// <summary>Called on the attacker with the vulnerability boxes of the victim its attack boxes touched this frame.</summary>
+        public virtual void ProcessAttackBoxCollisionsDetected(GameObject2d victim, List<int> vulnerabilityBoxes)
+        {
+        }
+
+        /// <summary>Called on the victim before the hits are applied; dodged tells that it avoids them.</summary>
+        public virtual void ProcessVulnerabilityBoxCollisionsDetected(DamageInfo damage, List<int> vulnerabilityBoxes, out bool dodged)
+        {
+            dodged = false;
+        }
+
+        /// <summary>Takes a hit: the attack pushes along the line from the attacker to the victim.</summary>
+        public virtual AttackResult ApplyAttack(GameObject2d attacker, int attackBoxIndex, DamageInfo damage, int vulnerabilityBoxIndex)
+        {
+            Vector3 normal = Position - attacker.Position;
+            if (normal != Vector3.Zero)
+                normal.Normalize();
+            return new AttackResult(AttackResultType.Unaffected, damage, normal);
+        }
+
+        public virtual void DodgeAttack(GameObject2d attacker, int attackBoxIndex, DamageInfo damage, int vulnerabilityBoxIndex)
+        {
+        }
+
+        /// <summary>Told to the attacker once the victim took the hit.</summary>
+        public virtual void OnAttackOutcome(AttackResult result, int attackBoxIndex, int vulnerabilityBoxIndex)
+        {
+        }
+
+        #endregion
 
         public override string ToString()
         {

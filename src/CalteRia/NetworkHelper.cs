@@ -1,3 +1,4 @@
+using CalteRia.Player;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -195,13 +196,13 @@ namespace CalteRia
                 {
                     bool senderPlayerError = true;
                     IPlayer p = go as IPlayer;
-                    if (p != null && p.PInfo != null && p.PInfo.NetInfo != null)
+                    if (p != null && p.PlayerInfo != null && p.PlayerInfo.NetInfo != null)
                         senderPlayerError = false;
 
                     bw.Write(senderPlayerError);
                     if (!senderPlayerError)
                     {
-                        bw.Write(p.PInfo.NetInfo.GetUniqueID());
+                        bw.Write(p.PlayerInfo.NetInfo.GetUniqueID());
                     }
                 }
                 else
@@ -246,7 +247,7 @@ namespace CalteRia
                     // returned.
                     if (scene != null)
                     {
-                        IPlayer player = scene.GetPlayerByNetInfoUniqueID(id);
+                        IPlayer player = scene.GetPlayerByNetInfoUniqueID(id, 0);
                         return player as GameObject2d;
                     }
                 }
@@ -296,16 +297,16 @@ namespace CalteRia
                 IPlayer player = obj as IPlayer;
                 // -1 stands in when the player has no network info, so the reader still gets an
                 // Int32 in this slot.
-                writer.Write(player?.PInfo?.NetInfo?.GetUniqueID() ?? -1);
+                writer.Write(player?.PlayerInfo?.NetInfo?.GetUniqueID() ?? -1);
 
                 if (forGameSync)
                 {
-                    bool needs = player != null && player.PInfo != null;
+                    bool needs = player != null && player.PlayerInfo != null;
                     writer.Write(needs);
 
                     if (needs)
                     {
-                        player.PInfo.WritePacket(writer);
+                        player.PlayerInfo.WritePacket(writer);
                     }
                 }
             }
@@ -384,7 +385,7 @@ namespace CalteRia
                 if (isplayer)
                 {
                     int networkID = reader.ReadInt32();
-                    obj = scene.GetPlayerByNetInfoUniqueID(networkID) as GameObject2d;
+                    obj = scene.GetPlayerByNetInfoUniqueID(networkID, 0) as GameObject2d;
                     if (forGameSync && obj == null)
                     {
                         // The "needs" flag is read only when the player is not already in the
@@ -399,7 +400,7 @@ namespace CalteRia
                             {
                                 playerInfo.ReadPacket(reader);
                                 scene.SpawnPlayer(playerInfo, false, Microsoft.Xna.Framework.Vector3.Zero, true);
-                                obj = (GameObject2d)scene.GetPlayerByNetInfoUniqueID(networkID);
+                                obj = (GameObject2d)scene.GetPlayerByNetInfoUniqueID(networkID, 0);
                                 // For the local player the packet bytes that follow are not
                                 // applied; the record is skipped through its size prefix instead.
                                 if (playerInfo.IsLocalPlayer)

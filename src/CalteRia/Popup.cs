@@ -17,7 +17,7 @@ using CalteRia.Networking;
 
 namespace CalteRia
 {
-	public class Popup : MenuContext
+	public class Popup : MenuBase
 	{
 		/// <summary>
 		/// Width the dialog box is widened to when the message wraps to five or more lines.
@@ -264,7 +264,7 @@ namespace CalteRia
 		/// <summary>
 		/// Short form without a title; warnings play the warning sound and info popups do not.
 		/// </summary>
-		public void Show(Popup.PopupPriority priority, string text, Popup.PopupType type, Popup.PopupInputType inputType, MenuController controller, Popup.PopupChoiceCallback callback, bool tickBaseContext = false, bool customPrompt = false, List<LocID> options = null)
+		public void Show(Popup.PopupPriority priority, string text, Popup.PopupType type, Popup.PopupInputType inputType, MenuController controller, Popup.PopupChoiceCallback callback = null, bool tickBaseContext = false, bool customPrompt = false, List<LocID> options = null)
 		{
 			this.Show(priority, "", text, type, inputType, controller, callback, tickBaseContext, customPrompt, options, type == Popup.PopupType.Warning, false);
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Ionic.Zlib;
@@ -32,6 +33,38 @@ namespace CalteRia
         public static bool RawDataMode { get; set; }
 
         public static string RawDataPath { get; set; } = "";
+
+        static readonly List<DLC.DLCPack> _dlcPacks = new List<DLC.DLCPack>();
+
+        /// <summary>Makes the pack's files loadable (after the files on disk).</summary>
+        public static void AddDLCPack(DLC.DLCPack pack)
+        {
+            lock (_dlcPacks)
+                _dlcPacks.Add(pack);
+        }
+
+        public static void RemoveDLCPack(DLC.DLCPack pack)
+        {
+            lock (_dlcPacks)
+                _dlcPacks.Remove(pack);
+        }
+
+        /// <summary>The file of a pack that holds the asset (path and data), or null.</summary>
+        static KeyValuePair<string, byte[]>? FindInPacks(string name)
+        {
+            lock (_dlcPacks)
+            {
+                foreach (DLC.DLCPack pack in _dlcPacks)
+                {
+                    foreach (string extension in new[] { "" }.Concat(CompiledExtensions))
+                    {
+                        if (pack.Files.TryGetValue(name + extension, out byte[] data))
+                            return new KeyValuePair<string, byte[]>(name + extension, data);
+                    }
+                }
+            }
+            return null;
+        }
 
         readonly ConcurrentDictionary<string, Lazy<object>> _assets = new ConcurrentDictionary<string, Lazy<object>>();
         readonly ConcurrentDictionary<string, byte[]> _jsonCache = new ConcurrentDictionary<string, byte[]>();
@@ -148,6 +181,11 @@ namespace CalteRia
         object ReadFile<T>(string name)
         {
             string file = FindFile(name);
+            if (file == null && FindInPacks(name) is KeyValuePair<string, byte[]> packed)
+            {
+                file = Path.GetFullPath(Path.Combine(RootDirectory, packed.Key));
+                _jsonCache[file] = packed.Value;
+            }
             if (file == null)
             {
                 // An asset type that builds itself from its name (a texture that reloads) is made so.

@@ -97,6 +97,28 @@ namespace Steamworks
 		public static void ActivateGameOverlay(string pchDialog)
 		{
 		}
+
+		/// <summary>There is no overlay, so no store page opens.</summary>
+		public static void ActivateGameOverlayToStore(AppId_t nAppID, EOverlayToStoreFlag eFlag)
+		{
+		}
+
+		/// <summary>The local user has no friends here, so there is nobody to invite.</summary>
+		public static bool InviteUserToGame(CSteamID steamIDFriend, string pchConnectString)
+		{
+			return false;
+		}
+
+		/// <summary>The stand-in's user has no friends.</summary>
+		public static int GetFriendCount(EFriendFlags iFriendFlags)
+		{
+			return 0;
+		}
+
+		public static CSteamID GetFriendByIndex(int iFriend, EFriendFlags iFriendFlags)
+		{
+			throw new ArgumentOutOfRangeException(nameof(iFriend));
+		}
 	}
 
 	public static class SteamUtils
@@ -357,6 +379,11 @@ namespace Steamworks
 		}
 
 		/// <summary>Nothing is being downloaded.</summary>
+		/// <summary>Nothing is downloaded here: an owned content counts as installed already.</summary>
+		public static void InstallDLC(AppId_t nAppID)
+		{
+		}
+
 		public static bool GetDlcDownloadProgress(AppId_t nAppID, out ulong punBytesDownloaded, out ulong punBytesTotal)
 		{
 			punBytesDownloaded = 0;

@@ -78,6 +78,20 @@ namespace Steamworks
 		k_ESteamInputType_SteamDeckController
 	}
 
+	public enum EOverlayToStoreFlag
+	{
+		k_EOverlayToStoreFlag_None,
+		k_EOverlayToStoreFlag_AddToCart,
+		k_EOverlayToStoreFlag_AddToCartAndShow
+	}
+
+	[Flags]
+	public enum EFriendFlags
+	{
+		k_EFriendFlagNone = 0,
+		k_EFriendFlagImmediate = 0x04
+	}
+
 	public enum EInputActionOrigin
 	{
 		k_EInputActionOrigin_None
@@ -245,3 +259,4 @@ namespace Steamworks
 	public struct UserAchievementStored_t { public ulong m_nGameID; public bool m_bGroupAchievement; public string m_rgchAchievementName; public uint m_nCurProgress; public uint m_nMaxProgress; }
 	public struct SteamInputDeviceConnected_t { public InputHandle_t m_ulConnectedDeviceHandle; }
 }
+

@@ -5,6 +5,7 @@ namespace CalteRia.AssetPacks
 	[Flags]
 	public enum AssetPackEnableFlags
 	{
+		None = 0,
 		Content = 1 << 0,
 		Sound = 1 << 1,
 		Voice = 1 << 2,

@@ -87,3 +87,18 @@ namespace CalteRia.Attributes
         }
     }
 }
+
+namespace CalteRia.Attributes
+{
+    /// <summary>Limits the objects an editor list offers for a property to those of SupportedType.</summary>
+    [System.AttributeUsage(System.AttributeTargets.Property)]
+    public class FilterAttribute : System.Attribute
+    {
+        public FilterAttribute(System.Type supportedType)
+        {
+            SupportedType = supportedType;
+        }
+
+        public System.Type SupportedType { get; }
+    }
+}

@@ -423,7 +423,7 @@ namespace CalteRia.Audio
             if (_currentSong != null)
             {
                 float no_music = 1f;
-                if (CheatManager.Singleton.IsActive(Cheat.NoMusic))      //Cheat with no music
+                if (CheatManager.Singleton.IsActive(CheatManager.Cheat.NoMusic))      //Cheat with no music
                 {
                     no_music = 0f;
                 }

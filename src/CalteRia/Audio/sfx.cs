@@ -1,3 +1,4 @@
+using Range = CalteRia.Types.Range;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using NLog;

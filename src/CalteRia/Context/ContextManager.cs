@@ -1,3 +1,4 @@
+using CalteRia.Graphics.Resource;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -1056,18 +1057,18 @@ namespace CalteRia.Context
             if (_loadingState == LoadingState.WaitOnInput)
             {
                 var continueText = LocManager.Singleton.GetString(_continueLocID);
-                var textMeasure = renderer.FontManager.MeasureString(Renderer.Singleton.DebugFontID, _loadingController, continueText);
+                var textMeasure = renderer.FontManager.MeasureString(Renderer.Singleton.DebugFontID, _loadingController, continueText, false);
                 // Right-aligns the continue text 20 pixels from the right edge and 12 pixels above
                 // the bottom edge.
                 var continuePos = EngineSettings.Singleton.GameResolution - new Vector2(20, 12) - textMeasure * Vector2.UnitX;
                 renderer.DrawText(Renderer.Singleton.DebugFontID, continuePos, continueText, Color.White, Color.Black, Color.Transparent);
                 var controller = (CalteRia.Graphics.Renderer.Singleton.ButtonRender.CurrentController ?? MenuController.DefaultController);
                 BaseController.GetDefaultButtonsForAction(controller, controller.MenuAccept, out var btn, _tempButtonList);
-                var extraBtnSize = renderer.ButtonRender.MeasureButtonCombo(btn, _tempButtonList);
+                var extraBtnSize = renderer.ButtonRender.MeasureButtonCombo(btn, _tempButtonList, Renderer.Singleton.DebugFontID);
                 // The button icon goes left of the text and is centred vertically against it.
                 continuePos.X -= (extraBtnSize.X + 2);
                 continuePos.Y -= (int)(textMeasure.Y - extraBtnSize.Y) / 2;
-                renderer.ButtonRender.RenderButtonCombo(btn, _tempButtonList, 0, continuePos, Renderer.Alignment.Left, Color.White);
+                renderer.ButtonRender.RenderButtonCombo(btn, _tempButtonList, Renderer.Singleton.DebugFontID, continuePos, Renderer.Alignment.Left, Color.White, 0f);
             }
 
             // Post-shader path: the context render is drawn through the shader together with the

@@ -1,5 +1,6 @@
 #region
 
+using CalteRia.Player;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using CalteRia.Player;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -159,7 +160,7 @@ namespace CalteRia.Context
 				GameObject2d ob = info.Object;
 				if (ob == null && info.PlayerID != 255)
 				{
-					ob = Scene2d.Active.GameObject2dList.Select(x => x.gameObject).Where(x => x != null && x.GetType().Name == "Player" && (byte)x.GetType().GetProperty("PlayerID").GetValue(x, null) == info.PlayerID).FirstOrDefault();
+					ob = Scene2d.Active.GameObject2dList.Select(x => x.GameObject).Where(x => x != null && x.GetType().Name == "Player" && (byte)x.GetType().GetProperty("PlayerID").GetValue(x, null) == info.PlayerID).FirstOrDefault();
 				}
 
 				if (ob != null)

@@ -264,7 +264,7 @@ namespace CalteRia.Cutscenes
                         }
                         break;
                     }
-                case Messaging.MessageType.SoundPlayed:
+                case Messaging.MessageType.SoundPreStart:
                     {
                         if (!(param is SoundMessageExtraInfo soundParam))
                             break;
@@ -287,7 +287,7 @@ namespace CalteRia.Cutscenes
                         AudioManagerBase.Singleton.SetSFXPaused(instanceID, false);
                         break;
                     }
-                case Messaging.MessageType.SpeechBubblePlay:
+                case Messaging.MessageType.PlaySpeechBubble:
                     {
                         if (!(param is PlaySpeechBubbleMessageInfo info))
                             break;

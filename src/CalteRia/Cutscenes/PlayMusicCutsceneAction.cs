@@ -55,7 +55,7 @@ namespace CalteRia.Cutscenes
     public override void Start(CutsceneCast cast, bool fastforward = false)
     {
       base.Start(cast, fastforward);
-      AudioManagerBase.Singleton.PlayMusic(this.Music.ID, this.Loop);
+      AudioManagerBase.Singleton.PlayMusic(this.Music.ID, this.Loop, false);
     }
 
     public override void Read(BinaryReader reader)

@@ -1,3 +1,4 @@
+using CalteRia.Graphics.Resource;
 using CalteRia.Attributes;
 using CalteRia.Audio;
 using CalteRia.Helper;

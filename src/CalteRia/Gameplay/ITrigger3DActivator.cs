@@ -1,3 +1,4 @@
+using Range = CalteRia.Types.Range;
 using Microsoft.Xna.Framework;
 using CalteRia.Types;
 

@@ -81,6 +81,9 @@ namespace CalteRia.Graphics
         public Vector2 CurrentPos => Current.Pos;
         public Viewport CurrentViewport => Current.Viewport;
         public float CurrentScale => _stack.Count > 0 ? Current.Scale : 1f;
+
+        /// <summary>How much what is drawn now is scaled (positions in screen pixels divided by it land where they show).</summary>
+        public float TotalScale => CurrentScale <= 0 ? 1f : CurrentScale;
         public bool CurrentDepthEnabled => Current.DepthEnabled;
         public RenderTarget2D CurrentRenderTarget => Current.RenderTarget;
         public Matrix? CurrentProjection => Current.Projection;
@@ -140,7 +143,7 @@ namespace CalteRia.Graphics
         }
 
         /// <summary>Makes the target current for the next Begin, and the projection for its shader.</summary>
-        public void SetRenderTarget(RenderTarget2D renderTarget, Matrix projection)
+        public void SetRenderTarget(RenderTarget2D renderTarget, Matrix? projection)
         {
             End();
             RenderState state = Current;
@@ -200,10 +203,13 @@ namespace CalteRia.Graphics
             }
         }
 
-        /// <summary>Clears the current target (its viewport) to transparent.</summary>
+        /// <summary>The colour a cleared target takes.</summary>
+        public Color ClearColor { get; set; } = Color.Transparent;
+
+        /// <summary>Clears the current target (its viewport) to ClearColor.</summary>
         public void Clear()
         {
-            GraphicsDevice.Clear(Color.Transparent);
+            GraphicsDevice.Clear(ClearColor);
         }
 
         private void SetCurrent(RenderState state)
@@ -268,7 +274,7 @@ namespace CalteRia.Graphics
             _spriteBatch.Draw(texture, pos, src, Tint(color), rotation, origin, scale, effects, Depth(priority));
         }
 
-        public void DrawTexture(Texture2D texture, Vector2 srcPos, Vector2 srcSize, Vector2 pos, Vector2 destSize, Color color, float priority)
+        public void DrawTexture(Texture2D texture, Vector2 srcPos, Vector2 srcSize, Vector2 pos, Vector2 destSize, Color color, float priority = 0f)
         {
             DrawTexture(texture, srcPos, srcSize, pos, destSize, 0f, Vector2.Zero, SpriteEffects.None, color, priority);
         }
@@ -393,6 +399,33 @@ namespace CalteRia.Graphics
         public void DrawTextAligned(int fontIndex, Vector2 pos, string text, Color color, Color outline, Alignment alignment, float scale = 1f, float renderPriority = 0f, bool heightFromBaseline = false, int maxLinesToRender = int.MaxValue)
         {
             DrawTextAligned(fontIndex, pos, text, color, outline, Color.Transparent, alignment, scale, renderPriority, heightFromBaseline, maxLinesToRender);
+        }
+
+        /// <summary>
+        /// Draws the text with its drop shadow (the text again in shadowColor at shadowOffset, behind
+        /// it); keepInSafeFrame moves it across so that it stays on the screen.
+        /// </summary>
+        public void DrawTextAlignedDropShadow(int fontIndex, Vector2 pos, Vector2 shadowOffset, string text, Color color, Color outline, Color shadowColor, Color gradient, Alignment alignment,
+                                              float scale = 1f, float renderPriority = 0f, bool keepInSafeFrame = false, int maxLinesToRender = int.MaxValue, int firstLineToRender = 0)
+        {
+            if (string.IsNullOrEmpty(text))
+                return;
+            float width = MeasureString(fontIndex, text).X * scale;
+            if (alignment == Alignment.Right)
+                pos.X -= width;
+            else if (alignment == Alignment.Centered)
+                pos.X -= (int)(width / 2);
+            if (keepInSafeFrame)
+                pos.X = MathHelper.Clamp(pos.X, 0, Math.Max(0, ScreenSize.X - width));
+            if (shadowOffset != Vector2.Zero && shadowColor.A > 0)
+                DrawText(fontIndex, pos + shadowOffset, text, shadowColor, shadowColor, Color.Transparent, scale, renderPriority, maxLinesToRender, firstLineToRender);
+            DrawText(fontIndex, pos, text, color, outline, gradient, scale, renderPriority, maxLinesToRender, firstLineToRender);
+        }
+
+        public void DrawTextAlignedDropShadow(int fontIndex, Vector2 pos, Vector2 shadowOffset, string text, Color color, Color outline, Color shadowColor, Alignment alignment,
+                                              float scale = 1f, float renderPriority = 0f, bool keepInSafeFrame = false, int maxLinesToRender = int.MaxValue, int firstLineToRender = 0)
+        {
+            DrawTextAlignedDropShadow(fontIndex, pos, shadowOffset, text, color, outline, shadowColor, Color.Transparent, alignment, scale, renderPriority, keepInSafeFrame, maxLinesToRender, firstLineToRender);
         }
 
         public void DrawTextAligned(int fontIndex, Vector2 pos, string text, Color color, Color outline, Alignment alignment, int maxLinesToRender, float renderPriority = 0f)

@@ -95,10 +95,18 @@ namespace CalteRia.Helper
         }
 
         /// <summary>Removes and returns the last item of the list.</summary>
-        public static T PopBack<T>(List<T> list)
+        public static T PopBack<T>(this List<T> list)
         {
             T item = list[list.Count - 1];
             list.RemoveAt(list.Count - 1);
+            return item;
+        }
+
+        /// <summary>Removes and returns the first item of the list.</summary>
+        public static T PopFront<T>(this List<T> list)
+        {
+            T item = list[0];
+            list.RemoveAt(0);
             return item;
         }
 

@@ -1,3 +1,4 @@
+using Range = CalteRia.Types.Range;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
@@ -1997,7 +1998,7 @@ namespace CalteRia.Helper
             return new Vector2(intersectionDepthX, intersectionDepthY);
         }
 
-        public static Vector2 GetMinimumIntersectionDepth(Vector2 posA, Rectangle rectA, Vector2 posB, Rectangle rectB)
+        public static Vector2 GetMinimumIntersectionDepth(this Vector2 posA, Rectangle rectA, Vector2 posB, Rectangle rectB)
         {
             float intersectionDepthX = GetMinimumIntersectionDepth(posA.X + rectA.X, rectA.Width, posB.X + rectB.X, rectB.Width);
             float intersectionDepthY = GetMinimumIntersectionDepth(posA.Y + rectA.Y, rectA.Height, posB.Y + rectB.Y, rectB.Height);

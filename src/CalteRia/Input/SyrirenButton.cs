@@ -7,6 +7,9 @@ namespace CalteRia.Input
 	/// </summary>
     public enum SyrirenButton
     {
+        [Browsable(false)]
+        None = -1,
+
         /// <summary>
         /// Order matters for anything indexed by these values; Count sizes such tables and Custom
         /// starts game-defined buttons.
@@ -53,6 +56,8 @@ namespace CalteRia.Input
         [Browsable(false)]
         Count,
         [Browsable(false)]
-        Custom = Count
+        Custom = Count,
+        [Browsable(false)]
+        ControllerButtonCount = Count
     }
 }

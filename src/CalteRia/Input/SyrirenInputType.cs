@@ -10,6 +10,7 @@ namespace CalteRia.Input
         /// needs ControllerMax moved.
         /// </summary>
         ControllerMin,
+        Controller0 = ControllerMin,
         Controller1 = ControllerMin,
         Controller2,
         Controller3,

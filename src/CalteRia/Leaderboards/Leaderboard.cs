@@ -27,7 +27,7 @@ namespace CalteRia.Leaderboards
         bool _refreshing = false;
         bool hasNextPage = false;
         bool _initialized = false;
-        LeaderboardBase.UGCStates _ugcStateFlag = LeaderboardBase.UGCStates.NetIdle;
+        LeaderboardBase.UGCStates _ugcStateFlag = LeaderboardBase.UGCStates.None;
 
         string _filenameShare = string.Empty;
 

@@ -29,6 +29,7 @@ namespace CalteRia.Menu
         ForceCurrentPlatform,
         ResetAchievements,
         LogDump,
+        DevControllerInput,
         Count,
         Custom = Count,
     }

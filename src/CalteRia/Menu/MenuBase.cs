@@ -1,3 +1,4 @@
+using CalteRia.Player;
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
@@ -60,7 +61,7 @@ namespace CalteRia.Menu
 
             // Button prompts are anchored 9 pixels in from the bottom-right corner of the game
             // resolution, e.g. (1911, 1071) at 1920x1080.
-            _buttonDisplay = new ButtonDisplay(EngineSettings.Singleton.GameResolution + new Vector2(-9,-9), TextCase.Normal);
+            _buttonDisplay = new ButtonDisplay(EngineSettings.Singleton.GameResolution + new Vector2(-9,-9));
             _buttonDisplay.ActiveButtons = activeButtons;
 
             RenderProjection = Matrix.Identity;
@@ -177,7 +178,7 @@ namespace CalteRia.Menu
                     ulong providerid = 0;
                     // A press on any device makes it the first player's input and the menu's
                     // input, so the button prompts follow the device last used.
-                    SyrirenInputType p = InputManagerBase.Singleton.SomeonePressedSomething(inMenu: false, firstReader: true, out providerid);
+                    SyrirenInputType p = InputManagerBase.Singleton.SomeonePressedSomething(false, true, out providerid);
                     if (p != SyrirenInputType.None)
                     {
                         // Kept as an int so the button type can be compared after the controller
@@ -209,7 +210,7 @@ namespace CalteRia.Menu
                 }
 
                 // Positive Y is treated as up, so a stick pushed up moves the selection up.
-                Vector2 dir = Controller.GetDirection(Controller.MenuMove, keyboardFallback: true);
+                Vector2 dir = Controller.GetDirection(Controller.MenuMove, true);
 
                 if (dir.Y > 0)
                     PressedUp();

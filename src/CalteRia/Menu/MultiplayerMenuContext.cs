@@ -4,7 +4,7 @@ using CalteRia.Controller;
 using CalteRia.Menu.Control;
 using CalteRia.Player;
 
-public class MultiplayerMenuContext : MenuContext
+public class MultiplayerMenuContext : MenuBase
 {
     public MultiplayerMenuContext(MenuButtons activeButtons, string menu) : base(activeButtons, menu) { }
 

@@ -24,6 +24,7 @@ namespace CalteRia.Messaging
         readonly object _lock = new object();
         readonly Dictionary<int, List<SyrirenObject>> _links = new Dictionary<int, List<SyrirenObject>>();
         readonly Queue<QueuedMessage> _queued = new Queue<QueuedMessage>();
+        readonly Queue<KeyValuePair<Networking.PacketMessageInfo, bool>> _network = new Queue<KeyValuePair<Networking.PacketMessageInfo, bool>>();
 
         public static MessageSystem Singleton
         {
@@ -78,6 +79,8 @@ namespace CalteRia.Messaging
         /// <summary>Sends to every object linked to the message type.</summary>
         public void SendMessage(SyrirenObject sender, int messageType, MessageExtraInfo param = null, bool sendOverNetwork = false, bool reliable = false, bool immediate = true)
         {
+            if (sendOverNetwork)
+                EnqueueNetwork(sender, null, messageType, param, reliable);
             if (!immediate)
             {
                 Enqueue(sender, null, messageType, param);
@@ -101,6 +104,8 @@ namespace CalteRia.Messaging
         /// <summary>Sends to one object, whether or not it is linked to the message type.</summary>
         public void SendMessageTo(SyrirenObject sender, SyrirenObject recipient, int messageType, MessageExtraInfo param = null, bool sendOverNetwork = false, bool reliable = false)
         {
+            if (sendOverNetwork)
+                EnqueueNetwork(sender, recipient, messageType, param, reliable);
             if (recipient != null)
             {
                 Deliver(sender, recipient, messageType, param);
@@ -124,6 +129,32 @@ namespace CalteRia.Messaging
                     SendMessageTo(message.Sender, message.Recipient, message.MessageType, message.Param);
                 else
                     SendMessage(message.Sender, message.MessageType, message.Param);
+            }
+        }
+
+        /// <summary>Keeps a message for the other players; it goes out with SendQueuedNetworkMessages.</summary>
+        void EnqueueNetwork(SyrirenObject sender, SyrirenObject recipient, int messageType, MessageExtraInfo param, bool reliable)
+        {
+            if (Networking.NetworkManagerBase.Singleton == null || !Networking.NetworkManagerBase.Singleton.HasRemotePlayers)
+                return;
+            var info = new Networking.PacketMessageInfo(sender as GameObject2d, recipient as GameObject2d, messageType, param as NetworkMessageExtraInfo);
+            lock (_lock)
+                _network.Enqueue(new KeyValuePair<Networking.PacketMessageInfo, bool>(info, reliable));
+        }
+
+        /// <summary>Writes the messages kept for the other players into message packets.</summary>
+        public void SendQueuedNetworkMessages()
+        {
+            while (true)
+            {
+                KeyValuePair<Networking.PacketMessageInfo, bool> message;
+                lock (_lock)
+                {
+                    if (_network.Count == 0)
+                        return;
+                    message = _network.Dequeue();
+                }
+                Networking.NetworkManagerBase.Singleton.PacketMan.Write(Networking.PacketType.Message, message.Key, message.Value);
             }
         }
 

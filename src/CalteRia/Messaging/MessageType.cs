@@ -38,6 +38,11 @@ namespace CalteRia.Messaging
         PlaySpeechBubble,
         BossCutsceneStart,
         SoundTrigger,
+        PlayerJoined,
+        PlayerRemoved,
+        DestroyNetworkMessages,
+
+        LoadingFinished = ContextLoaded,
 
         /// <summary>
         /// Count and Custom share a value so game types continue on from it.

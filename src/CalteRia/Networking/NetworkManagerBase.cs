@@ -1418,7 +1418,7 @@ namespace CalteRia.Networking
                         {
                             foreach (PlayerInfo other in kickedPlayers)
                             {
-                                PacketMan.Write(PacketType.IllegalContextKick, other.NetInfo, true, other.NetInfo);
+                                PacketMan.Write(PacketType.IllegalContextKick, other.PlayerID, true, other.NetInfo);
                             }
                             // The limiter is spent only when kicks were sent, so a clean check
                             // does not delay the next one.

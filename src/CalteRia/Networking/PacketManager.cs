@@ -127,6 +127,28 @@ public class PacketManager
     Read(binaryReader, i_end);
   }
 
+  /// <summary>The packet ids of the engine, under their names.</summary>
+  public enum SYRIREN_PACKET
+  {
+    READY_UP = PacketType.PlayerReady,
+    SEND_SAVE = PacketType.Savegame,
+    SEND_PLAYER_SETTINGS = PacketType.PlayerInfo,
+    PLAYER_INFO = PacketType.PlayerInfo,
+    PLAYER_ID_SYNC = PacketType.SynchPlayerManager,
+    REQUEST_SAVE = PacketType.Message,
+    REQUEST_GUEST_JOIN = PacketType.RequestGuestJoin,
+  }
+
+  public void Write(PacketType packetType, object data, bool reliable, NetworkUserInfo user = null)
+  {
+    Write((byte)packetType, data, reliable, user);
+  }
+
+  public void Write(int packetType, object data, bool reliable, NetworkUserInfo user = null)
+  {
+    Write((byte)packetType, data, reliable, user);
+  }
+
   public void Write(byte packetType, object data, bool reliable, NetworkUserInfo user = null)
   {
     Assert.Throw(packetType >= 0 && packetType < _packetReadWriters.Count, "Invalid packet type");

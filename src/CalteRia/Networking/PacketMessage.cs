@@ -64,7 +64,7 @@ public class PacketMessage : PacketBase
     NetworkHelper.GORefInfo refInfo = new NetworkHelper.GORefInfo();
     GameObject2d sendTo = hasSendTo ? NetworkHelper.ReadGORef(packetReader, refInfo) : null;
 
-    _log.Debug("PacketMessage.Read type={0} sender={1} receiver={2}", Engine.Data.GameInfoBase.Singleton.GetMessageTypeString(messageType), sender, hasSendTo ? (sendTo?.ToString() ?? $"<UNRESOLVED: {refInfo}>") : "NULL");
+    _log.Debug("PacketMessage.Read type={0} sender={1} receiver={2}", Data.GameInfoBase.Singleton.GetMessageTypeString(messageType), sender, hasSendTo ? (sendTo?.ToString() ?? $"<UNRESOLVED: {refInfo}>") : "NULL");
 
     byte extraInfoType = packetReader.ReadByte();
     NetworkMessageExtraInfo extraInfo = NetworkMessageSystemBase.Singleton.CreateExtraInfo(extraInfoType);

@@ -35,5 +35,11 @@ namespace CalteRia.Networking
         /// </summary>
         Count,
         Custom = Count,
+
+        Connection = KeepAlive,
+        PingTest = Ping,
+        PooledGameObject = ObjectSpawned,
+        IllegalContextKick = KickPlayer,
+        RequestGuestJoinLobby = RequestGuestJoin,
     }
 }

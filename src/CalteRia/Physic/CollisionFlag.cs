@@ -27,4 +27,13 @@ namespace CalteRia.Physic
 
         ALL = 0xFFFF,
     }
+
+    public static class CollisionFlagExtensions
+    {
+        /// <summary>Whether the flags share at least one bit with the others.</summary>
+        public static bool HasSome(this CollisionFlag flags, CollisionFlag others)
+        {
+            return (flags & others) != 0;
+        }
+    }
 }

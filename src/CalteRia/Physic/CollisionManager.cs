@@ -1,6 +1,7 @@
 namespace CalteRia.Physic
 {
-    using Microsoft.Xna.Framework;
+    using Range = CalteRia.Types.Range;
+using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using System;
     using System.Collections.Generic;

@@ -8,6 +8,7 @@ namespace CalteRia.Physic
         /// <summary>
         /// All is int.MaxValue, so it includes every direction bit.
         /// </summary>
+        None = 0,
         All = int.MaxValue,
         Left = 1 << 0,
         Right = 1 << 1,

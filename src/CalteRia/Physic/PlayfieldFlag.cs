@@ -20,6 +20,11 @@ namespace CalteRia.Physic
         PIT = 1 << 9,
         DIAGONAL_TL_BR = 1 << 12,
         DIAGONAL_TR_BL = 1 << 13,
+        LIQUID = 1 << 10,
+
+        /// <summary>Free ground (a cell a body can stand or spawn on) and a pit, under the names the scene uses.</summary>
+        Empty = FLOOR,
+        BottomlessPit = PIT,
 
         /// <summary>
         /// PHYSICALS groups the flags that block movement bodies.

@@ -238,7 +238,7 @@ namespace CalteRia.Save
 
 		public virtual void DoneLoading()
 		{
-			MessageSystem.Singleton.SendMessage(null, MessageType.SaveLoaded, null, false, false);
+			MessageSystem.Singleton.SendMessage(null, (int)MessageType.SaveLoaded, null, false, false);
 		}
 
 		public virtual void WritePacket(BinaryWriter writer, PlayerInfo playerInfo)

@@ -91,7 +91,7 @@ namespace CalteRia.Save
             try
             {
                 // Attempt to get a list of security permissions from the folder. 
-                System.IO.Directory.GetAccessControl(folderPath);
+                new System.IO.DirectoryInfo(folderPath).GetAccessControl();
                 return true;
             }
             catch (UnauthorizedAccessException)

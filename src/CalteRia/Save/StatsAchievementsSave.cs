@@ -33,11 +33,23 @@ namespace CalteRia.Save
         {
             base.Reset();
             AchievementLockState.Clear();
-            if (AchievementManagerBase.Singleton != null)
+            InitAchievements();
+            ResetStats();
+        }
+
+        /// <summary>Gives every achievement of the manager a lock state (locked when it has none yet).</summary>
+        public void InitAchievements()
+        {
+            foreach (AchievementInfo achievement in AchievementManagerBase.Singleton.Achievements)
             {
-                foreach (AchievementInfo achievement in AchievementManagerBase.Singleton.Achievements)
+                if (!AchievementLockState.ContainsKey(achievement.ID))
                     AchievementLockState[achievement.ID] = LockState.Locked;
             }
+        }
+
+        /// <summary>One stat at zero for each stat of the stats manager.</summary>
+        public void ResetStats()
+        {
             Stats.Clear();
             foreach (Stat info in StatsManagerBase.Singleton.StatInfo)
                 Stats.Add(new Stat(info.ID, info.StatType));

@@ -20,6 +20,7 @@ namespace CalteRia.Scene
             Difficulty,
             VisibilityActivation,
             GameMode,
+            Root,
         }
 
         [System.Serializable]

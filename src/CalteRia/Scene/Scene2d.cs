@@ -2,7 +2,7 @@ namespace CalteRia.Scene;
 
 using Newtonsoft.Json;
 using CalteRia.Attributes;
-using CalteRia.Attributes.GameObjectAttributes;
+using static CalteRia.Attributes.GameObjectAttributes;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Controller;
@@ -1011,7 +1011,7 @@ public class Scene2d : Context
     public override void Uninit()
     {
         base.Uninit();
-        AudioManagerBase.Singleton.StopAllSounds();
+        AudioManagerBase.Singleton.StopAllSounds(false);
 
         // Clear out silly cache
         ResetCache();
@@ -1381,7 +1381,7 @@ public class Scene2d : Context
                             if ((flagBelow & flagConsidered) != 0 && (flagAbove & flagConsidered) != 0)
                             {
                                 // Spawn must not start inside ceiling.
-                                float yOffset = Math.Max(Playfield.GetHeightAtPos(spawnSearch).Height, 0);
+                                float yOffset = Math.Max((float)Playfield.GetHeightAtPos(spawnSearch).Height, 0);
                                 // Cells whose height reaches 32767 are rejected.
                                 if (yOffset < 32767)
                                 {
@@ -1430,7 +1430,7 @@ public class Scene2d : Context
             // Make sure fall Z position is on 3D volume
             if (Is3D)
             {
-                spawnCandidate.Z = Math.Max(Playfield.GetHeightAtPos(spawnCandidate.ToVector2()).Height, 0);
+                spawnCandidate.Z = Math.Max((float)Playfield.GetHeightAtPos(spawnCandidate.ToVector2()).Height, 0);
                 if (EngineSettings.Singleton.ShouldSpawnDropFromCeiling)
                 {
                     spawnCandidate.Z += EngineSettings.Singleton.GameResolution.Y;
@@ -2659,7 +2659,7 @@ public class Scene2d : Context
 
                 if (CurrentCamera.MustFrameActor != null)
                 {
-                    DmgDisplay.Render(CurrentCamera.MustFrameActor.ObjectPlayerID); // for player 1
+                    DmgDisplay.Render(CurrentCamera.MustFrameActor.PlayerIndex); // for player 1
                 }
 
                 foreach (var player in PlayerManager.Singleton.Players)

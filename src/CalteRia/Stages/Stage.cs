@@ -14,6 +14,8 @@ namespace CalteRia.Stages
     [AddINotifyPropertyChangedInterface]
     public class StageData : IEditorListItem
     {
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
         public string Name { get; set; } = "";
 
         /// <summary>The folder of the stage's scenes, e.g. Level\Scene2d\Stage1.</summary>

@@ -1,3 +1,4 @@
+using CalteRia.Attributes;
 using NLog;
 using System;
 using System.Collections.Generic;

@@ -401,7 +401,7 @@ namespace CalteRia.Graphics.Animations
             // its first-frame events.
             bool originalMessageSetting = EnableAnimationMessages;
             EnableAnimationMessages = false;
-            int currAnimId = SyrirenMath.Clamp(_currentAnimationID, 0);
+            int currAnimId = System.Math.Max(_currentAnimationID, 0);
             // -1 makes the following assignment count as a change, so frame, timing and loop state
             // are reset even when the id is unchanged.
             _currentAnimationID = -1;

@@ -1,3 +1,4 @@
+using CalteRia.Graphics.Resource;
 using System;
 using System.Collections.Generic;
 using System.Linq;

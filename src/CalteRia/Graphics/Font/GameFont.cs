@@ -8,6 +8,7 @@ using CalteRia.Context;
 using CalteRia.Controller;
 using CalteRia.Helper;
 using CalteRia.Input;
+using Microsoft.Xna.Framework.Input;
 
 namespace CalteRia.Graphics.Font
 {

@@ -38,6 +38,9 @@ namespace CalteRia.Graphics.Playfield
 
         public GameObject2d GameObject { get; private set; }
 
+        /// <summary>The base scene the object came from; empty for the scene's own objects.</summary>
+        public string SceneOwner { get; set; } = "";
+
         /// <summary>Whether the object is written with the scene.</summary>
         public bool Saveable { get; set; } = true;
 

@@ -741,7 +741,7 @@ namespace CalteRia.Graphics.Playfield
 		public string GenerateObjectName(GameObject2d gameObject)
 		{
 			// Falls back to the type name when the file name is empty.
-			string name = PathManager.GetFilename(gameObject.Filename, withExtension: true);
+			string name = PathManager.GetFilename(gameObject.Filename, removeExtension: false);
 			if (name == "")
 			{
 				name = gameObject.GetType().Name;

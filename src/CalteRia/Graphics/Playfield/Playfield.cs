@@ -522,7 +522,7 @@ namespace CalteRia.Graphics.Playfield
 																				  //Look up if there is a colliding tile in the tileset, and if this spot on the playfield is a collision spot.
 																				  //Write out if there is a collision on our map
 
-									ushort collision = collisionTile < 0 || collisionTile >= tilesetInfo.Collisions.Length ? (ushort)0 : tilesetInfo.Collisions[collisionTile];
+									ushort collision = collisionTile < 0 || collisionTile >= tilesetInfo.Collisions.Length ? (ushort)0 : (ushort)tilesetInfo.Collisions[collisionTile];
 
 									if (collision > 0)
 									{

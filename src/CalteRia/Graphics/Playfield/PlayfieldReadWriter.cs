@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using CalteRia.BinaryContent;
+using CalteRia.Physic;
 
 namespace CalteRia.Graphics.Playfield
 {

@@ -198,7 +198,7 @@ namespace CalteRia.Menu.Control
 			base.Render();
 
 			// Cache render 
-			Renderer.Renderer render = Renderer.Singleton;
+			Renderer render = Renderer.Singleton;
 			if (LineBreakSize != 0)
 			{
 				render.LineBreakSize = LineBreakSize;

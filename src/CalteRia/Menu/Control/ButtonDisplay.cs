@@ -677,7 +677,7 @@ namespace CalteRia.Menu.Control
                     pos.X += buttonsComboSize.X + engSettings.ButtonDisplayIconOffset.X;
 
                     var anim = Icons.AnimationData.Animations[_iconID[mostSigBit].GetAnimID()];
-                    Icons.Render(pos + buttonOff, RenderPriority, _iconID[mostSigBit].GetAnimID(), 0, 0);
+                    Icons.Render(pos + buttonOff, RenderPriority, _iconID[mostSigBit].GetAnimID(), 0);
 
                     pos.X += anim.Frames[0].Rect.Width;
                 }

@@ -4,6 +4,7 @@ using CalteRia.Attributes;
 using CalteRia.Context;
 using CalteRia.Graphics.Animations;
 using CalteRia.Graphics.Font;
+using CalteRia.Graphics;
 using static CalteRia.Graphics.Renderer;
 using CalteRia.Helper;
 using System;

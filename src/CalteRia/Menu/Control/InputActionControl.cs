@@ -256,7 +256,7 @@ namespace CalteRia.Menu.Control
 				: new Vector2(0, settings.ButtonDisplayButtonOffset.Y);
 
 			Rectangle newInputZone = renderer.ButtonRender.RenderButtonCombo(padButton, tempButtonList, TextFont.GetFontIndex(), originpos + buttonOffset, Renderer.Alignment.Left,
-				TextColor.GetColor(), renderPriority: GetRenderPriority());
+				TextColor.GetColor(), priority: GetRenderPriority());
 
 			inputZone.X = (int)pos.X;
 			// The zone is placed above pos by the text height, then merged with the buttons'

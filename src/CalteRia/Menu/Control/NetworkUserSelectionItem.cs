@@ -37,7 +37,7 @@ namespace CalteRia.Menu.Control
                 _platformIcon.Init();
 
                 // Epic is checked as a platform flag first and wins over the user's own icon name.
-                if ((user.Platform & JSON.Platforms.Epic) != 0)
+                if ((user.Platform & Platforms.Epic) != 0)
                 {
                     _platformIcon.CurrentAnimationName = "Epic";
                 }

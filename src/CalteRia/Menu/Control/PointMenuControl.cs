@@ -186,7 +186,7 @@ namespace CalteRia.Menu.Control
                     // arrow width plus offset past the last point.
                     pos.X += ArrowOffset + ArrowAnimator.CurrentFrame.Rect.Width;
 
-                    ArrowAnimator.Render(pos, GetRenderPriority(), ArrowAnimation.GetAnimID(), ArrowAnimator.CurrentFrameID, ArrowAnimator.CurrentAnimationTextureID, ArrowAnimator.CurrentShaderPaletteIndex, flippedH:true, flippedV:ArrowAnimator.VerticalFlipped);
+                    ArrowAnimator.Render(pos, GetRenderPriority(), ArrowAnimation.GetAnimID(), ArrowAnimator.CurrentFrameID, ArrowAnimator.CurrentAnimationTextureID, ArrowAnimator.CurrentShaderPaletteIndex, horizontalFlip: true, verticalFlip: ArrowAnimator.VerticalFlipped, color: ArrowAnimator.AnimColor);
                 }
             }
         }

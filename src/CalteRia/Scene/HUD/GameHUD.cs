@@ -115,13 +115,13 @@ namespace CalteRia.Scene.HUD
 		protected override void AddMessageLinks()
 		{
 			base.AddMessageLinks();
-			this.LinkMessage(MessageType.LanguageChanged, false);
+			this.LinkMessage((int)MessageType.LanguageChange);
 		}
 
-		public override void ProcessMessage(SyrirenObject sender, MessageType messageType, MessageExtraInfo param)
+		public override void ProcessMessage(SyrirenObject sender, int messageType, MessageExtraInfo param)
 		{
 			base.ProcessMessage(sender, messageType, param);
-			if (messageType == MessageType.LanguageChanged)
+			if (messageType == (int)MessageType.LanguageChange)
 			{
 				this.OnLanguageChanged();
 			}

@@ -1,3 +1,4 @@
+using CalteRia.Player;
 using Microsoft.Xna.Framework;
 using CalteRia.Controller;
 using CalteRia.Data;
@@ -91,7 +92,7 @@ namespace CalteRia.DLC
 
             ButtonDisplay.TextCase = TextCase.Uppercase;
 
-            _menu = Engine.Context.ContextManager.Singleton.LoadContent<GameMenu>(@"Menu\Project\DLC");
+            _menu = Context.ContextManager.Singleton.LoadContent<GameMenu>(@"Menu\Project\DLC");
             _menu.Init();
 
             _coloredBoxControl = (ColoredBoxControl) _menu.GetMenuObjectByName("ColoredBoxControl");

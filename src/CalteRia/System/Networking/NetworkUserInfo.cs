@@ -89,6 +89,9 @@ namespace CalteRia.Networking
 
 		public bool NeedsSync { get; set; }
 
+		/// <summary>The last round trip to this user measured by PacketPing, in milliseconds; -1 before any.</summary>
+		public int Ping { get; set; } = -1;
+
 		public abstract void Invite(string lobbyId);
 
 		public byte Channel

@@ -23,6 +23,9 @@ namespace CalteRia.Networking
 		}
 
 		public EpicAccountId EpicAccount { get; set; }
+
+		/// <summary>The P2P socket the user talks on, once a connection was requested.</summary>
+		public Epic.OnlineServices.P2P.SocketId? SocketId { get; set; }
 		public string FriendID { get; set; } = "";
 		public Status Status { get; set; }
 

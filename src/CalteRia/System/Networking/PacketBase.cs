@@ -1,3 +1,4 @@
+using CalteRia.Utilities;
 using NLog;
 using CalteRia.Menu;
 using System;

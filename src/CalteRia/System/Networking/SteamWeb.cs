@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.IO;
 using Steamworks;
+using CalteRia.Helper;
 using System.Collections.Generic;
 
 namespace CalteRia.Networking

@@ -22,7 +22,7 @@ namespace CalteRia.TypeConverters
         {
             var handle = (GameObjectHandle)value;
             // The Id is written in the Guid's default hyphenated form.
-            writer.WriteValue(handle.Id.ToString());
+            writer.WriteValue(handle.ID.ToString());
         }
 
         public object FromString(string value, Type objectType)
