@@ -201,7 +201,7 @@ namespace CalteRia
                 case ".zjson":
                     using (Stream stream = OpenData(file, extension == ".zjson"))
                     {
-                        new JsonDotNetSerializer().Deserialize(out object obj, stream, true);
+                        new JsonDotNetSerializer().Deserialize(out object obj, stream, typeof(T), true);
                         return obj;
                     }
                 case ".pbn":

@@ -397,7 +397,7 @@ namespace CalteRia.Context
             // parameterless constructor for Activator.CreateInstance.
             foreach (var type in Helpers.GetLoadableTypes(Assembly.GetCallingAssembly()))
             {
-                if (typeof(IPreloadable).IsAssignableFrom(type))
+                if (type.IsClass && typeof(IPreloadable).IsAssignableFrom(type))
                 {
                     customPreloaders = true;
                     IPreloadable preloadable = (IPreloadable)Activator.CreateInstance(type);
@@ -693,16 +693,9 @@ namespace CalteRia.Context
 
 		public virtual void Uninit()
 		{
-            // Preload threads are aborted rather than joined, so shutdown does not wait for them.
-            foreach(var thread in mGlobalLoadingThreads.Where(x => x.IsAlive))
-            {
-                thread.Abort();
-            }
+            // The preload and loader threads are background threads, which .NET cannot abort:
+            // shutdown does not wait for them, and they end with the process.
             mGlobalLoadingThreads.Clear();
-
-            var ls = _loadingThread;
-            if(ls != null && ls.IsAlive)
-                ls.Abort();
 
             // true pops every context on the stack, not just the top one.
             KillCurrentContext(true);

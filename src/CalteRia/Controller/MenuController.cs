@@ -63,7 +63,7 @@ namespace CalteRia.Controller
             MenuCancel = new InputActionID("MenuCancel");
             MenuUp = new InputActionID("MenuMoveUp");
             MenuDown = new InputActionID("MenuMoveDown");
-            MenuLeft = new InputActionID("MenuMOveLeft");
+            MenuLeft = new InputActionID("MenuMoveLeft");
             MenuRight = new InputActionID("MenuMoveRight");
             MenuPause = new InputActionID("MenuPause");
             MenuStart = new InputActionID("MenuStart");

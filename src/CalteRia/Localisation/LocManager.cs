@@ -27,6 +27,14 @@ namespace CalteRia.Localisation
 
         public int CurrentLanguage { get; set; }
 
+        /// <summary>Adds the languages of a content file: for each language code, its strings by id.</summary>
+        public void Load(string path)
+        {
+            var tables = Context.ContextManager.Singleton.LoadContent<Dictionary<string, Dictionary<string, string>>>(path, true, false);
+            foreach (KeyValuePair<string, Dictionary<string, string>> table in tables)
+                AddLanguage(table.Key, table.Value);
+        }
+
         public void AddLanguage(string code, IDictionary<string, string> strings)
         {
             _languages.Add(code);

@@ -26,6 +26,12 @@ namespace CalteRia.Serializer
                 TypeNameAssemblyFormatHandling = TypeNameAssemblyFormatHandling.Simple,
                 Formatting = Formatting.Indented,
                 ObjectCreationHandling = ObjectCreationHandling.Replace,
+                Converters =
+                {
+                    new ColorConverter(), new VectorConverter(), new RectangleConverter(), new TilesConverter(),
+                    new DifficultyVarConverter(), new MultiplayerVarConverter(), new TypeConverters.GameObjectHandleTypeConverter(),
+                    new GameObject2dConverter()
+                },
                 Error = (sender, args) =>
                 {
                     ErrorCount++;
@@ -47,13 +53,19 @@ namespace CalteRia.Serializer
 
         public bool Deserialize(out object obj, Stream stream, bool canThrow = false)
         {
+            return Deserialize(out obj, stream, typeof(object), canThrow);
+        }
+
+        /// <summary>Reads an object of the type; a "$type" in the file may name a type derived from it.</summary>
+        public bool Deserialize(out object obj, Stream stream, Type type, bool canThrow)
+        {
             int errors = ErrorCount;
             _throwOnError = canThrow;
             try
             {
                 using (var reader = new JsonTextReader(new StreamReader(stream)) { CloseInput = false })
                 {
-                    obj = _serializer.Deserialize(reader, typeof(object));
+                    obj = _serializer.Deserialize(reader, type);
                 }
             }
             finally

@@ -1,0 +1,173 @@
+using System;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using CalteRia;
+using CalteRia.Achievements;
+using CalteRia.Audio;
+using CalteRia.Context;
+using CalteRia.Controller;
+using CalteRia.Data;
+using CalteRia.DLC;
+using CalteRia.Graphics;
+using CalteRia.Graphics.Animations;
+using CalteRia.Input;
+using CalteRia.Localisation;
+using CalteRia.Menu;
+using CalteRia.Messaging;
+using CalteRia.Networking;
+using CalteRia.Player;
+using CalteRia.Profiler;
+using CalteRia.Save;
+using CalteRia.Stages;
+
+/// <summary>
+/// The start of the program: creates the engine's managers in the order they read each other,
+/// starts the preloading of the global assets, switches to the first stage of the stage list,
+/// then ticks and draws each frame. Options: --cheats (cheat menu on F1, level select on F2,
+/// save-game editor on F6), --frames N (exit after N frames).
+/// </summary>
+public static class Program
+{
+    [STAThread]
+    public static void Main(string[] args)
+    {
+        // The engine finds its Content folder and SyrirenSerializers.dll in the working directory.
+        Environment.CurrentDirectory = AppContext.BaseDirectory;
+        using var game = new CalteRiaGame(args);
+        game.Run();
+    }
+}
+
+/// <summary>The game's debug settings: the engine's own, with nothing added.</summary>
+public class GameDebugSettings : DebugSettings
+{
+    public GameDebugSettings()
+    {
+        _singleton = this;
+    }
+}
+
+/// <summary>The animation messages of the engine only.</summary>
+public class GameAnimationMessageSystem : AnimationMessageSystem
+{
+    public GameAnimationMessageSystem()
+    {
+        _singleton = this;
+    }
+}
+
+/// <summary>The DLC popup of the engine, with no DLC registered.</summary>
+public class GameDLCManager : DLCManager
+{
+    public GameDLCManager()
+    {
+        _singleton = this;
+    }
+}
+
+/// <summary>A local player's controller: moves with the menu move direction.</summary>
+public class LocalPlayerController : PlayerController
+{
+    public override Vector2 GetDirection(bool justPressed)
+    {
+        return GetDirection(MenuMove, justPressed);
+    }
+}
+
+public class CalteRiaGame : Game
+{
+    private readonly GraphicsDeviceManager _graphics;
+    private readonly int _maxFrames;
+    private int _frames;
+
+    public CalteRiaGame(string[] args)
+    {
+        _graphics = new GraphicsDeviceManager(this);
+        Content.RootDirectory = "Content";
+        CheatManager.Enabled = args.Contains("--cheats");
+        int framesAt = Array.IndexOf(args, "--frames");
+        _maxFrames = framesAt >= 0 && framesAt + 1 < args.Length ? int.Parse(args[framesAt + 1]) : int.MaxValue;
+        SteamHelper.Init();
+    }
+
+    protected override void Initialize()
+    {
+        base.Initialize();
+
+        new ContextManager(this);
+        ContextManager.Singleton.GlobalContentManager = new SyrirenContentManager(Services, "Content");
+        EngineSettings.Singleton = (EngineSettings)GlobalSettings.CreateOrLoad<EngineSettings>(EngineSettings.FILENAME);
+        MenuSettings.Singleton = (MenuSettings)GlobalSettings.CreateOrLoad<MenuSettings>(MenuSettings.FILENAME);
+
+        Vector2 resolution = EngineSettings.Singleton.GameResolution;
+        _graphics.PreferredBackBufferWidth = (int)resolution.X * 3;
+        _graphics.PreferredBackBufferHeight = (int)resolution.Y * 3;
+        _graphics.ApplyChanges();
+        Window.Title = "CalteRia";
+
+        new GameDebugSettings().Init();
+        new LocManager().Load(@"Global\Strings");
+        new GameInfoBase();
+        new CheatManager();
+        new Renderer(_graphics).Init();
+        new InputActionManager().Init();
+        new InputManager().Init();
+
+        new SaveSystem().Init();
+        PlayerManager.SaveGameType = typeof(PlayerSave);
+        PlayerManager.LocalControllerType = typeof(LocalPlayerController);
+        PlayerManager.NetworkControllerType = typeof(LocalPlayerController);
+
+        new GameAnimationMessageSystem().Init();
+        new GameDLCManager().Init();
+        DebugLevelSelect.Create<DebugLevelSelect>();
+        DebugLevelSelect.Singleton.Init();
+        DebugSaveGameEditor.Create<DebugSaveGameEditor>();
+        DebugSaveGameEditor.Singleton.Init();
+        _ = NetworkManagerBase.Singleton;
+
+        ContextManager.Singleton.Init();
+        ContextManager.Singleton.StartPreLoadingGlobalAssets();
+        StageList.Singleton.SwitchToStage(StageList.Singleton.GetStageDataByIndex(0));
+    }
+
+    protected override void Update(GameTime gameTime)
+    {
+        float deltaTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
+        InputManagerBase.Singleton.GameActive = IsActive;
+        InputManager.Singleton.Tick(deltaTime);
+        SteamHelper.Tick();
+        EpicHelper.Tick(deltaTime);
+        NetworkManagerBase.Singleton.Tick(deltaTime);
+        PlayerManager.Singleton.Tick(deltaTime);
+        SaveSystemBase.Singleton.Tick();
+        ContextManager.Singleton.FrameChanged = true;
+        ContextManager.Singleton.Tick(deltaTime);
+        MessageSystem.Singleton.Tick();
+        if ((ContextManager.Singleton.PreloadState & ContextManager.PreloadingState.Audio) != 0)
+            AudioManagerBase.Singleton.Tick(deltaTime, IsActive, ContextManager.Singleton.FrameChanged);
+        DebugSettings.Singleton.Tick(deltaTime);
+
+        if (InputManagerBase.Singleton.IsFullscreenHotkeyJustPressed())
+            _graphics.ToggleFullScreen();
+        if (ContextManager.Singleton.ShouldExit || ++_frames >= _maxFrames)
+            Exit();
+        base.Update(gameTime);
+    }
+
+    protected override void Draw(GameTime gameTime)
+    {
+        Renderer.Singleton.BeginFrame();
+        ContextManager.Singleton.Render();
+        Renderer.Singleton.EndFrame();
+        base.Draw(gameTime);
+    }
+
+    protected override void OnExiting(object sender, ExitingEventArgs args)
+    {
+        ContextManager.Singleton?.Uninit();
+        SaveSystemBase.Singleton?.Uninit();
+        SteamHelper.Shutdown();
+        base.OnExiting(sender, args);
+    }
+}
