@@ -124,22 +124,30 @@ namespace CalteRia
             return CompiledExtensions.Select(extension => root + extension).FirstOrDefault(File.Exists);
         }
 
+        /// <summary>Assets are kept by name and type: one file may be loaded as several types (a texture and the reloadable texture built on it).</summary>
+        static string Key(string name, Type type)
+        {
+            return name + "|" + type.FullName;
+        }
+
         public bool IsAssetLoaded(string assetName)
         {
-            return _assets.TryGetValue(NormalizeName(assetName), out Lazy<object> asset) && asset.IsValueCreated;
+            string prefix = NormalizeName(assetName) + "|";
+            return _assets.Any(asset => asset.Key.StartsWith(prefix, StringComparison.Ordinal) && asset.Value.IsValueCreated);
         }
 
         public override T Load<T>(string assetName)
         {
             string name = NormalizeName(assetName);
-            Lazy<object> asset = _assets.GetOrAdd(name, key => new Lazy<object>(() => ReadFile<T>(key)));
+            string key = Key(name, typeof(T));
+            Lazy<object> asset = _assets.GetOrAdd(key, _ => new Lazy<object>(() => ReadFile<T>(name)));
             try
             {
                 return (T)asset.Value;
             }
             catch
             {
-                _assets.TryRemove(name, out _);
+                _assets.TryRemove(key, out _);
                 throw;
             }
         }
@@ -152,16 +160,18 @@ namespace CalteRia
 
         public void UnloadAsset(string assetName)
         {
-            if (_assets.TryRemove(NormalizeName(assetName), out Lazy<object> asset) && asset.IsValueCreated && asset.Value is IDisposable disposable)
+            string prefix = NormalizeName(assetName) + "|";
+            foreach (string key in _assets.Keys.Where(k => k.StartsWith(prefix, StringComparison.Ordinal)).ToArray())
             {
-                disposable.Dispose();
+                if (_assets.TryRemove(key, out Lazy<object> asset) && asset.IsValueCreated && asset.Value is IDisposable disposable)
+                    disposable.Dispose();
             }
         }
 
         public override void Unload()
         {
-            foreach (string name in _assets.Keys.ToArray())
-                UnloadAsset(name);
+            foreach (string key in _assets.Keys.ToArray())
+                UnloadAsset(key.Substring(0, key.IndexOf('|')));
             base.Unload();
         }
 
@@ -195,6 +205,9 @@ namespace CalteRia
             }
 
             string extension = Path.GetExtension(file).ToLowerInvariant();
+            // A texture asked as a type built on a texture (a texture that reloads) is made from its name.
+            if (extension == ".png" && !typeof(T).IsAssignableFrom(typeof(Texture2D)) && typeof(T).GetConstructor(new[] { typeof(string) }) != null)
+                return Activator.CreateInstance(typeof(T), name);
             switch (extension)
             {
                 case ".json":

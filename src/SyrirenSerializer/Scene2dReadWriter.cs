@@ -1,3 +1,4 @@
+using CalteRia.BinaryContent;
 using System;
 using System.IO;
 using Newtonsoft;
@@ -108,9 +109,9 @@ namespace SyrirenSerializer
             foreach (Scene2d.GameObjectInfo gi in tempList.Items)
             {
                 Guid tempGuid = gi.Id;
-                GameObjectLayer.GameObjectData gData = ReadGameObjectData(reader, scene2d, gi);
+                GameObjectData gData = ReadGameObjectData(reader, scene2d, gi);
                 // Add throws on a duplicate id, so every id in the normal list must be unique.
-                guidNormalEliteMap.Add(tempGuid, gData.gameObject.Id);
+                guidNormalEliteMap.Add(tempGuid, gData.GameObject.Id);
             }
 
 
@@ -129,13 +130,13 @@ namespace SyrirenSerializer
 
                 // The elite body is always consumed to keep the stream aligned, but it is only
                 // added to the scene when Scene2d.HasElite is set.
-                GameObjectLayer.GameObjectData gData = ReadGameObjectData(reader, scene2d, giTemp, Scene2d.HasElite);
+                GameObjectData gData = ReadGameObjectData(reader, scene2d, giTemp, Scene2d.HasElite);
                     
                 if (Scene2d.HasElite)
                 {
                     // Throws if the elite id was not among the normal objects read above; Write
                     // only emits elites copied from normal entries.
-                    scene2d.normalToEliteMap[guidNormalEliteMap[originalGuid]] = gData.gameObject.Id;
+                    scene2d.normalToEliteMap[guidNormalEliteMap[originalGuid]] = gData.GameObject.Id;
                 }
                 else
                 {
@@ -180,51 +181,51 @@ namespace SyrirenSerializer
         /// Returns the scene's existing object for gi.Id or creates one from gi.ClassName; throws
         /// when the type cannot be resolved.
         /// </summary>
-        private GameObjectLayer.GameObjectData ReadGameObjectData(BinaryReader reader, Scene2d _scene2d, Scene2d.GameObjectInfo gi, bool addGameObject = true)
+        private GameObjectData ReadGameObjectData(BinaryReader reader, Scene2d _scene2d, Scene2d.GameObjectInfo gi, bool addGameObject = true)
         {
-            GameObjectLayer.GameObjectData gObjectData = _scene2d.GetGameObjectDataByID(gi.Id);
+            GameObjectData gObjectData = _scene2d.GetGameObjectDataByID(gi.Id);
             bool existed = false;
 
             if (gObjectData == null)
             {
                 Type type = Helpers.GetType(gi.ClassName);
                 if (type != null)
-                    gObjectData = new GameObjectLayer.GameObjectData(type);
+                    gObjectData = new GameObjectData(type);
                 else
                     throw new NotImplementedException("Cant find type");
             }
             else
                 existed = true;
 
-            if (gObjectData.gameObject != null)
+            if (gObjectData.GameObject != null)
             {
-                gObjectData.gameObject.Scene = _scene2d;
+                gObjectData.GameObject.Scene = _scene2d;
 
                 // Only new objects are re-registered under the stored id and added; existing
                 // objects only get their data overwritten.
                 if (!existed && addGameObject)
                 {
-                    gObjectData.gameObject.Unregister();
-                    gObjectData.gameObject.Register(gi.Id);
+                    gObjectData.GameObject.Unregister();
+                    gObjectData.GameObject.Register(gi.Id);
                     _scene2d.AddGameObject(gObjectData);
                 }
 
                 // The type tag in the stream selects the reader, so a nested object may be a
                 // subclass of the declared class.
                 BinaryReadWriter rw = CalteRia.BinaryContentManager.Singleton.ReadTypeReader(reader);
-                object obj = gObjectData.gameObject;
+                object obj = gObjectData.GameObject;
                 rw.Read(reader, ref obj);
                 rw.EndRead(reader, ref obj);
                 
                 // Marks the instance as changed when loading with no named scene, or when
                 // overriding an object no scene owned yet.
-                if (Scene2d.SceneBeingLoaded == "" || (existed && gObjectData.sceneOwner == ""))
-                    gObjectData.hasModifiedInstanceInThisScene = true;
+                if (Scene2d.SceneBeingLoaded == "" || (existed && gObjectData.SceneOwner == ""))
+                    gObjectData.HasModifiedInstanceInThisScene = true;
 
                 // Keeps the first owner unless a named scene is loading, in which case the latest
                 // scene takes ownership.
-                if (gObjectData.sceneOwner == "" || Scene2d.SceneBeingLoaded != "")
-                    gObjectData.sceneOwner = Scene2d.SceneBeingLoaded;
+                if (gObjectData.SceneOwner == "" || Scene2d.SceneBeingLoaded != "")
+                    gObjectData.SceneOwner = Scene2d.SceneBeingLoaded;
             }
 
             return gObjectData;
@@ -425,22 +426,22 @@ namespace SyrirenSerializer
                 return string.Compare(x.Name, y.Name);
             });
 
-            GameObjectLayer.GameObjectData gData = null;
+            GameObjectData gData = null;
             Type type = Helpers.GetType(gi.ClassName);
             if (type != null)
-                gData = new GameObjectLayer.GameObjectData(type);
+                gData = new GameObjectData(type);
             else
                 throw new NotImplementedException("Cant find type");
 
-            if (gData.gameObject != null)
+            if (gData.GameObject != null)
             {
                 // Applies the options to a fresh instance of the class, then writes it with that
                 // class's read-writer.
-                gData.gameObject.InitProperties(gi.InstanceOptions);
+                gData.GameObject.InitProperties(gi.InstanceOptions);
             }
 
-            BinaryReadWriter rw = CalteRia.BinaryContentManager.Singleton.FindReadWriterForClassType(gData.gameObject.GetType());
-            object obj = gData.gameObject;
+            BinaryReadWriter rw = CalteRia.BinaryContentManager.Singleton.FindReadWriterForClassType(gData.GameObject.GetType());
+            object obj = gData.GameObject;
             rw.Write(writer, obj);
             rw.EndWrite(writer, obj);
 

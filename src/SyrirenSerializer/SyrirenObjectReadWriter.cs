@@ -1,3 +1,4 @@
+using CalteRia.BinaryContent;
 using System.IO;
 using System.Collections.Generic;
 using CalteRia;

@@ -56,8 +56,8 @@ namespace CalteRia.Graphics
         /// <summary>The font of the debug texts: the first font of the font list.</summary>
         public int DebugFontID { get; set; }
 
-        /// <summary>The shader used when a scene names none: none is loaded here, so null.</summary>
-        public IShader SimpleShader { get; set; }
+        /// <summary>The shader used when a scene names none.</summary>
+        public IShader SimpleShader { get; set; } = new SimpleShader();
 
         public Vector2 ScreenSize => EngineSettings.Singleton.GameResolution;
         public Vector2 DeviceResolution => new Vector2(GraphicsDevice.PresentationParameters.BackBufferWidth, GraphicsDevice.PresentationParameters.BackBufferHeight);
