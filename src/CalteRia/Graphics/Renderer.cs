@@ -68,7 +68,7 @@ namespace CalteRia.Graphics
         public bool HasNoMouse { get; set; }
         public bool IsMouseVisible { get; set; }
 
-        /// <summary>Added to every position drawn (the camera shake).</summary>
+        /// <summary>Added to every position drawn from now on (the camera shake).</summary>
         public Vector2 Offset { get; set; }
         public Color? ForcedTextColor { get; set; }
         public Color? ForcedTint { get; set; }
@@ -231,7 +231,7 @@ namespace CalteRia.Graphics
         private void Begin()
         {
             RenderState state = Current;
-            Matrix transform = Matrix.CreateTranslation(state.Pos.X + Offset.X, state.Pos.Y + Offset.Y, 0) * Matrix.CreateScale(state.Scale <= 0 ? 1f : state.Scale, state.Scale <= 0 ? 1f : state.Scale, 1);
+            Matrix transform = Matrix.CreateTranslation(state.Pos.X, state.Pos.Y, 0) * Matrix.CreateScale(state.Scale <= 0 ? 1f : state.Scale, state.Scale <= 0 ? 1f : state.Scale, 1);
             if (state.Shader != null && state.ShaderData != null)
             {
                 state.ShaderData.WorldViewProjection = transform * (state.Projection ?? Matrix.Identity);
@@ -271,7 +271,7 @@ namespace CalteRia.Graphics
                 destSize = srcSize;
             Rectangle src = new Rectangle((int)srcPos.X, (int)srcPos.Y, (int)srcSize.X, (int)srcSize.Y);
             Vector2 scale = new Vector2(srcSize.X == 0 ? 1 : destSize.X / srcSize.X, srcSize.Y == 0 ? 1 : destSize.Y / srcSize.Y);
-            _spriteBatch.Draw(texture, pos, src, Tint(color), rotation, origin, scale, effects, Depth(priority));
+            _spriteBatch.Draw(texture, pos + Offset, src, Tint(color), rotation, origin, scale, effects, Depth(priority));
         }
 
         public void DrawTexture(Texture2D texture, Vector2 srcPos, Vector2 srcSize, Vector2 pos, Vector2 destSize, Color color, float priority = 0f)
@@ -294,7 +294,7 @@ namespace CalteRia.Graphics
         {
             if (texture == null)
                 return;
-            _spriteBatch.Draw(texture, pos, source, Tint(color), rotation, origin, scale, effects, Depth(priority));
+            _spriteBatch.Draw(texture, pos + Offset, source, Tint(color), rotation, origin, scale, effects, Depth(priority));
         }
 
         public void DrawTexture(Texture2D texture, Rectangle source, Vector2 pos, Vector2 origin, float rotation, float scale, SpriteEffects effects, Color color, float priority = 0f)
@@ -317,7 +317,7 @@ namespace CalteRia.Graphics
                 for (int x = dest.Left; x < dest.Right; x += source.Width)
                 {
                     Rectangle part = new Rectangle(source.X, source.Y, Math.Min(source.Width, dest.Right - x), Math.Min(source.Height, dest.Bottom - y));
-                    _spriteBatch.Draw(texture, new Vector2(x, y), part, Tint(color), 0f, Vector2.Zero, Vector2.One, effects, Depth(priority));
+                    _spriteBatch.Draw(texture, new Vector2(x, y) + Offset, part, Tint(color), 0f, Vector2.Zero, Vector2.One, effects, Depth(priority));
                 }
             }
         }
@@ -328,7 +328,7 @@ namespace CalteRia.Graphics
 
         public void DrawBox(Rectangle rect, Color color, float priority = 0f)
         {
-            _spriteBatch.Draw(_pixel, rect, null, Tint(color), 0f, Vector2.Zero, SpriteEffects.None, Depth(priority));
+            _spriteBatch.Draw(_pixel, new Rectangle(rect.X + (int)Offset.X, rect.Y + (int)Offset.Y, rect.Width, rect.Height), null, Tint(color), 0f, Vector2.Zero, SpriteEffects.None, Depth(priority));
         }
 
         /// <summary>The outline of rect, one pixel wide, or two when thick.</summary>
@@ -349,7 +349,7 @@ namespace CalteRia.Graphics
         public void DrawLine(Vector2 start, Vector2 end, Color color, float priority = 0f)
         {
             Vector2 delta = end - start;
-            _spriteBatch.Draw(_pixel, start, null, Tint(color), (float)Math.Atan2(delta.Y, delta.X), Vector2.Zero, new Vector2(delta.Length(), 1), SpriteEffects.None, Depth(priority));
+            _spriteBatch.Draw(_pixel, start + Offset, null, Tint(color), (float)Math.Atan2(delta.Y, delta.X), Vector2.Zero, new Vector2(delta.Length(), 1), SpriteEffects.None, Depth(priority));
         }
 
         /// <summary>A line of whole pixels of the given size, stepped as Bresenham's algorithm does.</summary>

@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using CalteRia.Context;
+using CalteRia.Data;
+using CalteRia.Graphics;
+using CalteRia.Graphics.Playfield;
+using CalteRia.Scene;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace CalteRia.Tests
+{
+    /// <summary>Tests that need a graphics device (run under a display, or xvfb-run).</summary>
+    public class DeviceTests
+    {
+        static readonly Renderer Renderer = MakeRenderer();
+
+        static Renderer MakeRenderer()
+        {
+            var game = new Game();
+            var graphics = new GraphicsDeviceManager(game);
+            ((IGraphicsDeviceManager)graphics).CreateDevice();
+            if (ContextManager.Singleton == null)
+                new ContextManager((IServiceProvider)null);
+            EngineSettings.Singleton ??= new EngineSettings();
+            return new Renderer(graphics);
+        }
+
+        Color[] DrawInto(int size, Action draw)
+        {
+            Renderer.Singleton = Renderer;
+            using var target = new RenderTarget2D(Renderer.GraphicsDevice, size, size);
+            Renderer.Push(true, Vector2.Zero, new Viewport(0, 0, size, size), 1f, false, target, null);
+            draw();
+            Renderer.Pop();
+            var pixels = new Color[size * size];
+            target.GetData(pixels);
+            return pixels;
+        }
+
+        [Fact]
+        public void Renderer_DrawsTheLowerPriorityInFront_WhateverTheOrderOfTheCalls()
+        {
+            var rect = new Rectangle(0, 0, 4, 4);
+            Color[] pixels = DrawInto(4, () =>
+            {
+                Renderer.DrawBox(rect, Color.Red, 0.2f);
+                Renderer.DrawBox(rect, Color.Blue, 0.8f);
+            });
+            Assert.Equal(Color.Red, pixels[5]);
+
+            pixels = DrawInto(4, () =>
+            {
+                Renderer.Offset = new Vector2(2, 0);
+                Renderer.DrawBox(new Rectangle(0, 0, 1, 1), Color.Lime, 0f);
+                Renderer.Offset = Vector2.Zero;
+            });
+            Assert.Equal(Color.Transparent, pixels[0]);
+        }
+
+        class Layer : ISubLayer
+        {
+            public readonly string Name;
+            public readonly float Priority;
+            public readonly List<string> Log;
+            public Layer(string name, float priority, List<string> log) { Name = name; Priority = priority; Log = log; }
+            public IEnumerable<ISubLayer> SubLayers { get { yield break; } }
+            public bool CanRenderFlat => false;
+            public float GetRenderPriority() => Priority;
+            public float GetRenderFlatPriority() => Priority;
+            public void Render() => Log.Add(Name);
+            public void RenderFlat() { }
+            public void RenderShadow() { }
+        }
+
+        [Fact]
+        public void RenderList_DrawsTheBackFirst_AndItemsOfOnePriorityInTheOrderAdded()
+        {
+            Renderer.Singleton = Renderer;
+            var log = new List<string>();
+            var list = new RenderList();
+            list.AddSubLayer(new Layer("hud", 0.1f, log));
+            list.AddSubLayer(new Layer("sky", 0.9f, log));
+            list.AddSubLayer(new Layer("hero", 0.5f, log));
+            list.AddSubLayer(new Layer("crate", 0.5f, log));
+            list.Render();
+            Assert.Equal(new[] { "sky", "hero", "crate", "hud" }, log);
+        }
+
+        [Fact]
+        public void Camera_ShowsTheZoneAtItsPosition_AndFollowsItsTargets()
+        {
+            Renderer.Singleton = Renderer;
+            var camera = new GameCamera2d();
+            camera.SetRenderView(0, 0, 320, 180);
+            camera.Position2D = new Vector2(100, 50);
+            Assert.Equal(new Rectangle(100, 50, 320, 180), camera.GetScreenZone());
+            Assert.Equal(new Vector2(260, 140), camera.CenterPos);
+            camera.Zoom = 0.5f;
+            Assert.Equal(new Rectangle(100, 50, 640, 360), camera.GetScreenZone());
+            camera.Zoom = 1f;
+
+            var hero = new GameObject2d { Position = new Vector3(1000, 400, 0) };
+            camera.CameraType = GameCamera2d.CameraStyle.Free;
+            camera.AddTarget(hero);
+            camera.UpdatePosition(1f / 60);
+            Assert.Equal(new Vector2(1000, 400), camera.CenterPos);
+
+            hero.Position = new Vector3(1100, 500, 0);
+            camera.CameraType = GameCamera2d.CameraStyle.Horizontal;
+            camera.UpdatePosition(1f / 60);
+            Assert.InRange(camera.CenterPos.X, 1000.1f, 1099.9f);
+            Assert.Equal(400, camera.CenterPos.Y);
+        }
+
+        [Fact]
+        public void CameraShake_StaysWithinItsStrength_AndEnds()
+        {
+            Renderer.Singleton = Renderer;
+            var camera = new GameCamera2d();
+            camera.ApplyCameraShake(new Vector2(4, 2), 0.5f);
+            Assert.True(camera.IsShaking);
+            for (int i = 0; i < 20; i++)
+            {
+                Vector2 offset = camera.ShakeOffset;
+                Assert.InRange(Math.Abs(offset.X), 0, 4);
+                Assert.InRange(Math.Abs(offset.Y), 0, 2);
+            }
+            camera.UpdatePosition(0.6f);
+            Assert.False(camera.IsShaking);
+            Assert.Equal(Vector2.Zero, camera.ShakeOffset);
+        }
+    }
+}
