@@ -25,7 +25,10 @@ namespace CalteRia.Tests
             if (ContextManager.Singleton == null)
                 new ContextManager((IServiceProvider)null);
             EngineSettings.Singleton ??= new EngineSettings();
-            return new Renderer(graphics);
+            ContextManager.Singleton.GlobalContentManager ??= new SyrirenContentManager(game.Services, System.IO.Path.Combine(AppContext.BaseDirectory, "Content"));
+            var renderer = new Renderer(graphics);
+            renderer.FontManager.LoadFonts(new[] { "Fonts\\Debug" });
+            return renderer;
         }
 
         Color[] DrawInto(int size, Action draw)
@@ -58,6 +61,26 @@ namespace CalteRia.Tests
                 Renderer.Offset = Vector2.Zero;
             });
             Assert.Equal(Color.Transparent, pixels[0]);
+        }
+
+        [Fact]
+        public void Text_IsMeasuredByItsFont_AndAlignedOnThePosition()
+        {
+            Assert.Equal(new Vector2(12, 12), Renderer.MeasureString(0, "AB"));
+            foreach (var (alignment, left, right) in new[] { (Renderer.Alignment.Left, 20, 31), (Renderer.Alignment.Right, 8, 19), (Renderer.Alignment.Centered, 14, 25) })
+            {
+                Color[] pixels = DrawInto(32, () => Renderer.DrawTextAligned(0, new Vector2(20, 0), "AB", Color.White, Color.Transparent, alignment));
+                int first = 32, last = -1;
+                for (int i = 0; i < pixels.Length; i++)
+                {
+                    if (pixels[i].A == 0)
+                        continue;
+                    first = Math.Min(first, i % 32);
+                    last = Math.Max(last, i % 32);
+                }
+                Assert.InRange(first, left, right);
+                Assert.InRange(last, first, right);
+            }
         }
 
         class Layer : ISubLayer
