@@ -13,9 +13,15 @@ using Assert = Xunit.Assert;
 namespace CalteRia.Tests
 {
     /// <summary>Tests that need a graphics device (run under a display, or xvfb-run).</summary>
+    [Collection("Device")]
     public class DeviceTests
     {
         static readonly Renderer Renderer = MakeRenderer();
+
+        public static void EnsureDevice()
+        {
+            Renderer.Singleton = Renderer;
+        }
 
         static Renderer MakeRenderer()
         {

@@ -155,13 +155,13 @@ public class GameRecorder {
 
             //Overwrite player 1's save with this recording's save.
             var pm = PlayerManager.Singleton;
-            if (pm.HostPlayer == null) {
-                pm.AddPlayer(SyrirenInputType.Controller1);
+            if (pm.LocalHostPlayer == null) {
+                pm.AddPlayer(SyrirenInputType.Controller1, 0);
             }
 
             // The recording's save must replace the host save before the level loads so the level
             // sees the recorded progress.
-            pm.HostPlayer.Save = (PlayerSave)mGameRecording.SaveGame;
+            pm.LocalHostPlayer.Save = (PlayerSave)mGameRecording.SaveGame;
             mGameRecording.SaveGame.Loaded =
                 true; //mark the save as being loaded so we don't try to overwrite it with a smaller save.
             mGameRecording.SaveGame.RequestLoad = false; //so the save won't get loaded from disk during this.
@@ -209,7 +209,7 @@ public class GameRecorder {
         if (!IsPlaying && input.IsKeyJustPressed(RecordKey, false)) {
         } else if (!IsRecording &&
                    input.IsKeyJustPressed(PlayKey, false) || (IsPlaying &&
-                                                              input.SomeonePressedStart(false) !=
+                                                              input.SomeonePressedStart(false, out _) !=
                                                               SyrirenInputType.None)) {
             // Play starts a demo only from idle; the play key or any start press while playing
             // stops it.
@@ -227,7 +227,7 @@ public class GameRecorder {
             frame.Duration = deltaTime;
 
             //Fill the frame with input data
-            input.FillInputFrame(frame);
+            input.FillInputFrame(ref frame.Keyboard, ref frame.GamePad);
 
             //Save off the input data
             mGameRecording.AddFrame(frame);
@@ -271,7 +271,7 @@ public class GameRecorder {
                 //apply the input.
                 if (ok_simulate) {
                     ContextManager.Singleton.DisplayMessage(ToDebugString());
-                    input.ApplyInputFrame(current, playback, EnabledKeys);
+                    input.ApplyInputFrame(playback.Keyboard, EnabledKeys, new List<Keys>(), playback.GamePad, current?.GamePad);
                 }
             } else {
                 //end recording.

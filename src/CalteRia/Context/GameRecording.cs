@@ -7,6 +7,7 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using CalteRia.Input;
 using CalteRia.Save;
 using CalteRia.Scene;
 using CalteRia.Helper;
@@ -21,9 +22,8 @@ namespace CalteRia.Context
 		[Serializable()]
 		public class InputFrame
 		{
-			public KeyboardState Keyboard;
-			public GamePadState[] GamePad = new GamePadState[4];
-			public Vector2[] PadDirection = new Vector2[4];
+			public KeyboardRecorder Keyboard = new KeyboardRecorder();
+			public GamePadRecorder GamePad = new GamePadRecorder();
 			public float Time;
 			public float Duration;
 
@@ -31,15 +31,8 @@ namespace CalteRia.Context
 			{
 				if (Keyboard.GetPressedKeys().SequenceEqual(frame.Keyboard.GetPressedKeys()) == false)
 					return false;
-
-				for (int i = 0; i < 4; ++i)
-				{
-					if (GamePad[i] != frame.GamePad[i])
-						return false;
-					if (PadDirection[i] != frame.PadDirection[i])
-						return false;
-				}
-				return true;
+				return GamePad.ThumbSticks == frame.GamePad.ThumbSticks && GamePad.Triggers == frame.GamePad.Triggers
+					&& GamePad.Buttons == frame.GamePad.Buttons && GamePad.DPad == frame.GamePad.DPad;
 			}
 		}
 
@@ -76,7 +69,7 @@ namespace CalteRia.Context
 			mStartingInfos = new List<GameObjectStartInfo>();
 			RandomSeed	= GuidHelper.NewGuid().GetHashCode();
 			LevelPath	= ContextManager.Singleton.CurrentContextPath;
-			SaveGame	= PlayerManager.Singleton.HostPlayer.Save;
+			SaveGame	= PlayerManager.Singleton.LocalHostPlayer.Save;
 			foreach (GameObject2d ob in Scene2d.Active.GetGameObjectsOfType<GameObject2d>())
 			{
 				GameObjectStartInfo info	= new GameObjectStartInfo();

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using CalteRia.Attributes;
 
 namespace CalteRia.Input
@@ -40,10 +41,15 @@ namespace CalteRia.Input
             WasJustReset = true;
         }
 
-        private bool Blocked(SyrirenInputType controllerType)
+        /// <summary>Called each frame by the controllers: a reset action comes back once its inputs are all let go.</summary>
+        public void Tick(SyrirenInputType controllerType)
         {
             if (WasJustReset && !Inputs.Any(i => ReadInput(i, controllerType, false) > 0))
                 WasJustReset = false;
+        }
+
+        private bool Blocked(SyrirenInputType controllerType)
+        {
             return WasJustReset;
         }
 
@@ -56,9 +62,9 @@ namespace CalteRia.Input
             switch (input.Source)
             {
                 case InputSource.Keyboard:
-                    return (justPressed ? manager.IsKeyJustPressed(input.Key) : manager.IsKeyPressed(input.Key)) ? 1 : 0;
+                    return (justPressed ? manager.IsKeyJustPressed((Keys)input.InputID) : manager.IsKeyPressed((Keys)input.InputID)) ? 1 : 0;
                 case InputSource.MouseButton:
-                    return (justPressed ? manager.IsMouseButtonJustClicked(input.MouseButton) : manager.IsMouseButtonClicked(input.MouseButton)) ? 1 : 0;
+                    return (justPressed ? manager.IsMouseButtonJustClicked((SyrirenMouseButton)input.InputID) : manager.IsMouseButtonClicked((SyrirenMouseButton)input.InputID)) ? 1 : 0;
                 case InputSource.GamepadButton:
                     SyrirenButton button = (SyrirenButton)input.GetPreswappedInputID(controllerType);
                     return (justPressed ? manager.IsButtonJustPressed(controllerType, button) : manager.IsButtonPressed(controllerType, button)) ? 1 : 0;
@@ -89,7 +95,7 @@ namespace CalteRia.Input
 
         public bool IsJustReleased(SyrirenInputType controllerType)
         {
-            return Inputs.Any(i => i.Source == InputSource.Keyboard && InputData.IsInputSourceSupportedByInputType(i.Source, controllerType) && InputManagerBase.Singleton.IsKeyJustReleased(i.Key))
+            return Inputs.Any(i => i.Source == InputSource.Keyboard && InputData.IsInputSourceSupportedByInputType(i.Source, controllerType) && InputManagerBase.Singleton.IsKeyJustReleased((Keys)i.InputID))
                 || Inputs.Any(i => i.Source == InputSource.GamepadButton && InputData.IsInputSourceSupportedByInputType(i.Source, controllerType) && InputManagerBase.Singleton.IsButtonJustReleased(controllerType, (SyrirenButton)i.GetPreswappedInputID(controllerType)));
         }
 

@@ -20,6 +20,7 @@ namespace CalteRia.Input
 
         public virtual void Tick(SyrirenInputType controllerType, ulong handle, float deltaTime)
         {
+            Action?.Tick(controllerType);
         }
 
         public virtual float GetValue(SyrirenInputType controllerType, bool justPressed, bool smooth = false)

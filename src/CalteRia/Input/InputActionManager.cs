@@ -34,6 +34,33 @@ namespace CalteRia.Input
             }
         }
 
+        /// <summary>Writes the bindings of every action (a remapping), in the order of the sets.</summary>
+        public void WriteSave(System.IO.BinaryWriter writer)
+        {
+            foreach (InputAction action in ActionSets.SelectMany(s => s.Actions))
+            {
+                writer.Write(action.Inputs.Count);
+                foreach (InputData input in action.Inputs)
+                    input.WriteSave(writer);
+            }
+        }
+
+        /// <summary>Takes back the bindings WriteSave wrote, for the same action sets.</summary>
+        public void ReadSave(System.IO.BinaryReader reader, int version)
+        {
+            foreach (InputAction action in ActionSets.SelectMany(s => s.Actions))
+            {
+                int count = reader.ReadInt32();
+                action.Inputs = new List<InputData>();
+                for (int i = 0; i < count; i++)
+                {
+                    var input = new InputData();
+                    input.ReadSave(reader, version);
+                    action.Inputs.Add(input);
+                }
+            }
+        }
+
         public InputActionSet GetActionSet(string name)
         {
             return ActionSets.FirstOrDefault(s => s.Name == name);

@@ -22,7 +22,7 @@ namespace CalteRia.Player
 
         public byte PlayerID { get; private set; }
         public MainController Controller { get; private set; }
-        public PlayerSave Save { get; private set; }
+        public PlayerSave Save { get; set; }
         public NetworkUserInfo NetInfo { get; set; }
 
         public bool IsLocalPlayer => Save == null || Save.IsLocal;
