@@ -1,5 +1,6 @@
 namespace SyrirenSerializer {
 	
+	using CalteRia.Menu;
 	using System.Collections.Generic;
 	using System.IO;
 	using CalteRia;

@@ -1,3 +1,4 @@
+using CalteRia.Menu;
 using CalteRia.BinaryContent;
 using System;
 using System.IO;

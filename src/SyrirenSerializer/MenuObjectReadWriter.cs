@@ -1,3 +1,4 @@
+using CalteRia.Menu;
 using System;
 using System.IO;
 using System.Collections.Generic;

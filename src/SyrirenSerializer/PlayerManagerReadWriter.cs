@@ -1,5 +1,6 @@
 namespace SyrirenSerializer {
 	
+	using CalteRia.Player;
 	using System.Collections.Generic;
 	using System.IO;
 	using CalteRia;

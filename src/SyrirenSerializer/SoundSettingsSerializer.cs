@@ -1,3 +1,4 @@
+using CalteRia.Audio;
 using CalteRia.BinaryContent;
 using System;
 using System.IO;
