@@ -55,6 +55,20 @@ namespace CalteRia
         private int _dataStartPos;
 
         protected int _dataSize;
+        /// <summary>Set while the instance data of a scene's objects is read or written; the read-writers then take the instance properties.</summary>
+        public static bool SerializingInstances { get; set; }
+
+        /// <summary>Where the object's binary data starts in the stream being written, and its length once read.</summary>
+        [System.ComponentModel.Browsable(false), System.Xml.Serialization.XmlIgnore, Newtonsoft.Json.JsonIgnore]
+        public int DataStartPos { get; set; }
+
+        [System.ComponentModel.Browsable(false), System.Xml.Serialization.XmlIgnore, Newtonsoft.Json.JsonIgnore]
+        public int DataSize { get; set; }
+
+        /// <summary>The read-writer the object was read with, which writes its SerializedData back.</summary>
+        [System.ComponentModel.Browsable(false), System.Xml.Serialization.XmlIgnore, Newtonsoft.Json.JsonIgnore]
+        public BinaryContent.BinaryReadWriter ReadWriter { get; set; }
+
 
         [NonSerialized]
         public byte[] SerializedData;

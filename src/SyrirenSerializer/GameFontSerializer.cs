@@ -57,7 +57,7 @@ namespace SyrirenSerializer
                 int oy = reader.ReadInt32();
                 int ow = reader.ReadInt32();
                 int oh = reader.ReadInt32();
-                FontGlyphInfo info = new FontGlyphInfo(new Rectangle(x, y, w, h), new Rectangle(ox, oy, ow, oh), offset);
+                FontGlyphInfo info = new FontGlyphInfo(new Rectangle(x, y, w, h), new Rectangle(ox, oy, ow, oh), Rectangle.Empty, offset);
                 // Dictionary.Add throws on a duplicate key, so a file listing a glyph twice, or a
                 // font that already holds it, fails to load.
                 data.Glyphs.Add(key, info);

@@ -68,6 +68,36 @@ namespace CalteRia.Tests
         }
 
         [Fact]
+        public void SerializerAssembly_WritesAndReadsBackFontsAndSceneObjects()
+        {
+            var font = new Graphics.Font.GameFont { TextureFilename = "Fonts\\Debug", OutlineTextureFilename = "", CharacterSpacing = 1, SpaceSize = 4, FontSize = 12 };
+            font.Glyphs[65] = new Graphics.Font.FontGlyphInfo(new Rectangle(6, 24, 6, 12), new Rectangle(0, 0, 8, 14), Rectangle.Empty, 2);
+            var saved = new MemoryStream();
+            BinaryContentManager.Singleton.Save(new BinaryWriter(saved), font, null);
+            var readFont = (Graphics.Font.GameFont)BinaryContentManager.Singleton.Load(new MemoryStream(saved.ToArray()));
+            Assert.Equal(12, readFont.FontSize);
+            Assert.Equal(new Rectangle(6, 24, 6, 12), readFont.Glyphs[65].Zone);
+            Assert.Equal(2, readFont.Glyphs[65].OffsetY);
+
+            var actor = new Actor2d { Name = "Hero", Position = new Vector3(8, 16, 0), StartActive = false, CollisionBox = new Rectangle(-4, -8, 8, 8) };
+            saved = new MemoryStream();
+            SyrirenObject.SerializingInstances = true;
+            try
+            {
+                BinaryContentManager.Singleton.Save(new BinaryWriter(saved), actor, null);
+                var read = (Actor2d)BinaryContentManager.Singleton.Load(new MemoryStream(saved.ToArray()));
+                Assert.Equal("Hero", read.Name);
+                Assert.Equal(new Vector3(8, 16, 0), read.Position);
+                Assert.False(read.StartActive);
+                Assert.Equal(new Rectangle(-4, -8, 8, 8), read.CollisionBox);
+            }
+            finally
+            {
+                SyrirenObject.SerializingInstances = false;
+            }
+        }
+
+        [Fact]
         public void BinaryContent_ReadsBackWhatItsReadWriterWrote_AndNamesAnUnknownType()
         {
             var saved = new MemoryStream();
