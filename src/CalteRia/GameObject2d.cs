@@ -61,16 +61,6 @@ namespace CalteRia
             }
         }
 
-        public void Register(Scene2d scene)
-        {
-            Scene = scene;
-        }
-
-        public void Unregister()
-        {
-            Scene = null;
-        }
-
         /// <summary>Where the object is drawn among the others (see RenderPriorityID); the default priority when empty.</summary>
         [GameObjectAttributes(GameObjectAttributes.PropertyScope.All)]
         public RenderPriorityID RenderPriority { get; set; } = new RenderPriorityID();

@@ -49,7 +49,6 @@ namespace CalteRia.Graphics
         public GraphicsDeviceManager GraphicsMgr { get; }
         public GraphicsDevice GraphicsDevice => GraphicsMgr.GraphicsDevice;
         public FontManager FontManager { get; } = new FontManager();
-        public FontManager Fontmanager => FontManager;
         public ButtonRender ButtonRender { get; } = new ButtonRender();
         public RenderPriorityManager PriorityManager { get; } = new RenderPriorityManager();
 
@@ -284,11 +283,6 @@ namespace CalteRia.Graphics
             DrawTexture(texture, srcPos, srcSize, pos, destSize, Color.White, 0f);
         }
 
-        public void DrawTexture(Texture2D texture, Vector2 srcPos, Vector2 srcSize, Vector2 pos, Vector2 destSize, int rotation, Vector2 origin, SpriteEffects effects, Color color, float priority)
-        {
-            DrawTexture(texture, srcPos, srcSize, pos, destSize, (float)rotation, origin, effects, color, priority);
-        }
-
         /// <summary>Draws a frame of a texture at pos, around origin, turned and scaled.</summary>
         public void DrawTexture(Texture2D texture, Rectangle source, Vector2 pos, Vector2 origin, float rotation, Vector2 scale, SpriteEffects effects, Color color, float priority)
         {
@@ -300,11 +294,6 @@ namespace CalteRia.Graphics
         public void DrawTexture(Texture2D texture, Rectangle source, Vector2 pos, Vector2 origin, float rotation, float scale, SpriteEffects effects, Color color, float priority = 0f)
         {
             DrawTexture(texture, source, pos, origin, rotation, new Vector2(scale), effects, color, priority);
-        }
-
-        public void DrawTexture(Texture2D texture, Vector2 pos, Rectangle? source, Vector2 origin, float rotation, float scale, SpriteEffects effects, Color color, float priority = 0f)
-        {
-            DrawTexture(texture, source ?? texture.Bounds, pos, origin, rotation, new Vector2(scale), effects, color, priority);
         }
 
         /// <summary>Fills dest with the source part of the texture repeated, not stretched.</summary>

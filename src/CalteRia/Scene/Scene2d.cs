@@ -148,22 +148,6 @@ public class Scene2d : Context
     public string Name { get; set; } = "";
 
 
-    /// <summary>An object of the scene as its file lists it: its class, its id and the properties it sets.</summary>
-    public class GameObjectInfo
-    {
-        public Guid Id { get; set; }
-        public string ClassName { get; set; } = "";
-        public List<PropertyData> InstanceOptions { get; set; } = new List<PropertyData>();
-
-        /// <summary>The object file whose class defaults the object starts from; empty for none.</summary>
-        public string ObjectXML { get; set; } = "";
-    }
-
-    public class GOPropertyList
-    {
-        public List<GameObjectInfo> Items { get; set; } = new List<GameObjectInfo>();
-    }
-
     public Scene2d()
     {
         Offset = new Vector2(0, 0);
