@@ -1,6 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading;
+using CalteRia.Achievements;
 using CalteRia.Context;
+using CalteRia.Messaging;
+using CalteRia.Stats;
 using CalteRia.Data;
 using CalteRia.Save;
 using Xunit;
@@ -10,8 +15,7 @@ namespace CalteRia.Tests
 {
     public class SaveTests
     {
-        [Fact]
-        public void Save_IsWrittenEncrypted_ReadBackEqual_AndADamagedFileIsRefused()
+        static string NewSaveFolder()
         {
             if (ContextManager.Singleton == null)
                 new ContextManager((IServiceProvider)null);
@@ -19,6 +23,13 @@ namespace CalteRia.Tests
             ContextManager.ThreadedSaveSystem = false;
             string home = Path.Combine(Path.GetTempPath(), "calteria-saves-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+            return home;
+        }
+
+        [Fact]
+        public void Save_IsWrittenEncrypted_ReadBackEqual_AndADamagedFileIsRefused()
+        {
+            string home = NewSaveFolder();
 
             var system = new SaveSystem();
             var save = new UserSave(0);
@@ -41,7 +52,7 @@ namespace CalteRia.Tests
             Assert.Equal(5, loaded.Stats[0].GetValue());
 
             byte[] bytes = File.ReadAllBytes(file);
-            bytes[0] ^= 0x5A;
+            bytes[^1] ^= 0x5A;
             File.WriteAllBytes(file, bytes);
             var damaged = new UserSave(0);
             var third = new SaveSystem();
@@ -49,6 +60,43 @@ namespace CalteRia.Tests
             third.Tick();
             Assert.False(damaged.Loaded);
             Assert.Equal(0, damaged.Stats[0].GetValue());
+        }
+
+        [Fact]
+        public void StatReachingItsGoal_UnlocksItsAchievementOnce_ThroughTheAchievementThread()
+        {
+            NewSaveFolder();
+            var manager = AchievementManagerBase.Singleton;
+            manager.Add(new StatAchievementInfo("PlayedTen", StatID.TimePlayed, 10));
+            var system = new SaveSystem();
+            var save = new UserSave(0) { Used = true };
+            system.AddSave(save);
+            system.Tick();
+            StatsManagerBase.Singleton.Init();
+            var stored = new List<string>();
+            var listener = Steamworks.Callback<Steamworks.UserAchievementStored_t>.Create(r => stored.Add(r.m_rgchAchievementName));
+            manager.Init();
+            try
+            {
+                save.Stats[(int)StatID.TimePlayed].Increment(9f);
+                manager.ProcessMessage(null, (int)MessageType.StatUpdate, null);
+                Thread.Sleep(700);
+                Assert.Equal(LockState.Locked, save.AchievementLockState["PlayedTen"]);
+
+                save.Stats[(int)StatID.TimePlayed].Increment(1f);
+                manager.ProcessMessage(null, (int)MessageType.StatUpdate, null);
+                Assert.True(SpinWait.SpinUntil(() => save.AchievementLockState["PlayedTen"] == LockState.Unlocked, 5000));
+                manager.ProcessMessage(null, (int)MessageType.StatUpdate, null);
+                Thread.Sleep(700);
+                Steamworks.SteamAPI.RunCallbacks();
+                Assert.Equal(new[] { "PlayedTen" }, stored);
+                Assert.True(save.RequestSave);
+            }
+            finally
+            {
+                manager.Uninit();
+                listener.Unregister();
+            }
         }
     }
 }

@@ -163,7 +163,7 @@ namespace CalteRia.Save
                 using (CryptoStream cryptoStream = new CryptoStream(memoryStream, Decryptor, CryptoStreamMode.Read))
                 {
                     byte[] decryptedBytes = new byte[mem.Length];
-                    cryptoStream.Read(decryptedBytes, 0, decryptedBytes.Length);
+                    cryptoStream.ReadAtLeast(decryptedBytes, decryptedBytes.Length, false);
                     return decryptedBytes;
                 }
             }

@@ -129,7 +129,8 @@ namespace CalteRia.Save
                 return (T)_saves.Find(s => s is T && s.PlayerIndex == playerIndex);
         }
 
-        /// <summary>The saves of that type (or derived from it); only the loaded ones when asked.</summary>
+        /// <summary>The saves of that type (or derived from it); when asked, only those whose load is
+        /// done (read from their file, or fresh when there was none).</summary>
         public List<T> GetSavesOfType<T>(bool onlyLoaded = false) where T : SaveBase
         {
             var result = new List<T>();
@@ -137,7 +138,7 @@ namespace CalteRia.Save
             {
                 foreach (SaveBase save in _saves)
                 {
-                    if (save is T typed && (!onlyLoaded || save.Loaded))
+                    if (save is T typed && (!onlyLoaded || !save.RequestLoad))
                         result.Add(typed);
                 }
             }
