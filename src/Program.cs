@@ -120,6 +120,7 @@ public class CalteRiaGame : Game
 
         new GameAnimationMessageSystem().Init();
         new GameDLCManager().Init();
+        DLCManager.Singleton.Reset();
         DebugLevelSelect.Create<DebugLevelSelect>();
         DebugLevelSelect.Singleton.Init();
         DebugSaveGameEditor.Create<DebugSaveGameEditor>();

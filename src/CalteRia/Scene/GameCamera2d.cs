@@ -89,6 +89,19 @@ namespace CalteRia.Scene
             (float)Math.Round(SyrirenMath.GetRandom(-_shake.X, _shake.X) * _shakeTime / _shakeDuration),
             (float)Math.Round(SyrirenMath.GetRandom(-_shake.Y, _shake.Y) * _shakeTime / _shakeDuration)) : Vector2.Zero;
 
+        /// <summary>A camera of a scene is one of the views the scene draws.</summary>
+        public override void Init()
+        {
+            base.Init();
+            (Scene as Scene2d)?.AddCamera(this);
+        }
+
+        public override void Uninit()
+        {
+            (Scene as Scene2d)?.RemoveCamera(this);
+            base.Uninit();
+        }
+
         /// <summary>Places the view on the screen and makes its render target.</summary>
         public void SetRenderView(int x, int y, int width, int height)
         {

@@ -3,6 +3,7 @@ using System.IO;
 using CalteRia.Context;
 using CalteRia.Scene;
 using CalteRia.Serializer;
+using Newtonsoft.Json;
 
 namespace CalteRia.Graphics.Playfield
 {
@@ -31,11 +32,18 @@ namespace CalteRia.Graphics.Playfield
             Saveable = saveable;
         }
 
+        /// <summary>For a scene read from JSON, which sets the object and the flags written.</summary>
+        [JsonConstructor]
+        private GameObjectData()
+        {
+        }
+
         public GameObjectData(Type type)
         {
             GameObject = (GameObject2d)Activator.CreateInstance(type);
         }
 
+        [JsonProperty]
         public GameObject2d GameObject { get; private set; }
 
         /// <summary>The base scene the object came from; empty for the scene's own objects.</summary>
