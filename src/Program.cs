@@ -19,6 +19,10 @@ using CalteRia.Player;
 using CalteRia.Profiler;
 using CalteRia.Save;
 using CalteRia.Stages;
+using CalteRia.Stats;
+using CalteRia.IAP;
+using CalteRia.Leaderboards;
+using CalteRia.UGC;
 
 /// <summary>
 /// The start of the program: creates the engine's managers in the order they read each other,
@@ -126,6 +130,12 @@ public class CalteRiaGame : Game
         DebugSaveGameEditor.Create<DebugSaveGameEditor>();
         DebugSaveGameEditor.Singleton.Init();
         _ = NetworkManagerBase.Singleton;
+        new LeaderboardManager().Init();
+        StatsManagerBase.Singleton.Init();
+        AchievementManagerBase.Singleton.Init();
+        InAppPurchaseManager.Singleton.Init();
+        DiscordManager.Singleton.Init();
+        new GameRecorder();
 
         ContextManager.Singleton.Init();
         ContextManager.Singleton.StartPreLoadingGlobalAssets();
@@ -140,13 +150,18 @@ public class CalteRiaGame : Game
         SteamHelper.Tick();
         EpicHelper.Tick(deltaTime);
         NetworkManagerBase.Singleton.Tick(deltaTime);
+        DiscordManager.Singleton.Tick(deltaTime);
         PlayerManager.Singleton.Tick(deltaTime);
+        GameRecorder.Singleton.Tick(deltaTime);
         SaveSystemBase.Singleton.Tick();
         ContextManager.Singleton.FrameChanged = true;
         ContextManager.Singleton.Tick(deltaTime);
         MessageSystem.Singleton.Tick();
         if ((ContextManager.Singleton.PreloadState & ContextManager.PreloadingState.Audio) != 0)
             AudioManagerBase.Singleton.Tick(deltaTime, IsActive, ContextManager.Singleton.FrameChanged);
+        LeaderboardManagerBase.Singleton.Tick();
+        InAppPurchaseManager.Singleton.Tick();
+        UGCWebAPI.Singleton.Tick();
         DebugSettings.Singleton.Tick(deltaTime);
 
         if (InputManagerBase.Singleton.IsFullscreenHotkeyJustPressed())
@@ -168,6 +183,9 @@ public class CalteRiaGame : Game
     {
         ContextManager.Singleton?.Uninit();
         SaveSystemBase.Singleton?.Uninit();
+        AchievementManagerBase.Singleton.Uninit();
+        DiscordManager.Singleton.Uninit();
+        EpicHelper.Uninit();
         SteamHelper.Shutdown();
         base.OnExiting(sender, args);
     }

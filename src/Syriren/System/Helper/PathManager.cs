@@ -137,7 +137,7 @@ namespace CalteRia.Helper
 
         public static string NormalizePath(string path)
         {
-            return path.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
+            return path.Replace('\\', Path.DirectorySeparatorChar).Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
         }
 
         public static string RemoveInvalidCharacters(string filename)
