@@ -1,0 +1,55 @@
+using System;
+using Microsoft.Xna.Framework;
+using CalteRia.Context;
+using CalteRia.Data;
+using CalteRia.Graphics.Playfield;
+using CalteRia.Physic;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace CalteRia.Tests
+{
+    public class PhysicsTests
+    {
+        /// <summary>A 10x10 collision layer of 8 pixel tiles with a solid floor on row 8.</summary>
+        static TileLayer Floor()
+        {
+            if (ContextManager.Singleton == null)
+                new ContextManager((IServiceProvider)null);
+            EngineSettings.Singleton ??= new EngineSettings();
+            var layer = new TileLayer { TileSize = 8, TileScale = 8, Size = new Vector2(10, 10) };
+            for (int x = 0; x < 10; x++)
+                layer.TileMap[8][x].TileID = (int)TileIds.SolidBox;
+            return layer;
+        }
+
+        [Fact]
+        public void FallingBody_StopsOnTheTileBelow_AndStaysThere()
+        {
+            var layer = Floor();
+            var body = new RigidBody(new GameObject2d(), new Rectangle(0, 0, 8, 8)) { Position = new Vector3(24, 0, 0) };
+            body.Reset();
+            body.Displacement.Acceleration = new Vector3(0, 600, 0);
+            body.Displacement.MaxSpeed = new Vector3(0, 300, 0);
+
+            for (int frame = 0; frame < 120; frame++)
+            {
+                body.Tick(1f / 60f);
+                body.DoPlayfieldCollision(layer);
+            }
+
+            Assert.Equal(56f, body.Position.Y);
+            Assert.Equal(24f, body.Position.X);
+        }
+
+        [Fact]
+        public void RayCast_HitsTheBodyOnItsNearSide_AndMissesBesideIt()
+        {
+            var body = new RigidBody(new GameObject2d(), new Rectangle(0, 0, 8, 8)) { Position = new Vector3(40, 16, 0) };
+
+            Assert.True(body.RayCast(new RayCastInfo { Start = new Vector2(0, 20), End = new Vector2(80, 20) }, out Vector2 hit));
+            Assert.Equal(new Vector2(40, 20), hit);
+            Assert.False(body.RayCast(new RayCastInfo { Start = new Vector2(0, 40), End = new Vector2(80, 40) }, out _));
+        }
+    }
+}
