@@ -1,7 +1,9 @@
 using System;
 using Microsoft.Xna.Framework;
+using CalteRia.Combat;
 using CalteRia.Context;
 using CalteRia.Data;
+using CalteRia.GameObject;
 using CalteRia.Graphics.Playfield;
 using CalteRia.Physic;
 using Xunit;
@@ -50,6 +52,46 @@ namespace CalteRia.Tests
             Assert.True(body.RayCast(new RayCastInfo { Start = new Vector2(0, 20), End = new Vector2(80, 20) }, out Vector2 hit));
             Assert.Equal(new Vector2(40, 20), hit);
             Assert.False(body.RayCast(new RayCastInfo { Start = new Vector2(0, 40), End = new Vector2(80, 40) }, out _));
+        }
+
+        [Fact]
+        public void Hit_TakesItsDamage_ThenTheTakerIsInvulnerableUntilTheHurtTimeEnds()
+        {
+            Floor();
+            var taker = new DamageTaker { MaxHP = 10 };
+            taker.Setup(new AnimatedGameObject());
+            taker.Reset();
+
+            Assert.True(taker.Hurt(3));
+            Assert.Equal(7, taker.HP);
+            Assert.False(taker.Hurt(3));
+            Assert.Equal(7, taker.HP);
+
+            for (float t = 0; t <= EngineSettings.Singleton.DamageTakerInvulnerabilityHurtDuration; t += 1f / 60f)
+                taker.Tick(1f / 60f);
+            taker.Tick(1f / 60f);
+            Assert.False(taker.IsInvulnerable);
+            Assert.True(taker.Hurt(7));
+            Assert.True(taker.IsDead);
+            Assert.False(taker.IsInvulnerable);
+        }
+
+        [Fact]
+        public void Pushback_SendsTheBodyAlongTheHitNormal_WithItsDecelerationForAMoment()
+        {
+            Floor();
+            var actor = new Actor2d();
+            actor.Init();
+            var pushback = new Pushback { CanBePushedBack = true };
+            pushback.Setup(actor);
+            pushback.InitializePushback(new Impulse(120f, 600f), Vector3.UnitX);
+            pushback.ApplyPushback(null);
+
+            Assert.Equal(120f, actor.BodyComponent.Displacement.Speed.X);
+            Assert.Equal(new Vector3(600f), actor.BodyComponent.Displacement.OverrideDeceleration);
+            for (int frame = 0; frame < 30; frame++)
+                pushback.Tick(1f / 60f);
+            Assert.Null(actor.BodyComponent.Displacement.OverrideDeceleration);
         }
     }
 }
