@@ -14,7 +14,7 @@ namespace CalteRia.Tests
     {
         static readonly List<Keys> None = new List<Keys>();
 
-        static InputManagerBase Input()
+        internal static InputManagerBase Input()
         {
             DeviceTests.EnsureDevice();
             if (InputManagerBase.Singleton == null)
@@ -30,7 +30,7 @@ namespace CalteRia.Tests
         }
 
         /// <summary>One frame of the game with these keys down (read from a recorded frame, as playback does).</summary>
-        static void Frame(InputManagerBase input, params Keys[] keys)
+        internal static void Frame(InputManagerBase input, params Keys[] keys)
         {
             input.Tick(1f / 60);
             input.ApplyInputFrame(Keyboard(keys), keys.ToList(), None, new GamePadRecorder());

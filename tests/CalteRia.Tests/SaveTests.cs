@@ -13,6 +13,8 @@ using Assert = Xunit.Assert;
 
 namespace CalteRia.Tests
 {
+    /// <summary>In the device collection too: the menus use the same save system singleton.</summary>
+    [Collection("Device")]
     public class SaveTests
     {
         static string NewSaveFolder()

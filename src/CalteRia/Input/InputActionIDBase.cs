@@ -77,11 +77,17 @@ namespace CalteRia.Input
         /// <summary>The direction, X right and Y down, each from -1 to 1.</summary>
         public virtual Vector2 GetDirection(SyrirenInputType controllerType, bool justPressed, bool smooth = false)
         {
-            return new Vector2(GetDirection(controllerType, InputDirection.Right, justPressed, smooth) - GetDirection(controllerType, InputDirection.Left, justPressed, smooth),
-                               GetDirection(controllerType, InputDirection.Down, justPressed, smooth) - GetDirection(controllerType, InputDirection.Up, justPressed, smooth));
+            return new Vector2(Value(controllerType, InputDirection.Right, justPressed, smooth) - Value(controllerType, InputDirection.Left, justPressed, smooth),
+                               Value(controllerType, InputDirection.Down, justPressed, smooth) - Value(controllerType, InputDirection.Up, justPressed, smooth));
         }
 
         public virtual float GetDirection(SyrirenInputType controllerType, InputDirection dir, bool justPressed, bool smooth = false)
+        {
+            return Value(controllerType, dir, justPressed, smooth);
+        }
+
+        /// <summary>How far the direction's own input is pushed (subclasses may refuse the per-direction overload).</summary>
+        float Value(SyrirenInputType controllerType, InputDirection dir, bool justPressed, bool smooth)
         {
             InputDirectionAction action = Action;
             if (action == null)

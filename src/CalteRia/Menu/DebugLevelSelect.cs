@@ -4,6 +4,7 @@ using CalteRia.Context;
 using CalteRia.Controller;
 using CalteRia.Data;
 using CalteRia.Graphics;
+using CalteRia.Helper;
 using CalteRia.Input;
 using CalteRia.Menu.Control;
 using CalteRia.Player;
@@ -63,11 +64,11 @@ namespace CalteRia.Menu
 			{
 				if (SyrirenContentManager.RawDataMode)
 				{
-					_rootPath = Path.Combine(SyrirenContentManager.RawDataPath, LEVEL_PATH);
+					_rootPath = Path.Combine(SyrirenContentManager.RawDataPath, PathManager.NormalizePath(LEVEL_PATH));
 				}
 				else
 				{
-					_rootPath = Path.Combine(Environment.CurrentDirectory, CONTENT_FOLDER, LEVEL_PATH);
+					_rootPath = Path.Combine(Environment.CurrentDirectory, CONTENT_FOLDER, PathManager.NormalizePath(LEVEL_PATH));
 				}
 
 				_currentDirStack.Clear();

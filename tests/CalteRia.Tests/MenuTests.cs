@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Xna.Framework.Input;
+using CalteRia.Data;
+using CalteRia.Input;
+using CalteRia.Menu;
+using CalteRia.Player;
+using CalteRia.Save;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace CalteRia.Tests
+{
+    [Collection("Device")]
+    public class MenuTests
+    {
+        class LevelSelect : DebugLevelSelect
+        {
+            public List<string> Names => _selection.Items.Cast<LevelSelectionItem>().Select(i => i.IsDirectory ? "[" + i.Name + "]" : i.Name).ToList();
+            public void Choose() => Accept();
+            public void Back() => Cancel();
+        }
+
+        [Fact]
+        public void LevelSelect_OpensOnF2_ListingTheStageFolders_AndTheirLevels()
+        {
+            InputManagerBase input = InputTests.Input();
+            MenuSettings.Singleton ??= new MenuSettings();
+            EngineSettings.Singleton.GameCursor = "";   // as Content/Global/EngineSettings.json has it
+            new InputActionManager().Init();
+            if (SaveSystemBase.Singleton == null)
+                new SaveSystem();
+            PlayerManager.SaveGameType = typeof(PlayerSave);
+            PlayerManager.LocalControllerType = PlayerManager.NetworkControllerType = typeof(LocalPlayerController);
+            CheatManager.Enabled = true;
+            new CheatManager();
+            DebugLevelSelect.Create<LevelSelect>();
+            var select = (LevelSelect)DebugLevelSelect.Singleton;
+            select.Init();
+
+            InputTests.Frame(input, Keys.F2);
+            select.Tick(1f / 60);
+            Assert.True(select.Visible);
+            Assert.Equal(new[] { "[Stage1]" }, select.Names);
+
+            select.Choose();
+            Assert.Equal(new[] { "Level1" }, select.Names);
+            select.Back();
+            Assert.Equal(new[] { "[Stage1]" }, select.Names);
+
+            InputTests.Frame(input);
+            InputTests.Frame(input, Keys.F2);
+            select.Tick(1f / 60);
+            Assert.False(select.Visible);
+        }
+    }
+}
