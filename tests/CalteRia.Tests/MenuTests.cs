@@ -21,8 +21,8 @@ namespace CalteRia.Tests
             public void Back() => Cancel();
         }
 
-        [Fact]
-        public void LevelSelect_OpensOnF2_ListingTheStageFolders_AndTheirLevels()
+        /// <summary>What the start sets up before the menus (settings, actions, saves and players, cheats).</summary>
+        static InputManagerBase Setup()
         {
             InputManagerBase input = InputTests.Input();
             MenuSettings.Singleton ??= new MenuSettings();
@@ -34,6 +34,13 @@ namespace CalteRia.Tests
             PlayerManager.LocalControllerType = PlayerManager.NetworkControllerType = typeof(LocalPlayerController);
             CheatManager.Enabled = true;
             new CheatManager();
+            return input;
+        }
+
+        [Fact]
+        public void LevelSelect_OpensOnF2_ListingTheStageFolders_AndTheirLevels()
+        {
+            InputManagerBase input = Setup();
             DebugLevelSelect.Create<LevelSelect>();
             var select = (LevelSelect)DebugLevelSelect.Singleton;
             select.Init();
@@ -52,6 +59,22 @@ namespace CalteRia.Tests
             InputTests.Frame(input, Keys.F2);
             select.Tick(1f / 60);
             Assert.False(select.Visible);
+        }
+
+        [Fact]
+        public void Popups_ShowTheHigherPriorityFirst_ThenInTheOrderAsked()
+        {
+            Setup();
+            var popup = new Popup();
+            popup.Init();
+            var answered = new List<string>();
+            popup.Show(Popup.PopupPriority.Regular, "A", Popup.PopupType.Info, Popup.PopupInputType.Ok, null, b => answered.Add("A"));
+            popup.Show(Popup.PopupPriority.Urgent, "B", Popup.PopupType.Warning, Popup.PopupInputType.Ok, null, b => answered.Add("B"));
+            popup.Show(Popup.PopupPriority.Regular, "C", Popup.PopupType.Info, Popup.PopupInputType.Ok, null, b => answered.Add("C"));
+
+            while (popup.Visible)
+                Assert.True(popup.Accept(false));
+            Assert.Equal(new[] { "B", "A", "C" }, answered);
         }
     }
 }
