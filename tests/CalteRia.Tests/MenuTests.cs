@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework.Input;
+using CalteRia.Controller;
 using CalteRia.Data;
 using CalteRia.Input;
 using CalteRia.Menu;
+using CalteRia.Menu.Control;
 using CalteRia.Player;
 using CalteRia.Save;
 using Xunit;
@@ -75,6 +77,34 @@ namespace CalteRia.Tests
             while (popup.Visible)
                 Assert.True(popup.Accept(false));
             Assert.Equal(new[] { "B", "A", "C" }, answered);
+        }
+
+        [Fact]
+        public void Menu_MovesItsSelectionWithTheKeys_AndAcceptsTheSelectedItem()
+        {
+            InputManagerBase input = Setup();
+            var list = new SelectionMenuControl();
+            var chosen = new List<object>();
+            for (int i = 0; i < 3; i++)
+                list.Items.Add(new SelectionItem { Tag = i, SelectCallback = item => chosen.Add(item.Tag) });
+            var menu = new GameMenu();
+            menu.Add(list);
+            menu.Init();
+            menu.Focus = list;
+            var keyboard = new MenuController();
+            keyboard.Reset();
+            keyboard.SetInputType(SyrirenInputType.Keyboard, 0);
+            menu.Controller = keyboard;
+
+            foreach (Keys key in new[] { Keys.None, Keys.Down, Keys.None, Keys.Down, Keys.None, Keys.Up, Keys.None, Keys.Enter })
+            {
+                InputTests.Frame(input, key);
+                keyboard.Tick(1f / 60);
+                menu.Tick(1f / 60);
+            }
+
+            Assert.Equal(1, list.Selection);
+            Assert.Equal(new object[] { 1 }, chosen);
         }
     }
 }

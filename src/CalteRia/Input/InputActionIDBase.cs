@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using CalteRia.Attributes;
 
@@ -74,11 +75,12 @@ namespace CalteRia.Input
         {
         }
 
-        /// <summary>The direction, X right and Y down, each from -1 to 1.</summary>
+        /// <summary>The direction, X right and Y up (as the sticks give it), each from -1 to 1.</summary>
         public virtual Vector2 GetDirection(SyrirenInputType controllerType, bool justPressed, bool smooth = false)
         {
-            return new Vector2(Value(controllerType, InputDirection.Right, justPressed, smooth) - Value(controllerType, InputDirection.Left, justPressed, smooth),
-                               Value(controllerType, InputDirection.Down, justPressed, smooth) - Value(controllerType, InputDirection.Up, justPressed, smooth));
+            // Stick values come signed along their axis (down and left below zero), keys as 1.
+            return new Vector2(Math.Abs(Value(controllerType, InputDirection.Right, justPressed, smooth)) - Math.Abs(Value(controllerType, InputDirection.Left, justPressed, smooth)),
+                               Math.Abs(Value(controllerType, InputDirection.Up, justPressed, smooth)) - Math.Abs(Value(controllerType, InputDirection.Down, justPressed, smooth)));
         }
 
         public virtual float GetDirection(SyrirenInputType controllerType, InputDirection dir, bool justPressed, bool smooth = false)
