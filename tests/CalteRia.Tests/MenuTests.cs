@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using CalteRia.Controller;
 using CalteRia.Data;
+using CalteRia.DialogSystem;
 using CalteRia.Input;
 using CalteRia.Menu;
 using CalteRia.Menu.Control;
@@ -105,6 +107,37 @@ namespace CalteRia.Tests
 
             Assert.Equal(1, list.Selection);
             Assert.Equal(new object[] { 1 }, chosen);
+        }
+
+        [Fact]
+        public void Dialog_ShowsOneLineABox_AndAdvancesOnAccept_UntilItEnds()
+        {
+            InputManagerBase input = Setup();
+            var keyboard = new MenuController();
+            keyboard.Reset();
+            keyboard.SetInputType(SyrirenInputType.Keyboard, 0);
+            var dialog = new Dialog { LineOffset = new Vector2(0, 10), BoxSize = new Vector2(300, 10), IsInteractive = true };
+            dialog.Init();
+            dialog.Play("The first line\nThe second line", keyboard);
+            Assert.Equal(new[] { "The first line", "The second line" }, dialog.Lines);
+
+            void Frames(params Keys[] keys)
+            {
+                foreach (Keys key in keys)
+                {
+                    InputTests.Frame(input, key);
+                    keyboard.Tick(1f / 60);
+                    dialog.Tick(1f / 60);
+                }
+            }
+            Frames(Enumerable.Repeat(Keys.None, 120).ToArray());
+            Assert.False(dialog.OnLastLineOfDialog);
+            Frames(Keys.Enter, Keys.None);
+            Assert.True(dialog.OnLastLineOfDialog);
+            Assert.True(dialog.IsPlaying);
+            Frames(Enumerable.Repeat(Keys.None, 120).ToArray());
+            Frames(Keys.Enter, Keys.None);
+            Assert.False(dialog.IsPlaying);
         }
     }
 }
