@@ -3,6 +3,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using CalteRia.Controller;
+using CalteRia.Cutscenes;
 using CalteRia.Data;
 using CalteRia.DialogSystem;
 using CalteRia.Input;
@@ -138,6 +139,31 @@ namespace CalteRia.Tests
             Frames(Enumerable.Repeat(Keys.None, 120).ToArray());
             Frames(Keys.Enter, Keys.None);
             Assert.False(dialog.IsPlaying);
+        }
+
+        [Fact]
+        public void Cutscene_RunsItsActionsInOrder_ABlockingOneFirst_AndEnds()
+        {
+            Setup();
+            var hero = new CutsceneCast { Name = "Hero" };
+            var cutscene = new Cutscene { Casting = { hero } };
+            cutscene.Actions.Add(new EasingTranslationAction { Cast = hero.ID, Target = new Vector3(32, 0, 0), Duration = 0.5f });
+            cutscene.Actions.Add(new SetHorizontalFlipCutsceneAction { Cast = hero.ID, IsFlipped = true });
+            var player = new CutscenePlayer { Cutscene = cutscene };
+            player.Init();
+            player.Play();
+
+            for (int frame = 0; frame < 15; frame++)
+                player.Tick(1f / 60);
+            Assert.InRange(hero.Position.X, 1f, 31f);
+            Assert.False(hero.HorizontalFlipped);
+            Assert.True(player.IsPlaying);
+
+            for (int frame = 0; frame < 30; frame++)
+                player.Tick(1f / 60);
+            Assert.Equal(new Vector3(32, 0, 0), hero.Position);
+            Assert.True(hero.HorizontalFlipped);
+            Assert.False(player.IsPlaying);
         }
     }
 }
