@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using CalteRia.Context;
 using CalteRia.Controller;
 using CalteRia.Cutscenes;
 using CalteRia.Data;
@@ -164,6 +166,25 @@ namespace CalteRia.Tests
             Assert.Equal(new Vector3(32, 0, 0), hero.Position);
             Assert.True(hero.HorizontalFlipped);
             Assert.False(player.IsPlaying);
+        }
+
+        [Fact]
+        public void VideoContext_EndsItsVideo_AndSwitchesToTheContextAfterIt()
+        {
+            Setup();
+            string file = System.IO.Path.Combine(AppContext.BaseDirectory, "Content", "Video", "Intro.json");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            System.IO.File.WriteAllText(file, "{}");
+            VideoContext.VideoPath = "Video\\Intro";
+            VideoContext.NextContext = "Level\\Scene2d\\Stage1\\Level1";
+            var video = new VideoContext();
+            video.Init();
+            video.Reset();
+
+            for (int frame = 0; frame < 3; frame++)
+                video.Tick(1f / 60);
+            Assert.Equal(VideoContext.NextContext, ContextManager.Singleton.NextContext);
+            video.Uninit();
         }
     }
 }
