@@ -69,6 +69,16 @@ public class GameDLCManager : DLCManager
     }
 }
 
+/// <summary>A player's save, one file per player slot.</summary>
+public class GamePlayerSave : PlayerSave
+{
+    public GamePlayerSave(int playerIndex) : base(playerIndex)
+    {
+    }
+
+    public override string Filename => $"player{PlayerIndex}.sav";
+}
+
 /// <summary>A local player's controller: moves with the menu move direction.</summary>
 public class LocalPlayerController : PlayerController
 {
@@ -118,7 +128,7 @@ public class CalteRiaGame : Game
         new InputManager().Init();
 
         new SaveSystem().Init();
-        PlayerManager.SaveGameType = typeof(PlayerSave);
+        PlayerManager.SaveGameType = typeof(GamePlayerSave);
         PlayerManager.LocalControllerType = typeof(LocalPlayerController);
         PlayerManager.NetworkControllerType = typeof(LocalPlayerController);
 
@@ -139,6 +149,7 @@ public class CalteRiaGame : Game
 
         ContextManager.Singleton.Init();
         ContextManager.Singleton.StartPreLoadingGlobalAssets();
+        PlayerManager.Singleton.AddPlayer(SyrirenInputType.Keyboard, 0);
         StageList.Singleton.SwitchToStage(StageList.Singleton.GetStageDataByIndex(0));
     }
 

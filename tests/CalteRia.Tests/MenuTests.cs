@@ -37,7 +37,7 @@ namespace CalteRia.Tests
             new InputActionManager().Init();
             if (SaveSystemBase.Singleton == null)
                 new SaveSystem();
-            PlayerManager.SaveGameType = typeof(PlayerSave);
+            PlayerManager.SaveGameType = typeof(GamePlayerSave);
             PlayerManager.LocalControllerType = PlayerManager.NetworkControllerType = typeof(LocalPlayerController);
             CheatManager.Enabled = true;
             new CheatManager();
@@ -185,6 +185,41 @@ namespace CalteRia.Tests
                 video.Tick(1f / 60);
             Assert.Equal(VideoContext.NextContext, ContextManager.Singleton.NextContext);
             video.Uninit();
+        }
+
+        [Fact]
+        public void SaveEditor_OpensOnF6_OnTheHostsSave_AndWritesTheChangedStat()
+        {
+            InputManagerBase input = Setup();
+            string home = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "calteria-editor-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+            ContextManager.ThreadedSaveSystem = false;
+            PlayerManager.Singleton.Uninit();
+            var saves = new SaveSystem();
+            PlayerInfo host = PlayerManager.Singleton.AddPlayer(SyrirenInputType.Keyboard, 0);
+            saves.Tick();
+            DebugSaveGameEditor.Create<DebugSaveGameEditor>();
+            var editor = DebugSaveGameEditor.Singleton;
+            editor.Init();
+
+            foreach (Keys key in new[] { Keys.None, Keys.F6, Keys.None, Keys.Right, Keys.None, Keys.Right, Keys.None, Keys.Escape, Keys.None, Keys.Enter, Keys.None })
+            {
+                InputTests.Frame(input, key);
+                host.Controller.Tick(1f / 60);
+                editor.Tick(1f / 60);
+                if (key == Keys.F6)
+                    Assert.Same(host.Save, editor.CurrentSave);
+            }
+            Assert.False(editor.Visible);
+            Assert.True(host.Save.RequestSave);
+            saves.Tick();
+
+            var again = new SaveSystem();
+            var read = new GamePlayerSave(host.Save.PlayerIndex);
+            again.AddSave(read);
+            again.Tick();
+            Assert.True(read.Loaded);
+            Assert.Equal(0.2, read.Stats[0].GetValue(), 3);
         }
     }
 }
