@@ -221,5 +221,29 @@ namespace CalteRia.Tests
             Assert.True(read.Loaded);
             Assert.Equal(0.2, read.Stats[0].GetValue(), 3);
         }
+
+        [Fact]
+        public void CheatMenu_OpensOnF1_AndSetsTheSelectedCheat_OnlyWhenCheatsAreOn()
+        {
+            InputManagerBase input = Setup();
+            var cheats = CheatManager.Singleton;
+            Cheats second = Enum.GetValues(typeof(Cheats)).Cast<Cheats>().ElementAt(1);
+            foreach (Keys key in new[] { Keys.None, Keys.F1, Keys.None, Keys.Down, Keys.None, Keys.Right, Keys.None, Keys.F1 })
+            {
+                InputTests.Frame(input, key);
+                cheats.Tick(1f / 60);
+                if (key == Keys.Right)
+                    Assert.True(cheats.Visible);
+            }
+            Assert.False(cheats.Visible);
+            Assert.Equal(1, cheats.GetValue(second));
+
+            CheatManager.Enabled = false;
+            InputTests.Frame(input, Keys.F1);
+            cheats.Tick(1f / 60);
+            Assert.False(cheats.Visible);
+            Assert.Equal(0, cheats.GetValue(second));
+            CheatManager.Enabled = true;
+        }
     }
 }
