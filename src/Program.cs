@@ -24,6 +24,9 @@ using CalteRia.IAP;
 using CalteRia.Leaderboards;
 using CalteRia.UGC;
 
+// The tests stand in for game objects that listen to the engine's internal trigger interface.
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("CalteRia.Tests")]
+
 /// <summary>
 /// The start of the program: creates the engine's managers in the order they read each other,
 /// starts the preloading of the global assets, switches to the first stage of the stage list,
