@@ -72,5 +72,20 @@ namespace CalteRia.Tests
             Assert.NotSame(again, another);
             Assert.True(another.PoolObject);
         }
+
+        [Fact]
+        public void RayCast_DownTheFirstLevel_StopsOnTheFirstSolidTile()
+        {
+            DeviceTests.EnsureDevice();
+            var scene = new Scene2d();
+            scene.Playfield = CalteRia.Context.ContextManager.Singleton.LoadContent<Playfield>("Level\\Playfield\\Stage1\\Level1");
+            TileLayer collision = scene.Playfield.CollisionLayer;
+
+            Assert.True(collision.RayCast(new RayCastInfo { Start = new Vector2(100, 0), End = new Vector2(100, 179) }, out Vector2 onPlatform));
+            Assert.Equal(120f, onPlatform.Y);
+            Assert.True(collision.RayCast(new RayCastInfo { Start = new Vector2(20, 0), End = new Vector2(20, 179) }, out Vector2 onGround));
+            Assert.Equal(160f, onGround.Y);
+            Assert.False(collision.RayCast(new RayCastInfo { Start = new Vector2(20, 0), End = new Vector2(20, 100) }, out _));
+        }
     }
 }
