@@ -29,10 +29,12 @@ namespace CalteRia.Tests
         }
 
         /// <summary>What the start sets up before the menus (settings, actions, saves and players, cheats).</summary>
-        static InputManagerBase Setup()
+        internal static InputManagerBase Setup()
         {
             InputManagerBase input = InputTests.Input();
             MenuSettings.Singleton ??= new MenuSettings();
+            if (DebugSettings.Singleton == null)
+                new GameDebugSettings().Init();
             EngineSettings.Singleton.GameCursor = "";   // as Content/Global/EngineSettings.json has it
             new InputActionManager().Init();
             if (SaveSystemBase.Singleton == null)
