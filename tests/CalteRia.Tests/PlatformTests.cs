@@ -1,10 +1,13 @@
 using System;
 using System.Linq;
+using CalteRia.Context;
 using CalteRia.DLC;
+using CalteRia.IAP;
 using CalteRia.Input;
 using CalteRia.Leaderboards;
 using CalteRia.Networking;
 using CalteRia.Player;
+using CalteRia.Save;
 using Epic.OnlineServices.Lobby;
 using CalteRia.Localisation;
 using Steamworks;
@@ -78,6 +81,27 @@ namespace CalteRia.Tests
             Assert.NotEqual(NetworkSessionState.JoiningGame, network.CurrentState);
             Assert.False(network.IsConnected);
             dlcs.Hide();
+        }
+
+        [Fact]
+        public void Purchase_GoesToTheStore_AndStaysUnboughtUntilSteamSaysOwned()
+        {
+            MenuTests.Setup();
+            SteamHelper.Init();
+            var shop = InAppPurchaseManager.Singleton;
+            shop.AddIAP("Soundtrack", IAPType.Entitlement, "480200");
+            int id = shop.iapPurchases.Count - 1;
+            ContextManager.ThreadedSaveSystem = false;
+            SaveSystemBase.Singleton.Tick();
+            shop.Init();
+            shop.Buy(id);
+            shop.Tick();
+            Assert.False(shop.IsBought(id));
+
+            SteamApps.GrantOwnershipForTest(new AppId_t(480200));
+            shop.Init();
+            shop.Tick();
+            Assert.True(shop.IsBought(id));
         }
     }
 }

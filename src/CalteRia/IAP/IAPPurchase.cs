@@ -16,8 +16,10 @@ namespace CalteRia.IAP
 			_iapID = new AppId_t(Convert.ToUInt32(i_sIdentifier));
 		}
 
+		/// <summary>Opens the item's store page; ownership is read back from Steam afterwards.</summary>
 		public override void RequestBuy()
 		{
+			SteamHelper.ShowStoreApp(_iapID);
 		}
 
 		public override void TryAlreadyBought()
