@@ -60,7 +60,7 @@ namespace CalteRia
             // The first header byte marks this 48-byte packet as an NTP client request.
             ntpData[0] = 0x1B;
 
-            var addresses = Dns.GetHostEntry("pool.ntp.org").AddressList;
+            var addresses = Dns.GetHostEntry(Data.EngineSettings.Singleton.TimeServerHost).AddressList;
             var ipEndPoint = new IPEndPoint(addresses[0], 123);
 
             var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);

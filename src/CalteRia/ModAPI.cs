@@ -5,7 +5,7 @@ namespace CalteRia
 {
 	public static class ModAPI
 	{
-		public static string _strIP = "ugc.modservice.example";
+		public static string _strIP => Data.EngineSettings.Singleton.ModServerHost;
 		public static int _nPort = 9506;
 		public enum CallID
 		{

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using CalteRia.Context;
+using CalteRia.Data;
 using CalteRia.DLC;
 using CalteRia.IAP;
 using CalteRia.Input;
@@ -8,6 +10,7 @@ using CalteRia.Leaderboards;
 using CalteRia.Networking;
 using CalteRia.Player;
 using CalteRia.Save;
+using CalteRia.UGC;
 using Epic.OnlineServices.Lobby;
 using CalteRia.Localisation;
 using Steamworks;
@@ -102,6 +105,79 @@ namespace CalteRia.Tests
             shop.Init();
             shop.Tick();
             Assert.True(shop.IsBought(id));
+        }
+
+        /// <summary>The test's own user-content server on this machine: it keeps what is uploaded and lists it.</summary>
+        sealed class UgcServer : IDisposable
+        {
+            readonly System.Net.HttpListener _listener = new System.Net.HttpListener();
+            readonly List<string> _titles = new List<string>();
+            public readonly List<string> Bodies = new List<string>();
+            public string Url { get; }
+
+            public UgcServer()
+            {
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Url = $"http://127.0.0.1:{port}/api/";
+                _listener.Prefixes.Add(Url);
+                _listener.Start();
+                _listener.BeginGetContext(Answer, null);
+            }
+
+            void Answer(IAsyncResult ar)
+            {
+                System.Net.HttpListenerContext context;
+                try { context = _listener.EndGetContext(ar); } catch (Exception) { return; }
+                string body = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+                string answer;
+                lock (Bodies)
+                {
+                    Bodies.Add(body);
+                    if (context.Request.Url.AbsolutePath.EndsWith("/create_item"))
+                    {
+                        _titles.Add(System.Text.RegularExpressions.Regex.Match(body, "name=\"?title\"?\\r\\n(?:.*\\r\\n)*?\\r\\n(.*)\\r\\n").Groups[1].Value);
+                        answer = "{\"item_id\": " + _titles.Count + "}";
+                    }
+                    else if (context.Request.Url.AbsolutePath.EndsWith("/fetch_items_by_user"))
+                        answer = "{\"items\": [" + string.Join(",", _titles.Select((t, i) => "{\"id\": " + (i + 1) + ", \"title\": \"" + t + "\", \"description\": \"\", \"user_id\": 5, \"creation_time\": \"\", \"update_time\": \"\", \"tags\": [\"Ghost\"], \"uploads\": []}")) + "]}";
+                    else
+                        answer = "{\"error\": \"unknown\"}";
+                }
+                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(answer);
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+                _listener.BeginGetContext(Answer, null);
+            }
+
+            public void Dispose() => _listener.Close();
+        }
+
+        [Fact]
+        public void Ugc_UploadsAnItem_ToTheServerOfTheSettings_AndListsItBack()
+        {
+            using var server = new UgcServer();
+            EngineSettings.Singleton ??= new EngineSettings();
+            EngineSettings.Singleton.UGCServerURL = server.Url;
+            var api = UGCWebAPI.Singleton;
+            int? created = null;
+            UGCWebAPI.FetchItemsResult listed = null;
+
+            api.CreateItemAsync("token", "Best run", "", new List<UGCItem.UGCFileInfo> { new UGCItem.UGCFileInfo("recording.dat", System.Text.Encoding.ASCII.GetBytes("GHOSTDATA")) }, new List<string> { "Ghost" }, id => created = id);
+            api.FetchItemsByUserAsync(0, 5, new List<string> { "Ghost" }, result => listed = result);
+            var until = DateTime.Now.AddSeconds(10);
+            while (listed == null && DateTime.Now < until)
+            {
+                api.Tick();
+                System.Threading.Thread.Sleep(10);
+            }
+
+            Assert.Equal(1, created);
+            Assert.Contains("GHOSTDATA", server.Bodies[0]);
+            Assert.Equal(new[] { "Best run" }, listed.Items.Select(i => i.Title));
+            Assert.Contains("user_id=5", server.Bodies[1]);
         }
     }
 }

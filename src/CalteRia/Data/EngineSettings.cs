@@ -462,6 +462,22 @@ namespace CalteRia.Data
             get; set;
         } = 0;
 
+        /// <summary>The user-content server's API (UGCWebAPI).</summary>
+        [Category("Web")]
+        public string UGCServerURL { get; set; } = "http://ugc.gamestudio.example/api/";
+
+        /// <summary>The mod service's host (ModAPI).</summary>
+        [Category("Web")]
+        public string ModServerHost { get; set; } = "ugc.modservice.example";
+
+        /// <summary>The Steam Web API (asynchronous multiplayer sessions).</summary>
+        [Category("Web")]
+        public string SteamWebAPIURL { get; set; } = "https://api.steampowered.com/";
+
+        /// <summary>The time server asked for the date (DateHelper).</summary>
+        [Category("Web")]
+        public string TimeServerHost { get; set; } = "pool.ntp.org";
+
         [Category("DLC")]
         public float DLCMissingPopupOverlayFadeDuration
         {

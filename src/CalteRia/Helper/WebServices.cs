@@ -33,21 +33,29 @@ namespace CalteRia.Helper
             return request;
         }
 
-        private static HttpResponseMessage Send(HttpRequestMessage request)
+        /// <summary>The answer's content, or null when the server cannot be reached or answers an error
+        /// (the callers read a null answer as a failed request).</summary>
+        private static HttpContent Send(HttpRequestMessage request)
         {
-            HttpResponseMessage response = _client.Send(request);
-            response.EnsureSuccessStatusCode();
-            return response;
+            try
+            {
+                HttpResponseMessage response = _client.Send(request);
+                return response.IsSuccessStatusCode ? response.Content : null;
+            }
+            catch (HttpRequestException)
+            {
+                return null;
+            }
         }
 
         public static string GetRequest(string url, string path, string authorization = "")
         {
-            return Send(Request(HttpMethod.Get, url, path, authorization)).Content.ReadAsStringAsync().Result;
+            return Send(Request(HttpMethod.Get, url, path, authorization))?.ReadAsStringAsync().Result;
         }
 
         public static byte[] GetBinaryRequest(string url, string path, string authorization = "")
         {
-            return Send(Request(HttpMethod.Get, url, path, authorization)).Content.ReadAsByteArrayAsync().Result;
+            return Send(Request(HttpMethod.Get, url, path, authorization))?.ReadAsByteArrayAsync().Result;
         }
 
         /// <summary>Posts a JSON body.</summary>
@@ -55,7 +63,7 @@ namespace CalteRia.Helper
         {
             HttpRequestMessage request = Request(HttpMethod.Post, url, path, authorization);
             request.Content = new StringContent(json ?? "", Encoding.UTF8, "application/json");
-            return Send(request).Content.ReadAsStringAsync().Result;
+            return Send(request)?.ReadAsStringAsync().Result;
         }
 
         /// <summary>Posts a form.</summary>
@@ -63,7 +71,7 @@ namespace CalteRia.Helper
         {
             HttpRequestMessage request = Request(HttpMethod.Post, url, path, authorization);
             request.Content = new FormUrlEncodedContent(parameters ?? new List<KeyValuePair<string, string>>());
-            return Send(request).Content.ReadAsStringAsync().Result;
+            return Send(request)?.ReadAsStringAsync().Result;
         }
 
         /// <summary>Posts a form with files (multipart).</summary>
@@ -81,7 +89,7 @@ namespace CalteRia.Helper
                 content.Add(part, file.Key, file.Value.FileName);
             }
             request.Content = content;
-            return Send(request).Content.ReadAsStringAsync().Result;
+            return Send(request)?.ReadAsStringAsync().Result;
         }
     }
 }

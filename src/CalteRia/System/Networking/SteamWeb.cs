@@ -79,10 +79,10 @@ namespace CalteRia.Networking
 	public class AsyncMultiplayer
 	{
 		public const string STEAM_WEB_API						= "YOUR_STEAM_WEB_API_KEY";
-		public const string STEAM_CREATE_SESSION				= "https://api.steampowered.com/IGameNotificationsService/CreateSession/v0001/?key={0}&appid={1}";
-		public const string STEAM_GET_SESSIONS					= "https://api.steampowered.com/IGameNotificationsService/EnumerateSessionsForApp/v1/?input_json={0}&key={1}";
-		public const string STEAM_GET_SESSION_DETAILS			= "https://api.steampowered.com/IGameNotificationsService/GetSessionDetailsForApp/v1/?input_json={0}&key={1}";
-		public const string STEAM_UPDATE_SESSION_DETAILS		= "https://api.steampowered.com/IGameNotificationsService/UpdateSession/v1/?key={0}&appid={1}";
+		public static string STEAM_CREATE_SESSION				=> CalteRia.Data.EngineSettings.Singleton.SteamWebAPIURL + "IGameNotificationsService/CreateSession/v0001/?key={0}&appid={1}";
+		public static string STEAM_GET_SESSIONS					=> CalteRia.Data.EngineSettings.Singleton.SteamWebAPIURL + "IGameNotificationsService/EnumerateSessionsForApp/v1/?input_json={0}&key={1}";
+		public static string STEAM_GET_SESSION_DETAILS			=> CalteRia.Data.EngineSettings.Singleton.SteamWebAPIURL + "IGameNotificationsService/GetSessionDetailsForApp/v1/?input_json={0}&key={1}";
+		public static string STEAM_UPDATE_SESSION_DETAILS		=> CalteRia.Data.EngineSettings.Singleton.SteamWebAPIURL + "IGameNotificationsService/UpdateSession/v1/?key={0}&appid={1}";
 
 		private static AsyncMultiplayer ms_singleton;
 		public static AsyncMultiplayer Singleton

@@ -14,7 +14,7 @@ namespace CalteRia.UGC
     public class UGCWebAPI
     {
         public const string API_PLATFORM_NAME = "android";
-        public const string API_URL = "http://ugc.gamestudio.example/api/";
+        public static string API_URL => CalteRia.Data.EngineSettings.Singleton.UGCServerURL;
         public const string API_GAME_NAME = "panzerpaladin";
 
         public const int DEFAULT_FETCH_ITEMS_BY_IDS_MAX_PER_REQUEST = 50;
@@ -151,6 +151,19 @@ namespace CalteRia.UGC
             List<string> requiredTags,
             Action<FetchItemsResult> onComplete)
         {
+            PostRequestAsync(
+                API_URL,
+                "fetch_items_by_user",
+                new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("env_id", envID.ToString()),
+                    new KeyValuePair<string, string>("user_id", userID.ToString()),
+                    new KeyValuePair<string, string>("tags", string.Join(",", requiredTags)),
+                },
+                null,
+                OnFetchItemsResponse,
+                onComplete
+            );
         }
 
         public void FetchItemsRandomAsync(
@@ -158,6 +171,18 @@ namespace CalteRia.UGC
             List<string> requiredTags,
             Action<FetchItemsResult> onComplete)
         {
+            PostRequestAsync(
+                API_URL,
+                "fetch_items_random",
+                new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("env_id", envID.ToString()),
+                    new KeyValuePair<string, string>("tags", string.Join(",", requiredTags)),
+                },
+                null,
+                OnFetchItemsResponse,
+                onComplete
+            );
         }
 
         private void OnFetchItemsResponse(WebRequest request, object response)
@@ -383,6 +408,17 @@ namespace CalteRia.UGC
             List<int> itemIDs,
             Action<FetchItemsResult> onComplete)
         {
+            PostRequestAsync(
+                API_URL,
+                "fetch_items_by_ids",
+                new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("item_ids", string.Join(",", itemIDs)),
+                },
+                null,
+                OnFetchItemsResponse,
+                onComplete
+            );
         }
 
         private void OnFinishFetchItemsForDownloads(FetchItemsResult result)
