@@ -3,6 +3,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using CalteRia;
 using CalteRia.Achievements;
+using CalteRia.AssetPacks;
 using CalteRia.Audio;
 using CalteRia.Context;
 using CalteRia.Controller;
@@ -143,6 +144,9 @@ public class CalteRiaGame : Game
         DebugSaveGameEditor.Create<DebugSaveGameEditor>();
         DebugSaveGameEditor.Singleton.Init();
         _ = NetworkManagerBase.Singleton;
+        AssetPackManager.Enabled = true;
+        AssetPackManager.Create();
+        AssetPackManager.Singleton.LoadPacksFromDefaultFolder();
         new LeaderboardManager().Init();
         StatsManagerBase.Singleton.Init();
         AchievementManagerBase.Singleton.Init();

@@ -136,8 +136,12 @@ namespace CalteRia
             return _assets.Any(asset => asset.Key.StartsWith(prefix, StringComparison.Ordinal) && asset.Value.IsValueCreated);
         }
 
+        /// <summary>Loads the asset, or the one an enabled content pack puts in its place (packs name
+        /// their paths with backslashes, as the code does).</summary>
         public override T Load<T>(string assetName)
         {
+            if (AssetPacks.AssetPackManager.Singleton != null && AssetPacks.AssetPackManager.Singleton.TryGetReplacedContentPath(assetName.Replace('/', '\\'), out string replacement))
+                assetName = replacement;
             string name = NormalizeName(assetName);
             string key = Key(name, typeof(T));
             Lazy<object> asset = _assets.GetOrAdd(key, _ => new Lazy<object>(() => ReadFile<T>(name)));

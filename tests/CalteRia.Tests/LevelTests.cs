@@ -1,4 +1,6 @@
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using CalteRia.AssetPacks;
 using CalteRia.Gameplay;
 using CalteRia.Graphics.Playfield;
 using CalteRia.Physic;
@@ -86,6 +88,28 @@ namespace CalteRia.Tests
             Assert.True(collision.RayCast(new RayCastInfo { Start = new Vector2(20, 0), End = new Vector2(20, 179) }, out Vector2 onGround));
             Assert.Equal(160f, onGround.Y);
             Assert.False(collision.RayCast(new RayCastInfo { Start = new Vector2(20, 0), End = new Vector2(20, 100) }, out _));
+        }
+
+        [Fact]
+        public void AssetPack_FromTheContentFolder_ReplacesContentOnlyWhenEnabledForContent()
+        {
+            DeviceTests.EnsureDevice();
+            string file = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Content", "AssetPacks", "Posts.json");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+            System.IO.File.WriteAllText(file, "{ \"$type\": \"CalteRia.AssetPacks.AssetPack, CalteRia\", \"Items\": [ { \"OriginalPath\": \"Level\\\\Objects\\\\Post\", \"ReplacementPath\": \"Level\\\\Objects\\\\Crate\" } ] }");
+            AssetPackManager.Enabled = true;
+            AssetPackManager.Create();
+            var packs = AssetPackManager.Singleton;
+            packs.LoadPacksFromDefaultFolder();
+            AssetPack pack = Assert.Single(packs.PacksLoadedByPath.Values);
+            var content = CalteRia.Context.ContextManager.Singleton;
+
+            packs.EnablePack(pack, AssetPackEnableFlags.Sound);
+            Assert.Equal(8, content.LoadContent<Texture2D>("Level\\Objects\\Post").Width);
+            packs.EnablePack(pack, AssetPackEnableFlags.Content);
+            Assert.Equal(16, content.LoadContent<Texture2D>("Level\\Objects\\Post").Width);
+            packs.DisablePack(pack);
+            Assert.Equal(8, content.LoadContent<Texture2D>("Level\\Objects\\Post").Width);
         }
     }
 }
