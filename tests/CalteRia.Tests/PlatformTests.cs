@@ -179,5 +179,16 @@ namespace CalteRia.Tests
             Assert.Equal(new[] { "Best run" }, listed.Items.Select(i => i.Title));
             Assert.Contains("user_id=5", server.Bodies[1]);
         }
+
+        [Fact]
+        public void RichPresence_ShowsItsStatusOnSteam_AndRefusesAnIdThatIsNotAPresenceString()
+        {
+            SteamHelper.Init();
+            var presence = CalteRia.RichPrescence.RichPresenceManager.Singleton;
+            presence.SetStatus(new LocID("rpInLevel"));
+            Assert.Equal("#rpInLevel", SteamFriends.GetFriendRichPresence(SteamUser.GetSteamID(), "steam_display"));
+            presence.SetStatus(new LocID("mnuConfirm"));
+            Assert.Equal("#rpInLevel", SteamFriends.GetFriendRichPresence(SteamUser.GetSteamID(), "steam_display"));
+        }
     }
 }
