@@ -105,29 +105,39 @@ public class CalteRiaGame : Game
         CheatManager.Enabled = args.Contains("--cheats");
         int framesAt = Array.IndexOf(args, "--frames");
         _maxFrames = framesAt >= 0 && framesAt + 1 < args.Length ? int.Parse(args[framesAt + 1]) : int.MaxValue;
-        SteamHelper.Init();
     }
 
     protected override void Initialize()
     {
         base.Initialize();
+        StartEngine(this, _graphics);
+        StageList.Singleton.SwitchToStage(StageList.Singleton.GetStageDataByIndex(0));
+    }
 
-        new ContextManager(this);
-        ContextManager.Singleton.GlobalContentManager = new SyrirenContentManager(Services, "Content");
+    /// <summary>
+    /// Creates the engine's managers in the order they read each other, starts preloading the
+    /// global assets and has the first local player join on the keyboard (as there is no title
+    /// screen to join from). The tests start the engine the same way.
+    /// </summary>
+    public static void StartEngine(Game game, GraphicsDeviceManager graphics)
+    {
+        SteamHelper.Init();
+        new ContextManager(game);
+        ContextManager.Singleton.GlobalContentManager = new SyrirenContentManager(game.Services, "Content");
         EngineSettings.Singleton = (EngineSettings)GlobalSettings.CreateOrLoad<EngineSettings>(EngineSettings.FILENAME);
         MenuSettings.Singleton = (MenuSettings)GlobalSettings.CreateOrLoad<MenuSettings>(MenuSettings.FILENAME);
 
         Vector2 resolution = EngineSettings.Singleton.GameResolution;
-        _graphics.PreferredBackBufferWidth = (int)resolution.X * 3;
-        _graphics.PreferredBackBufferHeight = (int)resolution.Y * 3;
-        _graphics.ApplyChanges();
-        Window.Title = "CalteRia";
+        graphics.PreferredBackBufferWidth = (int)resolution.X * 3;
+        graphics.PreferredBackBufferHeight = (int)resolution.Y * 3;
+        graphics.ApplyChanges();
+        game.Window.Title = "CalteRia";
 
         new GameDebugSettings().Init();
         new LocManager().Load(@"Global\Strings");
         new GameInfoBase();
         new CheatManager();
-        new Renderer(_graphics).Init();
+        new Renderer(graphics).Init();
         new InputActionManager().Init();
         new InputManager().Init();
 
@@ -157,13 +167,23 @@ public class CalteRiaGame : Game
         ContextManager.Singleton.Init();
         ContextManager.Singleton.StartPreLoadingGlobalAssets();
         PlayerManager.Singleton.AddPlayer(SyrirenInputType.Keyboard, 0);
-        StageList.Singleton.SwitchToStage(StageList.Singleton.GetStageDataByIndex(0));
     }
 
     protected override void Update(GameTime gameTime)
     {
-        float deltaTime = (float)gameTime.ElapsedGameTime.TotalSeconds;
-        InputManagerBase.Singleton.GameActive = IsActive;
+        TickEngine((float)gameTime.ElapsedGameTime.TotalSeconds, IsActive);
+
+        if (InputManagerBase.Singleton.IsFullscreenHotkeyJustPressed())
+            _graphics.ToggleFullScreen();
+        if (ContextManager.Singleton.ShouldExit || ++_frames >= _maxFrames)
+            Exit();
+        base.Update(gameTime);
+    }
+
+    /// <summary>One frame of the engine: input, platform services, network, players, saves, contexts, audio.</summary>
+    public static void TickEngine(float deltaTime, bool isActive)
+    {
+        InputManagerBase.Singleton.GameActive = isActive;
         InputManager.Singleton.Tick(deltaTime);
         SteamHelper.Tick();
         EpicHelper.Tick(deltaTime);
@@ -176,25 +196,25 @@ public class CalteRiaGame : Game
         ContextManager.Singleton.Tick(deltaTime);
         MessageSystem.Singleton.Tick();
         if ((ContextManager.Singleton.PreloadState & ContextManager.PreloadingState.Audio) != 0)
-            AudioManagerBase.Singleton.Tick(deltaTime, IsActive, ContextManager.Singleton.FrameChanged);
+            AudioManagerBase.Singleton.Tick(deltaTime, isActive, ContextManager.Singleton.FrameChanged);
         LeaderboardManagerBase.Singleton.Tick();
         InAppPurchaseManager.Singleton.Tick();
         UGCWebAPI.Singleton.Tick();
         DebugSettings.Singleton.Tick(deltaTime);
-
-        if (InputManagerBase.Singleton.IsFullscreenHotkeyJustPressed())
-            _graphics.ToggleFullScreen();
-        if (ContextManager.Singleton.ShouldExit || ++_frames >= _maxFrames)
-            Exit();
-        base.Update(gameTime);
     }
 
     protected override void Draw(GameTime gameTime)
     {
+        DrawEngine();
+        base.Draw(gameTime);
+    }
+
+    /// <summary>One frame drawn: the contexts inside the renderer's frame (fades and loading screens advance as they draw).</summary>
+    public static void DrawEngine()
+    {
         Renderer.Singleton.BeginFrame();
         ContextManager.Singleton.Render();
         Renderer.Singleton.EndFrame();
-        base.Draw(gameTime);
     }
 
     protected override void OnExiting(object sender, ExitingEventArgs args)

@@ -15,8 +15,7 @@ namespace CalteRia.Tests
     {
         static ContentTests()
         {
-            if (Context.ContextManager.Singleton == null)
-                new Context.ContextManager((IServiceProvider)null);
+            DeviceTests.EnsureDevice();
         }
 
         static SyrirenContentManager Manager(out string root)

@@ -12,7 +12,7 @@ using Assert = Xunit.Assert;
 
 namespace CalteRia.Tests
 {
-    /// <summary>Tests that need a graphics device (run under a display, or xvfb-run).</summary>
+    /// <summary>Tests that need a graphics device (run under a display, or xvfb-run); the engine is started once for all tests.</summary>
     [Collection("Device")]
     public class DeviceTests
     {
@@ -28,13 +28,22 @@ namespace CalteRia.Tests
             var game = new Game();
             var graphics = new GraphicsDeviceManager(game);
             ((IGraphicsDeviceManager)graphics).CreateDevice();
-            if (ContextManager.Singleton == null)
-                new ContextManager((IServiceProvider)null);
-            EngineSettings.Singleton ??= new EngineSettings();
-            ContextManager.Singleton.GlobalContentManager ??= new SyrirenContentManager(game.Services, System.IO.Path.Combine(AppContext.BaseDirectory, "Content"));
-            var renderer = new Renderer(graphics);
-            renderer.FontManager.LoadFonts(new[] { "Fonts\\Debug" });
-            return renderer;
+            // The engine starts as the program starts it; saves go to a folder of the tests' own,
+            // written when a test ticks the save system.
+            ContextManager.ThreadedSaveSystem = false;
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "calteria-tests-" + Guid.NewGuid().ToString("N")));
+            CalteRiaGame.StartEngine(game, graphics);
+            // MonoGame's loop runs the graphics work that other threads (the preloading of the
+            // global assets) queue for the thread of the device; the tests have no loop, so this
+            // thread runs that queue until the preloading is done.
+            var runQueuedGraphicsWork = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
+                .GetMethod("Run", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            while (ContextManager.Singleton.PreloadState != ContextManager.PreloadingState.Finished)
+            {
+                runQueuedGraphicsWork.Invoke(null, null);
+                System.Threading.Thread.Sleep(1);
+            }
+            return Renderer.Singleton;
         }
 
         Color[] DrawInto(int size, Action draw)

@@ -28,19 +28,10 @@ namespace CalteRia.Tests
             public void Back() => Cancel();
         }
 
-        /// <summary>What the start sets up before the menus (settings, actions, saves and players, cheats).</summary>
+        /// <summary>The engine as the program starts it (see DeviceTests), with the cheats on.</summary>
         internal static InputManagerBase Setup()
         {
             InputManagerBase input = InputTests.Input();
-            MenuSettings.Singleton ??= new MenuSettings();
-            if (DebugSettings.Singleton == null)
-                new GameDebugSettings().Init();
-            EngineSettings.Singleton.GameCursor = "";   // as Content/Global/EngineSettings.json has it
-            new InputActionManager().Init();
-            if (SaveSystemBase.Singleton == null)
-                new SaveSystem();
-            PlayerManager.SaveGameType = typeof(GamePlayerSave);
-            PlayerManager.LocalControllerType = PlayerManager.NetworkControllerType = typeof(LocalPlayerController);
             CheatManager.Enabled = true;
             new CheatManager();
             return input;

@@ -16,8 +16,7 @@ namespace CalteRia.Tests
         /// <summary>A 10x10 collision layer of 8 pixel tiles with a solid floor on row 8.</summary>
         static TileLayer Floor()
         {
-            if (ContextManager.Singleton == null)
-                new ContextManager((IServiceProvider)null);
+            DeviceTests.EnsureDevice();
             EngineSettings.Singleton ??= new EngineSettings();
             var layer = new TileLayer { TileSize = 8, TileScale = 8, Size = new Vector2(10, 10) };
             for (int x = 0; x < 10; x++)

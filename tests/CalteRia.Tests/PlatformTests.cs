@@ -26,7 +26,7 @@ namespace CalteRia.Tests
         [Fact]
         public void Leaderboard_KeepsThePlayersBestScore_AndDownloadsItWithItsRank()
         {
-            SteamHelper.Init();
+            MenuTests.Setup();
             var manager = new LeaderboardManager();
             manager.Init();
             var board = new Leaderboard(new LocID("lbTest"), "Test" + Guid.NewGuid().ToString("N"), LeaderboardBase.SortMode.Descending, LeaderboardBase.DisplayType.Numeric);
@@ -62,9 +62,6 @@ namespace CalteRia.Tests
         public void Dlc_StaysLockedUntilOwned_AndALobbyNeedingALockedOneIsRefused()
         {
             MenuTests.Setup();
-            SteamHelper.Init();
-            if (PlayerManager.Singleton.LocalHostPlayer == null)
-                PlayerManager.Singleton.AddPlayer(SyrirenInputType.Keyboard, 0);
             var dlcs = new GameDLCManager();
             dlcs.Init();
             dlcs.Reset();
@@ -90,11 +87,9 @@ namespace CalteRia.Tests
         public void Purchase_GoesToTheStore_AndStaysUnboughtUntilSteamSaysOwned()
         {
             MenuTests.Setup();
-            SteamHelper.Init();
             var shop = InAppPurchaseManager.Singleton;
             shop.AddIAP("Soundtrack", IAPType.Entitlement, "480200");
             int id = shop.iapPurchases.Count - 1;
-            ContextManager.ThreadedSaveSystem = false;
             SaveSystemBase.Singleton.Tick();
             shop.Init();
             shop.Buy(id);
@@ -183,7 +178,7 @@ namespace CalteRia.Tests
         [Fact]
         public void RichPresence_ShowsItsStatusOnSteam_AndRefusesAnIdThatIsNotAPresenceString()
         {
-            SteamHelper.Init();
+            MenuTests.Setup();
             var presence = CalteRia.RichPrescence.RichPresenceManager.Singleton;
             presence.SetStatus(new LocID("rpInLevel"));
             Assert.Equal("#rpInLevel", SteamFriends.GetFriendRichPresence(SteamUser.GetSteamID(), "steam_display"));

@@ -15,8 +15,7 @@ namespace CalteRia.Tests
     {
         static RenderingTests()
         {
-            if (ContextManager.Singleton == null)
-                new ContextManager((IServiceProvider)null);
+            DeviceTests.EnsureDevice();
             if (DebugSettings.Singleton == null)
                 new GameDebugSettings();
         }

@@ -19,8 +19,7 @@ namespace CalteRia.Tests
     {
         static string NewSaveFolder()
         {
-            if (ContextManager.Singleton == null)
-                new ContextManager((IServiceProvider)null);
+            DeviceTests.EnsureDevice();
             EngineSettings.Singleton ??= new EngineSettings();
             ContextManager.ThreadedSaveSystem = false;
             string home = Path.Combine(Path.GetTempPath(), "calteria-saves-" + Guid.NewGuid().ToString("N"));
@@ -32,7 +31,19 @@ namespace CalteRia.Tests
         public void Save_IsWrittenEncrypted_ReadBackEqual_AndADamagedFileIsRefused()
         {
             string home = NewSaveFolder();
+            SteamHelper.Shutdown();   // with Steam running, saves go to its cloud instead of this folder
+            try
+            {
+                WriteReadAndDamage(home);
+            }
+            finally
+            {
+                SteamHelper.Init();
+            }
+        }
 
+        static void WriteReadAndDamage(string home)
+        {
             var system = new SaveSystem();
             var save = new UserSave(0);
             system.AddSave(save);
