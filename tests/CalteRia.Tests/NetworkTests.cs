@@ -109,5 +109,55 @@ namespace CalteRia.Tests
             network.Disconnect();
             Frames(10);
         }
+
+        /// <summary>The bytes of one packet as the engine's packet manager writes it.</summary>
+        static byte[] Written(PacketBase packet, PacketType type, object data)
+        {
+            var buffer = new PacketData(true, null);
+            Assert.True(packet.BeginWrite());
+            buffer.Writer.Write((byte)type);
+            packet.Write(buffer.Writer, data);
+            packet.WritePacketSize(buffer.Writer);
+            packet.EndWrite();
+            buffer.SubmitPacket();
+            return buffer.UsedPacketStreams[0].ToArray();
+        }
+
+        [Fact]
+        public void Packets_AreReadBackWhole_AndDoWhatTheySay()
+        {
+            MenuTests.Setup();
+            var scene = new CalteRia.Scene.Scene2d();
+            var spawner = new GameObject2d { Active = true };
+            var proxy = new GameObject2d { Role = NetworkRole.SimulatedProxy };
+            scene.AddGameObject(new CalteRia.Graphics.Playfield.GameObjectData(spawner, true));
+            scene.AddGameObject(new CalteRia.Graphics.Playfield.GameObjectData(proxy, true));
+            var cases = new (PacketType Type, object Data)[]
+            {
+                (PacketType.KeepAlive, null),
+                (PacketType.Ping, null),
+                (PacketType.KickPlayer, (byte)3),
+                (PacketType.PlayerInfo, CalteRia.Player.PlayerManager.Singleton.LocalHostPlayer),
+                (PacketType.RefreshGameInfo, null),
+                (PacketType.FailSafeSpawnerDisabled, spawner),
+                (PacketType.GameObjectAuthorityHandoff, (proxy, AuthorityHandoffReason.AcceptHandoff)),
+            };
+            var packets = NetworkManagerBase.Singleton.PacketMan.PacketReadWriters;
+            foreach (var (type, data) in cases)
+            {
+                PacketBase packet = packets[(int)type];
+                byte[] bytes = Written(packet, type, data);
+                var reader = new SyrirenBinaryReader(new MemoryStream(bytes));
+                Assert.Equal((byte)type, reader.ReadByte());
+                Assert.True(packet.BeginRead(reader), type.ToString());
+                Assert.True(packet.Read(reader), type.ToString());
+                Assert.True(packet.IsAtEndOfPacket(reader), type.ToString());
+                packet.EndRead();
+                Assert.Equal(PacketManager.DEADBEEF, reader.ReadUInt32());
+            }
+            Assert.False(spawner.Active);
+            Assert.Equal(NetworkRole.Authority, proxy.Role);
+            PacketPing.Reset();
+        }
     }
 }
