@@ -17,8 +17,6 @@ namespace CalteRia.Tests
         internal static InputManagerBase Input()
         {
             DeviceTests.EnsureDevice();
-            if (InputManagerBase.Singleton == null)
-                new InputManager();
             return InputManagerBase.Singleton;
         }
 

@@ -17,7 +17,6 @@ namespace CalteRia.Tests
         static TileLayer Floor()
         {
             DeviceTests.EnsureDevice();
-            EngineSettings.Singleton ??= new EngineSettings();
             var layer = new TileLayer { TileSize = 8, TileScale = 8, Size = new Vector2(10, 10) };
             for (int x = 0; x < 10; x++)
                 layer.TileMap[8][x].TileID = (int)TileIds.SolidBox;

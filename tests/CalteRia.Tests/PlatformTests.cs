@@ -154,7 +154,7 @@ namespace CalteRia.Tests
         public void Ugc_UploadsAnItem_ToTheServerOfTheSettings_AndListsItBack()
         {
             using var server = new UgcServer();
-            EngineSettings.Singleton ??= new EngineSettings();
+            MenuTests.Setup();
             EngineSettings.Singleton.UGCServerURL = server.Url;
             var api = UGCWebAPI.Singleton;
             int? created = null;

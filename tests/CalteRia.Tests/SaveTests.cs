@@ -20,7 +20,6 @@ namespace CalteRia.Tests
         static string NewSaveFolder()
         {
             DeviceTests.EnsureDevice();
-            EngineSettings.Singleton ??= new EngineSettings();
             ContextManager.ThreadedSaveSystem = false;
             string home = Path.Combine(Path.GetTempPath(), "calteria-saves-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
