@@ -41,6 +41,29 @@ namespace CalteRia.Tests
             }
         }
 
+        [Fact]
+        public void Save_GoesToTheSteamCloud_WhenSteamRuns_AndIsReadBackFromIt()
+        {
+            string home = NewSaveFolder();
+            var system = new SaveSystem();
+            var save = new UserSave(0);
+            system.AddSave(save);
+            system.Tick();
+            save.Stats[0].Increment(3f);
+            save.RequestSave = true;
+            system.Tick();
+            Assert.False(Directory.Exists(home));
+            Assert.True(Steamworks.SteamRemoteStorage.FileExists(save.Filename));
+
+            var again = new SaveSystem();
+            var loaded = new UserSave(0);
+            again.AddSave(loaded);
+            again.Tick();
+            Assert.True(loaded.Loaded);
+            Assert.Equal(3, loaded.Stats[0].GetValue());
+            Steamworks.SteamRemoteStorage.FileDelete(save.Filename);
+        }
+
         static void WriteReadAndDamage(string home)
         {
             var system = new SaveSystem();
@@ -78,6 +101,7 @@ namespace CalteRia.Tests
         public void StatReachingItsGoal_UnlocksItsAchievementOnce_ThroughTheAchievementThread()
         {
             NewSaveFolder();
+            Steamworks.SteamRemoteStorage.FileDelete(new UserSave(0).Filename);   // a fresh player: no save in the cloud
             var manager = AchievementManagerBase.Singleton;
             manager.Add(new StatAchievementInfo("PlayedTen", StatID.TimePlayed, 10));
             var system = new SaveSystem();
