@@ -24,7 +24,7 @@ namespace CalteRia.Tests
     public class PlatformTests
     {
         [Fact]
-        public void Leaderboard_KeepsThePlayersBestScore_AndDownloadsItWithItsRank()
+        public void Leaderboard_KeepsThePlayersBestScore_DownloadsItWithItsRank_AndItsReplay()
         {
             MenuTests.Setup();
             var manager = new LeaderboardManager();
@@ -56,6 +56,19 @@ namespace CalteRia.Tests
             manager.Refresh(id);
             Frames();
             Assert.Equal(new[] { (1, 80) }, board.HighScores[(int)manager.CurrentFilter].Select(s => (s.rank, s.value)));
+
+            // A better score with its replay: the file is shared and attached, and downloads again.
+            byte[] replay = System.Text.Encoding.ASCII.GetBytes("replay frames");
+            Assert.True(board.PostScoreUGCFile(95, "replay.dat", replay));
+            Frames();
+            Assert.Equal(LeaderboardBase.UGCStates.ResultOK, board.UGCStateFlag);
+            manager.Refresh(id);
+            Frames();
+            board.Selection = 0;
+            Assert.True(board.DownloadUGCFile());
+            Frames();
+            Assert.Equal(LeaderboardBase.UGCStates.ResultOK, board.UGCStateFlag);
+            Assert.Equal(replay, System.IO.File.ReadAllBytes(board.GetUGCFileName()));
         }
 
         [Fact]
