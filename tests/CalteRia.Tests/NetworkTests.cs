@@ -17,6 +17,17 @@ namespace CalteRia.Tests
     [Collection("Device")]
     public class NetworkTests
     {
+        class Listener : GameObject2d
+        {
+            public int Heard;
+            protected override void AddMessageLinks()
+            {
+                base.AddMessageLinks();
+                LinkMessage((int)CalteRia.Messaging.MessageType.Custom + 7);
+            }
+            public override void ProcessMessage(SyrirenObject sender, int messageType, CalteRia.Messaging.MessageExtraInfo param) => Heard++;
+        }
+
         static readonly SocketId Game = new SocketId { SocketName = "GAME" };
 
         [Fact]
@@ -106,6 +117,15 @@ namespace CalteRia.Tests
                 }
             }
             Assert.Contains(askedAt, replies);
+
+            // A game message from the guest reaches the host's objects that listen for it.
+            var listener = new Listener();
+            listener.Init();
+            byte[] message = Written(network.PacketMan.PacketReadWriters[(int)PacketType.Message], PacketType.Message, new PacketMessageInfo(null, null, (int)CalteRia.Messaging.MessageType.Custom + 7));
+            var sendMessage = new SendPacketOptions { LocalUserId = guestId, RemoteUserId = EpicHelper.LocalUserId, SocketId = Game, Data = new ArraySegment<byte>(message), Reliability = PacketReliability.ReliableOrdered };
+            p2p.SendPacket(ref sendMessage);
+            Frames(10);
+            Assert.Equal(1, listener.Heard);
             network.Disconnect();
             Frames(10);
         }
