@@ -36,14 +36,19 @@ namespace CalteRia.Tests
             // MonoGame's loop runs the graphics work that other threads (the preloading of the
             // global assets) queue for the thread of the device; the tests have no loop, so this
             // thread runs that queue until the preloading is done.
-            var runQueuedGraphicsWork = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
-                .GetMethod("Run", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
             while (ContextManager.Singleton.PreloadState != ContextManager.PreloadingState.Finished)
             {
-                runQueuedGraphicsWork.Invoke(null, null);
+                RunQueuedGraphicsWork();
                 System.Threading.Thread.Sleep(1);
             }
             return Renderer.Singleton;
+        }
+
+        /// <summary>Runs the graphics work that loading threads queued for the thread of the device, as MonoGame's loop does.</summary>
+        internal static void RunQueuedGraphicsWork()
+        {
+            typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
+                .GetMethod("Run", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).Invoke(null, null);
         }
 
         Color[] DrawInto(int size, Action draw)

@@ -1,7 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
+using Microsoft.Xna.Framework;
+using CalteRia.Context;
+using CalteRia.Player;
+using CalteRia.Scene;
+using CalteRia.Stages;
 using CalteRia.Networking;
 using Epic.OnlineServices;
 using Epic.OnlineServices.Connect;
@@ -28,106 +34,235 @@ namespace CalteRia.Tests
             public override void ProcessMessage(SyrirenObject sender, int messageType, CalteRia.Messaging.MessageExtraInfo param) => Heard++;
         }
 
-        static readonly SocketId Game = new SocketId { SocketName = "GAME" };
-
-        [Fact]
-        public void Host_TakesAGuestIntoItsLobby_AndAnswersItsPing()
+        /// <summary>
+        /// A second client of the Epic stand-in in this process. The engine hosts a public game;
+        /// the guest signs in with its own Steam ticket, joins the lobby it finds and brings its
+        /// main player, as the engine's own guests do.
+        /// </summary>
+        sealed class Guest : IDisposable
         {
-            MenuTests.Setup();
-            var network = NetworkManagerBase.Singleton;
-            var platformOptions = new Options();
-            var guest = PlatformInterface.Create(ref platformOptions);
-            void Frames(int count)
+            static readonly SocketId Game = new SocketId { SocketName = "GAME" };
+            readonly PlatformInterface _platform;
+            ProductUserId _id;
+            Utf8String _lobbyId;
+
+            Guest()
+            {
+                var options = new Options();
+                _platform = PlatformInterface.Create(ref options);
+            }
+
+            public static Guest Join()
+            {
+                MenuTests.Setup();
+                var network = NetworkManagerBase.Singleton;
+                var guest = new Guest();
+                guest.Frames(10);
+                network.HostGame(NetworkGameType.Public, 4);
+                guest.Frames(30);
+                Assert.True(network.IsConnected && network.IsHost);
+
+                ContinuanceToken newUser = null;
+                var connect = guest._platform.GetConnectInterface();
+                var login = new LoginOptions { Credentials = new Credentials { Type = ExternalCredentialType.SteamSessionTicket, Token = Convert.ToHexString(Encoding.UTF8.GetBytes("76561198000000002:epiconlineservices:1")) } };
+                connect.Login(ref login, null, (ref LoginCallbackInfo info) => { newUser = info.ContinuanceToken; guest._id = info.LocalUserId; });
+                guest.Frames(2);
+                if (guest._id == null)
+                {
+                    var create = new CreateUserOptions { ContinuanceToken = newUser };
+                    connect.CreateUser(ref create, null, (ref CreateUserCallbackInfo info) => guest._id = info.LocalUserId);
+                    guest.Frames(2);
+                }
+                var lobbies = guest._platform.GetLobbyInterface();
+                var searchOptions = new CreateLobbySearchOptions { MaxResults = 10 };
+                lobbies.CreateLobbySearch(ref searchOptions, out LobbySearch search);
+                var find = new LobbySearchFindOptions { LocalUserId = guest._id };
+                search.Find(ref find, null, (ref LobbySearchFindCallbackInfo info) => { });
+                guest.Frames(2);
+                var first = new LobbySearchCopySearchResultByIndexOptions { LobbyIndex = 0 };
+                Assert.Equal(Result.Success, search.CopySearchResultByIndex(ref first, out LobbyDetails lobby));
+                Result joined = Result.UnexpectedError;
+                var join = new JoinLobbyOptions { LobbyDetailsHandle = lobby, LocalUserId = guest._id };
+                lobbies.JoinLobby(ref join, null, (ref JoinLobbyCallbackInfo info) => { joined = info.ResultCode; guest._lobbyId = info.LobbyId; });
+                guest.Frames(2);
+                Assert.Equal(Result.Success, joined);
+                guest.SetMemberAttribute("GUESTS", (long)GuestID.Main);
+                guest.Frames(30);
+                Assert.Equal(2u, network.GetMemberCount());
+
+                var accept = new AcceptConnectionOptions { LocalUserId = guest._id, RemoteUserId = EpicHelper.LocalUserId, SocketId = Game };
+                guest._platform.GetP2PInterface().AcceptConnection(ref accept);
+                return guest;
+            }
+
+            /// <summary>Frames of the engine, and of the guest's client.</summary>
+            public void Frames(int count)
             {
                 for (int i = 0; i < count; i++)
                 {
                     CalteRiaGame.TickEngine(1f / 60, true);
-                    guest.Tick();
+                    _platform.Tick();
+                    DeviceTests.RunQueuedGraphicsWork();
                     System.Threading.Thread.Sleep(2);
                 }
             }
-            Frames(10);
-            network.HostGame(NetworkGameType.Public, 4);
-            Frames(30);
-            Assert.True(network.IsConnected && network.IsHost);
 
-            // The guest signs in with its own Steam ticket and joins the lobby it finds.
-            ProductUserId guestId = null;
-            ContinuanceToken newUser = null;
-            var connect = guest.GetConnectInterface();
-            var login = new LoginOptions { Credentials = new Credentials { Type = ExternalCredentialType.SteamSessionTicket, Token = Convert.ToHexString(Encoding.UTF8.GetBytes("76561198000000002:epiconlineservices:1")) } };
-            connect.Login(ref login, null, (ref LoginCallbackInfo info) => newUser = info.ContinuanceToken);
-            Frames(2);
-            var create = new CreateUserOptions { ContinuanceToken = newUser };
-            connect.CreateUser(ref create, null, (ref CreateUserCallbackInfo info) => guestId = info.LocalUserId);
-            Frames(2);
-            var lobbies = guest.GetLobbyInterface();
-            var searchOptions = new CreateLobbySearchOptions { MaxResults = 10 };
-            lobbies.CreateLobbySearch(ref searchOptions, out LobbySearch search);
-            var find = new LobbySearchFindOptions { LocalUserId = guestId };
-            search.Find(ref find, null, (ref LobbySearchFindCallbackInfo info) => { });
-            Frames(2);
-            var first = new LobbySearchCopySearchResultByIndexOptions { LobbyIndex = 0 };
-            Assert.Equal(Result.Success, search.CopySearchResultByIndex(ref first, out LobbyDetails lobby));
-            Result joined = Result.UnexpectedError;
-            Utf8String lobbyId = null;
-            var join = new JoinLobbyOptions { LobbyDetailsHandle = lobby, LocalUserId = guestId };
-            lobbies.JoinLobby(ref join, null, (ref JoinLobbyCallbackInfo info) => { joined = info.ResultCode; lobbyId = info.LobbyId; });
-            Frames(2);
-            Assert.Equal(Result.Success, joined);
-            // As the engine's guest does, it tells the lobby which of its players come (its main one).
-            var modify = new UpdateLobbyModificationOptions { LobbyId = lobbyId, LocalUserId = guestId };
-            lobbies.UpdateLobbyModification(ref modify, out LobbyModification members);
-            var guests = new LobbyModificationAddMemberAttributeOptions { Attribute = new AttributeData { Key = "GUESTS", Value = (long)GuestID.Main }, Visibility = LobbyAttributeVisibility.Public };
-            members.AddMemberAttribute(ref guests);
-            var update = new UpdateLobbyOptions { LobbyModificationHandle = members };
-            lobbies.UpdateLobby(ref update, null, (ref UpdateLobbyCallbackInfo info) => { });
-            Frames(30);
-            Assert.Equal(2u, network.GetMemberCount());
+            public void SetMemberAttribute(string key, long value)
+            {
+                var lobbies = _platform.GetLobbyInterface();
+                var modify = new UpdateLobbyModificationOptions { LobbyId = _lobbyId, LocalUserId = _id };
+                lobbies.UpdateLobbyModification(ref modify, out LobbyModification members);
+                var attribute = new LobbyModificationAddMemberAttributeOptions { Attribute = new AttributeData { Key = key, Value = value }, Visibility = LobbyAttributeVisibility.Public };
+                members.AddMemberAttribute(ref attribute);
+                var update = new UpdateLobbyOptions { LobbyModificationHandle = members };
+                lobbies.UpdateLobby(ref update, null, (ref UpdateLobbyCallbackInfo info) => { });
+            }
+
+            public void Send(byte[] packets)
+            {
+                var send = new SendPacketOptions { LocalUserId = _id, RemoteUserId = EpicHelper.LocalUserId, SocketId = Game, Data = new ArraySegment<byte>(packets), Reliability = PacketReliability.ReliableOrdered };
+                _platform.GetP2PInterface().SendPacket(ref send);
+            }
+
+            /// <summary>The packets the host sent the guest since the last call: each one's type, and its data after its size.</summary>
+            public List<(PacketType Type, byte[] Data)> Received()
+            {
+                var packets = new List<(PacketType, byte[])>();
+                byte[] buffer = new byte[4096];
+                ProductUserId from = null;
+                SocketId socket = default;
+                var receive = new ReceivePacketOptions { LocalUserId = _id, MaxDataSizeBytes = 4096 };
+                while (_platform.GetP2PInterface().ReceivePacket(ref receive, ref from, ref socket, out _, new ArraySegment<byte>(buffer), out uint size) == Result.Success)
+                {
+                    for (int at = 0; at + 3 <= size; )
+                    {
+                        short length = BitConverter.ToInt16(buffer, at + 1);
+                        packets.Add(((PacketType)buffer[at], buffer[(at + 3)..(at + 1 + length)]));
+                        at += 1 + length + sizeof(uint);
+                    }
+                }
+                return packets;
+            }
+
+            public void Dispose()
+            {
+                var leave = new LeaveLobbyOptions { LocalUserId = _id, LobbyId = _lobbyId };
+                _platform.GetLobbyInterface().LeaveLobby(ref leave, null, (ref LeaveLobbyCallbackInfo info) => { });
+                NetworkManagerBase.Singleton.Disconnect();
+                Frames(10);
+            }
+        }
+
+        [Fact]
+        public void Host_TakesAGuestIntoItsLobby_AndAnswersItsPing()
+        {
+            using var guest = Guest.Join();
+            var network = NetworkManagerBase.Singleton;
 
             // A ping request written by the engine's own packet code, sent to the host.
-            var p2p = guest.GetP2PInterface();
-            var accept = new AcceptConnectionOptions { LocalUserId = guestId, RemoteUserId = EpicHelper.LocalUserId, SocketId = Game };
-            p2p.AcceptConnection(ref accept);
-            var request = new PacketData(true, null);
-            var ping = new PacketPing();
-            ping.BeginWrite();
-            request.Writer.Write((byte)PacketType.Ping);
-            ping.Write(request.Writer, null);
-            ping.WritePacketSize(request.Writer);
-            ping.EndWrite();
-            request.SubmitPacket();
-            byte[] sent = request.UsedPacketStreams[0].ToArray();
-            var send = new SendPacketOptions { LocalUserId = guestId, RemoteUserId = EpicHelper.LocalUserId, SocketId = Game, Data = new ArraySegment<byte>(sent), Reliability = PacketReliability.ReliableOrdered };
-            p2p.SendPacket(ref send);
-            Frames(30);
-
-            long askedAt = BitConverter.ToInt64(sent, 4);
-            var replies = new List<long>();
-            byte[] buffer = new byte[4096];
-            ProductUserId from = null;
-            SocketId socket = default;
-            var receive = new ReceivePacketOptions { LocalUserId = guestId, MaxDataSizeBytes = 4096 };
-            while (p2p.ReceivePacket(ref receive, ref from, ref socket, out _, new ArraySegment<byte>(buffer), out uint size) == Result.Success)
-            {
-                for (int at = 0; at + 12 <= size; at++)
-                {
-                    if (buffer[at] == (byte)PacketType.Ping && buffer[at + 3] == (byte)PacketPing.PingType.Reply)
-                        replies.Add(BitConverter.ToInt64(buffer, at + 4));
-                }
-            }
-            Assert.Contains(askedAt, replies);
+            byte[] ping = Written(new PacketPing(), PacketType.Ping, null);
+            guest.Send(ping);
+            guest.Frames(30);
+            long askedAt = BitConverter.ToInt64(ping, 4);
+            Assert.Contains(guest.Received(), p => p.Type == PacketType.Ping && p.Data[0] == (byte)PacketPing.PingType.Reply && BitConverter.ToInt64(p.Data, 1) == askedAt);
 
             // A game message from the guest reaches the host's objects that listen for it.
             var listener = new Listener();
             listener.Init();
-            byte[] message = Written(network.PacketMan.PacketReadWriters[(int)PacketType.Message], PacketType.Message, new PacketMessageInfo(null, null, (int)CalteRia.Messaging.MessageType.Custom + 7));
-            var sendMessage = new SendPacketOptions { LocalUserId = guestId, RemoteUserId = EpicHelper.LocalUserId, SocketId = Game, Data = new ArraySegment<byte>(message), Reliability = PacketReliability.ReliableOrdered };
-            p2p.SendPacket(ref sendMessage);
-            Frames(10);
+            guest.Send(Written(network.PacketMan.PacketReadWriters[(int)PacketType.Message], PacketType.Message, new PacketMessageInfo(null, null, (int)CalteRia.Messaging.MessageType.Custom + 7)));
+            guest.Frames(10);
             Assert.Equal(1, listener.Heard);
-            network.Disconnect();
-            Frames(10);
+        }
+
+        [Fact]
+        public void Host_ReadsEachPacketOfAGuest_AndAnswersItsRequests()
+        {
+            using var guest = Guest.Join();
+            var network = NetworkManagerBase.Singleton;
+            byte[] Packet(PacketType type, object data) => Written(network.PacketMan.PacketReadWriters[(int)type], type, data);
+
+            // The host plays the stage that it is sent.
+            StageData stage = StageList.Singleton.GetStageDataByIndex(0);
+            guest.Send(Packet(PacketType.SwitchToStage, new object[] { stage, true, false }));
+            guest.Frames(120);
+            Assert.IsType<Stage>(ContextManager.Singleton.CurrentContext);
+            Assert.Same(stage, CalteRia.Data.GameInfoBase.Singleton.CurrentStageData);
+
+            PlayerInfo guestPlayer = PlayerManager.Singleton.Players.Single(p => p.IsNetworkPlayer);
+            guest.Received();
+
+            // The guest's player is ready in the context that it names.
+            guest.Send(Packet(PacketType.PlayerReady, null));
+            guest.Frames(5);
+            Assert.True(guestPlayer.Ready);
+            Assert.Equal(ContextManager.Singleton.CurrentContextNameStripped, guestPlayer.ReadyContext);
+
+            // Its save comes as it was written, with the first stage as the last one played.
+            guestPlayer.Save.LastStagePlayed = stage.Name;
+            byte[] save = Packet(PacketType.Savegame, guestPlayer);
+            guestPlayer.Save.LastStagePlayed = "";
+            guest.Send(save);
+            guest.Frames(5);
+            Assert.Equal(stage.Name, guestPlayer.Save.LastStagePlayed);
+            Assert.True(guestPlayer.NetworkUpdated);
+
+            // The player ids of the host's table, and their owners, come back as the host wrote them.
+            byte guestPlayerID = guestPlayer.PlayerID;
+            byte[] ids = Packet(PacketType.SynchPlayerManager, null);
+            guestPlayer.ForcePlayerID(7);
+            guest.Send(ids);
+            guest.Frames(5);
+            Assert.Equal(guestPlayerID, guestPlayer.PlayerID);
+
+            // Packets of a game object are read only from a guest in the host's channel.
+            Scene2d level = ((Stage)ContextManager.Singleton.CurrentContext).Level;
+            var crate = new GameObject2d();
+            crate.Init();
+            level.AddGameObject(new CalteRia.Graphics.Playfield.GameObjectData(crate, true));
+            crate.Position = new Vector3(5, 6, 0);
+            byte[] moved = Packet(PacketType.GameObject, crate);
+            crate.Position = Vector3.Zero;
+            guest.SetMemberAttribute("CHANNEL", 3);
+            guest.Frames(30);
+            guest.Send(moved);
+            guest.Frames(5);
+            Assert.Equal(Vector3.Zero, crate.Position);
+            guest.SetMemberAttribute("CHANNEL", network.Channel);
+            guest.Frames(30);
+            guest.Send(moved);
+            guest.Frames(5);
+            Assert.Equal(new Vector3(5, 6, 0), crate.Position);
+
+            // An object spawned by the guest comes out of the host's pool, under the guest's id.
+            string template = Path.Combine(AppContext.BaseDirectory, "Content", "Actor2d", "Test", "Crate.json");
+            Directory.CreateDirectory(Path.GetDirectoryName(template));
+            File.WriteAllText(template, "{ \"$type\": \"CalteRia.GameObject.TextureGameObject, CalteRia\", \"TexturePath\": \"Level\\\\Objects\\\\Crate\" }");
+            GameObjectPoolManager.Singleton.AddPool("Test\\Crate", 1);
+            var spawnedID = Guid.NewGuid();
+            guest.Send(Packet(PacketType.ObjectSpawned, new PooledGameObjectInfo("Test\\Crate", new Vector3(7, 8, 0), spawnedID)));
+            guest.Frames(5);
+            Assert.Equal(new Vector3(7, 8, 0), Scene2d.Active.Registry.Resolve(spawnedID).Position);
+
+            // A context message reaches the host's context.
+            var message = new BinaryWriter(new MemoryStream());
+            message.Write(5);
+            guest.Send(Packet(PacketType.ContextMessage, message));
+            guest.Frames(5);
+            Assert.Equal(5, (int)typeof(Context.Context).GetProperty("CurrentMessage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ContextManager.Singleton.CurrentContext));
+
+            // Asked for the game, the host sends it to the guest, in the channel of its context.
+            guest.Received();
+            guest.Send(Packet(PacketType.RequestSyncGame, null));
+            guest.Frames(5);
+            byte[] sync = guest.Received().First(p => p.Type == PacketType.SyncGame).Data;
+            Assert.Equal(guestPlayer.NetInfo.GetUniqueID(), BitConverter.ToInt32(sync, 0));
+            Assert.Equal(ContextManager.Singleton.CurrentContext.NetworkChannel, sync[4]);
+
+            // Asked to let a second player of the guest join, the host accepts it with the same input.
+            guest.Send(Packet(PacketType.RequestGuestJoin, new PacketRequestGuestJoin.RequestJoinInfo(CalteRia.Input.SyrirenInputType.Controller1, 2, PacketRequestGuestJoin.GuestRequestType.Join)));
+            guest.Frames(5);
+            byte[] accepted = guest.Received().First(p => p.Type == PacketType.RequestGuestJoin).Data;
+            Assert.Equal(new byte[] { (byte)PacketRequestGuestJoin.GuestRequestType.HostAccept, (byte)CalteRia.Input.SyrirenInputType.Controller1, 2, 0, 0, 0, 0, 0, 0, 0 }, accepted);
         }
 
         /// <summary>The bytes of one packet as the engine's packet manager writes it.</summary>
@@ -176,6 +311,14 @@ namespace CalteRia.Tests
                 Assert.Equal(PacketManager.DEADBEEF, reader.ReadUInt32());
             }
             Assert.False(spawner.Active);
+
+            // Voice is not played here: its reader leaves the voice data, which the packet manager
+            // skips, and it still reads the packet that comes after it.
+            var second = new GameObject2d { Active = true };
+            scene.AddGameObject(new CalteRia.Graphics.Playfield.GameObjectData(second, true));
+            byte[] both = Written(packets[(int)PacketType.VoiceChat], PacketType.VoiceChat, null).Concat(Written(packets[(int)PacketType.FailSafeSpawnerDisabled], PacketType.FailSafeSpawnerDisabled, second)).ToArray();
+            NetworkManagerBase.Singleton.PacketMan.Receive(new SyrirenBinaryReader(new MemoryStream(both)), both.Length);
+            Assert.False(second.Active);
             Assert.Equal(NetworkRole.Authority, proxy.Role);
             PacketPing.Reset();
         }

@@ -82,9 +82,7 @@ namespace CalteRia.Save
 			if (forNetwork)
 			{
 				int stageIndexByName = StageList.Singleton.GetStageIndexByName(this.LastStagePlayed);
-				// Index 0 is written as 255 here, the same as "no stage", so it reads back as an
-				// empty name.
-				if (stageIndexByName > 0)
+				if (stageIndexByName >= 0)
 				{
 					writer.Write((byte)stageIndexByName);
 					return;
