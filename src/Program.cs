@@ -153,7 +153,9 @@ public class CalteRiaGame : Game
         DebugLevelSelect.Singleton.Init();
         DebugSaveGameEditor.Create<DebugSaveGameEditor>();
         DebugSaveGameEditor.Singleton.Init();
-        _ = NetworkManagerBase.Singleton;
+        // The stage is played online on channel 0; a context with no channel (255) never has
+        // everyone ready, so an online game could not end its loading.
+        NetworkManagerBase.Singleton.NetworkChannels = new System.Collections.Generic.List<NetworkChannelInfo> { new NetworkChannelInfo { Name = nameof(Stage), Channel = 0 } };
         AssetPackManager.Enabled = true;
         AssetPackManager.Create();
         AssetPackManager.Singleton.LoadPacksFromDefaultFolder();

@@ -35,44 +35,45 @@ namespace CalteRia.Tests
         }
 
         /// <summary>
-        /// A second client of the Epic stand-in in this process. The engine hosts a public game;
-        /// the guest signs in with its own Steam ticket, joins the lobby it finds and brings its
-        /// main player, as the engine's own guests do.
+        /// A second client of the Epic stand-in in this process, signed in with its own Steam
+        /// ticket: it joins the lobby that the engine hosts, as the engine's own guests do, or
+        /// hosts one that the engine finds and joins.
         /// </summary>
-        sealed class Guest : IDisposable
+        sealed class Peer : IDisposable
         {
             static readonly SocketId Game = new SocketId { SocketName = "GAME" };
             readonly PlatformInterface _platform;
             ProductUserId _id;
             Utf8String _lobbyId;
 
-            Guest()
-            {
-                var options = new Options();
-                _platform = PlatformInterface.Create(ref options);
-            }
-
-            public static Guest Join()
+            Peer()
             {
                 MenuTests.Setup();
+                var options = new Options();
+                _platform = PlatformInterface.Create(ref options);
+                Frames(10);
+                ContinuanceToken newUser = null;
+                var connect = _platform.GetConnectInterface();
+                var login = new LoginOptions { Credentials = new Credentials { Type = ExternalCredentialType.SteamSessionTicket, Token = Convert.ToHexString(Encoding.UTF8.GetBytes("76561198000000002:epiconlineservices:1")) } };
+                connect.Login(ref login, null, (ref LoginCallbackInfo info) => { newUser = info.ContinuanceToken; _id = info.LocalUserId; });
+                Frames(2);
+                if (_id == null)
+                {
+                    var create = new CreateUserOptions { ContinuanceToken = newUser };
+                    connect.CreateUser(ref create, null, (ref CreateUserCallbackInfo info) => _id = info.LocalUserId);
+                    Frames(2);
+                }
+            }
+
+            /// <summary>The engine hosts a public game; the peer joins the lobby it finds, brings its main player and plays in the host's channel.</summary>
+            public static Peer Join()
+            {
+                var guest = new Peer();
                 var network = NetworkManagerBase.Singleton;
-                var guest = new Guest();
-                guest.Frames(10);
                 network.HostGame(NetworkGameType.Public, 4);
                 guest.Frames(30);
                 Assert.True(network.IsConnected && network.IsHost);
 
-                ContinuanceToken newUser = null;
-                var connect = guest._platform.GetConnectInterface();
-                var login = new LoginOptions { Credentials = new Credentials { Type = ExternalCredentialType.SteamSessionTicket, Token = Convert.ToHexString(Encoding.UTF8.GetBytes("76561198000000002:epiconlineservices:1")) } };
-                connect.Login(ref login, null, (ref LoginCallbackInfo info) => { newUser = info.ContinuanceToken; guest._id = info.LocalUserId; });
-                guest.Frames(2);
-                if (guest._id == null)
-                {
-                    var create = new CreateUserOptions { ContinuanceToken = newUser };
-                    connect.CreateUser(ref create, null, (ref CreateUserCallbackInfo info) => guest._id = info.LocalUserId);
-                    guest.Frames(2);
-                }
                 var lobbies = guest._platform.GetLobbyInterface();
                 var searchOptions = new CreateLobbySearchOptions { MaxResults = 10 };
                 lobbies.CreateLobbySearch(ref searchOptions, out LobbySearch search);
@@ -87,15 +88,51 @@ namespace CalteRia.Tests
                 guest.Frames(2);
                 Assert.Equal(Result.Success, joined);
                 guest.SetMemberAttribute("GUESTS", (long)GuestID.Main);
+                guest.SetMemberAttribute("CHANNEL", network.Channel);
                 guest.Frames(30);
                 Assert.Equal(2u, network.GetMemberCount());
-
-                var accept = new AcceptConnectionOptions { LocalUserId = guest._id, RemoteUserId = EpicHelper.LocalUserId, SocketId = Game };
-                guest._platform.GetP2PInterface().AcceptConnection(ref accept);
+                guest.Accept();
                 return guest;
             }
 
-            /// <summary>Frames of the engine, and of the guest's client.</summary>
+            /// <summary>The peer hosts a lobby of the engine's lobby version (3), for four members, with room for the engine's player; the engine finds it and joins.</summary>
+            public static Peer Host()
+            {
+                var host = new Peer();
+                var network = NetworkManagerBase.Singleton;
+                var lobbies = host._platform.GetLobbyInterface();
+                var create = new CreateLobbyOptions { LocalUserId = host._id, MaxLobbyMembers = 4, PermissionLevel = LobbyPermissionLevel.Publicadvertised, PresenceEnabled = true, BucketId = PlatformsExtraInfo.CurrentDeviceBucketID, DisableHostMigration = true };
+                lobbies.CreateLobby(ref create, null, (ref CreateLobbyCallbackInfo info) => host._lobbyId = info.LobbyId);
+                host.Frames(2);
+                var modify = new UpdateLobbyModificationOptions { LobbyId = host._lobbyId, LocalUserId = host._id };
+                lobbies.UpdateLobbyModification(ref modify, out LobbyModification attributes);
+                foreach (var (key, value) in new[] { ("VERSION", 3L), ("SLOTS", 3L), ("MAXMB", 4L) })
+                {
+                    var attribute = new LobbyModificationAddAttributeOptions { Attribute = new AttributeData { Key = key, Value = value }, Visibility = LobbyAttributeVisibility.Public };
+                    attributes.AddAttribute(ref attribute);
+                }
+                var update = new UpdateLobbyOptions { LobbyModificationHandle = attributes };
+                lobbies.UpdateLobby(ref update, null, (ref UpdateLobbyCallbackInfo info) => { });
+                host.SetMemberAttribute("GUESTS", (long)GuestID.Main);
+                host.Frames(2);
+                // The engine plays the first stage, as the program starts, signs in and searches.
+                StageList.Singleton.SwitchToStage(StageList.Singleton.GetStageDataByIndex(0), true);
+                network.LogIn();
+                host.Frames(60);
+                network.FindGames(true);
+                host.Frames(60);
+                Assert.True(network.IsConnected && !network.IsHost);
+                host.Accept();
+                return host;
+            }
+
+            void Accept()
+            {
+                var accept = new AcceptConnectionOptions { LocalUserId = _id, RemoteUserId = EpicHelper.LocalUserId, SocketId = Game };
+                _platform.GetP2PInterface().AcceptConnection(ref accept);
+            }
+
+            /// <summary>Frames of the engine, and of the peer's client.</summary>
             public void Frames(int count)
             {
                 for (int i = 0; i < count; i++)
@@ -124,7 +161,7 @@ namespace CalteRia.Tests
                 _platform.GetP2PInterface().SendPacket(ref send);
             }
 
-            /// <summary>The packets the host sent the guest since the last call: each one's type, and its data after its size.</summary>
+            /// <summary>The packets the engine sent the peer since the last call: each one's type, and its data after its size.</summary>
             public List<(PacketType Type, byte[] Data)> Received()
             {
                 var packets = new List<(PacketType, byte[])>();
@@ -148,6 +185,7 @@ namespace CalteRia.Tests
             {
                 var leave = new LeaveLobbyOptions { LocalUserId = _id, LobbyId = _lobbyId };
                 _platform.GetLobbyInterface().LeaveLobby(ref leave, null, (ref LeaveLobbyCallbackInfo info) => { });
+                Frames(2);
                 NetworkManagerBase.Singleton.Disconnect();
                 Frames(10);
             }
@@ -156,7 +194,7 @@ namespace CalteRia.Tests
         [Fact]
         public void Host_TakesAGuestIntoItsLobby_AndAnswersItsPing()
         {
-            using var guest = Guest.Join();
+            using var guest = Peer.Join();
             var network = NetworkManagerBase.Singleton;
 
             // A ping request written by the engine's own packet code, sent to the host.
@@ -177,7 +215,7 @@ namespace CalteRia.Tests
         [Fact]
         public void Host_ReadsEachPacketOfAGuest_AndAnswersItsRequests()
         {
-            using var guest = Guest.Join();
+            using var guest = Peer.Join();
             var network = NetworkManagerBase.Singleton;
             byte[] Packet(PacketType type, object data) => Written(network.PacketMan.PacketReadWriters[(int)type], type, data);
 
@@ -263,6 +301,42 @@ namespace CalteRia.Tests
             guest.Frames(5);
             byte[] accepted = guest.Received().First(p => p.Type == PacketType.RequestGuestJoin).Data;
             Assert.Equal(new byte[] { (byte)PacketRequestGuestJoin.GuestRequestType.HostAccept, (byte)CalteRia.Input.SyrirenInputType.Controller1, 2, 0, 0, 0, 0, 0, 0, 0 }, accepted);
+        }
+
+        [Fact]
+        public void Guest_JoinsALobbyItFinds_AndLoadsItsStageWithTheHostsGame()
+        {
+            using var host = Peer.Host();
+            var network = NetworkManagerBase.Singleton;
+            var packets = network.PacketMan.PacketReadWriters;
+            NetworkUserInfo engine = PlayerManager.Singleton.GetLocalHost().NetInfo;
+            var game = CalteRia.Data.GameInfoBase.Singleton;
+
+            // The host's game info comes to the guest before the game, and the guest takes it on.
+            game.DifficultySetting = CalteRia.Data.Difficulty.Hard;
+            byte[] join = Written(packets[(int)PacketType.PrepareJoinGame], PacketType.PrepareJoinGame, engine);
+            game.DifficultySetting = CalteRia.Data.Difficulty.Easy;
+            host.Send(join);
+            host.Frames(5);
+            Assert.Equal(CalteRia.Data.Difficulty.Hard, game.DifficultySetting);
+
+            // Loading a stage while a guest, the engine asks its host for the game, and waits for it.
+            StageList.Singleton.SwitchToStage(StageList.Singleton.GetStageDataByIndex(0), true);
+            host.Frames(60);
+            Assert.Contains(host.Received(), p => p.Type == PacketType.RequestSyncGame);
+            Assert.True(ContextManager.Singleton.Loading);
+            Assert.False(network.ReceivedGameSync);
+
+            // The game comes, and the loading ends once the host is ready in the stage's channel.
+            host.Send(Written(packets[(int)PacketType.SyncGame], PacketType.SyncGame, PacketSyncGame.GenerateSyncExport(engine)));
+            host.Frames(5);
+            Assert.True(network.ReceivedGameSync);
+            Assert.True(ContextManager.Singleton.Loading);
+            host.SetMemberAttribute("CHANNEL", ContextManager.Singleton.CurrentContext.NetworkChannel);
+            host.Send(Written(packets[(int)PacketType.PlayerReady], PacketType.PlayerReady, null));
+            host.Frames(30);
+            Assert.False(ContextManager.Singleton.Loading);
+            Assert.IsType<Stage>(ContextManager.Singleton.CurrentContext);
         }
 
         /// <summary>The bytes of one packet as the engine's packet manager writes it.</summary>
