@@ -47,13 +47,19 @@ namespace CalteRia.Tests
             Assert.Equal(2, door.Opened);
         }
 
+        /// <summary>An object template that pools can be made of, "Test\\Crate": a crate's texture.</summary>
+        internal static void WriteCrateTemplate()
+        {
+            string template = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Content", "Actor2d", "Test", "Crate.json");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(template));
+            System.IO.File.WriteAllText(template, "{ \"$type\": \"CalteRia.GameObject.TextureGameObject, CalteRia\", \"TexturePath\": \"Level\\\\Objects\\\\Crate\" }");
+        }
+
         [Fact]
         public void PooledObject_ComesBackReset_AtItsNewPlace_AndTheFullPoolGrows()
         {
             DeviceTests.EnsureDevice();
-            string template = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Content", "Actor2d", "Test", "Crate.json");
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(template));
-            System.IO.File.WriteAllText(template, "{ \"$type\": \"CalteRia.GameObject.TextureGameObject, CalteRia\", \"TexturePath\": \"Level\\\\Objects\\\\Crate\" }");
+            WriteCrateTemplate();
             new Scene2d();
             var pools = GameObjectPoolManager.Singleton;
             pools.AddPool("Test\\Crate", 1);

@@ -272,9 +272,7 @@ namespace CalteRia.Tests
             Assert.Equal(new Vector3(5, 6, 0), crate.Position);
 
             // An object spawned by the guest comes out of the host's pool, under the guest's id.
-            string template = Path.Combine(AppContext.BaseDirectory, "Content", "Actor2d", "Test", "Crate.json");
-            Directory.CreateDirectory(Path.GetDirectoryName(template));
-            File.WriteAllText(template, "{ \"$type\": \"CalteRia.GameObject.TextureGameObject, CalteRia\", \"TexturePath\": \"Level\\\\Objects\\\\Crate\" }");
+            LevelTests.WriteCrateTemplate();
             GameObjectPoolManager.Singleton.AddPool("Test\\Crate", 1);
             var spawnedID = Guid.NewGuid();
             guest.Send(Packet(PacketType.ObjectSpawned, new PooledGameObjectInfo("Test\\Crate", new Vector3(7, 8, 0), spawnedID)));
