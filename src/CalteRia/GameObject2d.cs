@@ -46,15 +46,13 @@ namespace CalteRia
             }
         }
 
-        /// <summary>The scene the object is in, which registers it under its id.</summary>
+        /// <summary>The scene the object is in, which registers it under its id (again when set to the same scene, as a scene's Reset does after clearing its registry).</summary>
         [Browsable(false), Newtonsoft.Json.JsonIgnore]
         public Scene2d Scene
         {
             get { return _scene; }
             set
             {
-                if (_scene == value)
-                    return;
                 _scene?.Registry.Unregister(this);
                 _scene = value;
                 _scene?.Registry.Register(this);

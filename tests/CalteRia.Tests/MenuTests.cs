@@ -170,14 +170,9 @@ namespace CalteRia.Tests
             System.IO.File.WriteAllText(file, "{}");
             VideoContext.VideoPath = "Video\\Intro";
             VideoContext.NextContext = "Level\\Scene2d\\Stage1\\Level1";
-            var video = new VideoContext();
-            video.Init();
-            video.Reset();
-
-            for (int frame = 0; frame < 3; frame++)
-                video.Tick(1f / 60);
-            Assert.Equal(VideoContext.NextContext, ContextManager.Singleton.NextContext);
-            video.Uninit();
+            ContextManager.Singleton.SwitchToContext(typeof(VideoContext).FullName);
+            Assert.IsType<CalteRia.Scene.Scene2d>(ContextTests.Settle());
+            Assert.Equal(VideoContext.NextContext, ContextManager.Singleton.CurrentContextPath);
         }
 
         [Fact]

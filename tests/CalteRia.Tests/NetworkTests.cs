@@ -284,15 +284,18 @@ namespace CalteRia.Tests
             message.Write(5);
             guest.Send(Packet(PacketType.ContextMessage, message));
             guest.Frames(5);
-            Assert.Equal(5, (int)typeof(Context.Context).GetProperty("CurrentMessage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(ContextManager.Singleton.CurrentContext));
+            Assert.Equal(5, (int)typeof(Context.Context).GetProperty("CurrentMessage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(level));
 
-            // Asked for the game, the host sends it to the guest, in the channel of its context.
+            // Asked for the game, the host sends it to the guest, in the channel of its context,
+            // with its level's network objects.
+            crate.IsNetworkObject = true;
             guest.Received();
             guest.Send(Packet(PacketType.RequestSyncGame, null));
             guest.Frames(5);
             byte[] sync = guest.Received().First(p => p.Type == PacketType.SyncGame).Data;
             Assert.Equal(guestPlayer.NetInfo.GetUniqueID(), BitConverter.ToInt32(sync, 0));
             Assert.Equal(ContextManager.Singleton.CurrentContext.NetworkChannel, sync[4]);
+            Assert.True(sync.AsSpan(13).IndexOf(crate.Id.ToByteArray()) >= 0);
 
             // Asked to let a second player of the guest join, the host accepts it with the same input.
             guest.Send(Packet(PacketType.RequestGuestJoin, new PacketRequestGuestJoin.RequestJoinInfo(CalteRia.Input.SyrirenInputType.Controller1, 2, PacketRequestGuestJoin.GuestRequestType.Join)));
@@ -325,8 +328,16 @@ namespace CalteRia.Tests
             Assert.True(ContextManager.Singleton.Loading);
             Assert.False(network.ReceivedGameSync);
 
-            // The game comes, and the loading ends once the host is ready in the stage's channel.
-            host.Send(Written(packets[(int)PacketType.SyncGame], PacketType.SyncGame, PacketSyncGame.GenerateSyncExport(engine)));
+            // The game comes with the objects of the host's level (written here by the stage, as a
+            // host's is), and the guest's level reads them.
+            GameObject2d crate = ((Stage)ContextManager.Singleton.CurrentContext).Level.GameObject2dList.First(o => o.GameObject.Name == "Crate").GameObject;
+            crate.IsNetworkObject = true;
+            Vector3 loaded = crate.Position;
+            crate.Position = new Vector3(40, 50, 0);
+            var sync = PacketSyncGame.GenerateSyncExport(engine);
+            crate.Position = loaded;
+            // The loading ends once the host is ready in the stage's channel.
+            host.Send(Written(packets[(int)PacketType.SyncGame], PacketType.SyncGame, sync));
             host.Frames(5);
             Assert.True(network.ReceivedGameSync);
             Assert.True(ContextManager.Singleton.Loading);
@@ -335,6 +346,7 @@ namespace CalteRia.Tests
             host.Frames(30);
             Assert.False(ContextManager.Singleton.Loading);
             Assert.IsType<Stage>(ContextManager.Singleton.CurrentContext);
+            Assert.Equal(new Vector3(40, 50, 0), crate.Position);
         }
 
         /// <summary>The bytes of one packet as the engine's packet manager writes it.</summary>

@@ -833,9 +833,10 @@ namespace CalteRia.Context
                     {
                         case FadeState.FadedOut:
                             {
-                                // After a fade-out completes, the context switch begins, unless
-                                // the fade-out was an explicit request such as Exit.
-                                if (!_requestFadeOut && _loadingState == LoadingState.None)
+                                // After the fade-out of a fading switch completes, the context
+                                // switch begins, unless the fade-out was an explicit request such
+                                // as Exit.
+                                if (!_requestFadeOut && _loadingState == LoadingState.FadeOut)
                                 {
                                     SwitchToContext(_nextContext, _shouldAdd);
                                 }

@@ -2210,6 +2210,7 @@ public class Scene2d : Context
     public override void RegainFocus()
     {
         base.RegainFocus();
+        _activeScene = this;
 
         // Objects regain focus in reverse list order.
         for (int i = GameObject2dList.Count - 1; i >= 0; i--)

@@ -3,8 +3,11 @@ using System.IO;
 using System.Linq;
 using PropertyChanged;
 using CalteRia.Attributes;
+using CalteRia.Audio;
 using CalteRia.Context;
+using CalteRia.Controller;
 using CalteRia.Data;
+using CalteRia.Messaging;
 using CalteRia.Scene;
 
 namespace CalteRia.Stages
@@ -108,6 +111,11 @@ namespace CalteRia.Stages
         {
             base.Reset();
             Level.Reset();
+            // The level plays its music only as the current context, and it is the stage that is.
+            if (ContextManager.Singleton.CurrentContext == this)
+            {
+                Level.PlayMusic();
+            }
         }
 
         public override void Load()
@@ -127,8 +135,60 @@ namespace CalteRia.Stages
             Level.Render();
         }
 
+        public override void RenderOverDrapes()
+        {
+            Level.RenderOverDrapes();
+        }
+
+        public override void ContextFadeIn()
+        {
+            Level.ContextFadeIn();
+        }
+
+        public override void Pause(MenuController controller)
+        {
+            Level.Pause(controller);
+        }
+
+        public override void LoseFocus()
+        {
+            Level.LoseFocus();
+        }
+
+        public override void RegainFocus()
+        {
+            Level.RegainFocus();
+        }
+
+        public override void ProcessMessage(SyrirenObject sender, int messageType, MessageExtraInfo param)
+        {
+            Level.ProcessMessage(sender, messageType, param);
+        }
+
+        public override bool ReadContextMessage(BinaryReader packetReader)
+        {
+            return Level.ReadContextMessage(packetReader);
+        }
+
+        public override void WriteNetworkGameSync(BinaryWriter packetWriter)
+        {
+            Level.WriteNetworkGameSync(packetWriter);
+        }
+
+        public override bool ReadNetworkGameSync(BinaryReader packetReader)
+        {
+            return Level.ReadNetworkGameSync(packetReader);
+        }
+
+        public override bool SustainCurrentLoopingSounds => Level.SustainCurrentLoopingSounds;
+
         public override void Uninit()
         {
+            // As in Reset, the music is the level's, stopped for the stage that is current.
+            if (ContextManager.Singleton.CurrentContext == this)
+            {
+                AudioManagerBase.Singleton.StopMusic();
+            }
             Level?.Uninit();
             base.Uninit();
         }

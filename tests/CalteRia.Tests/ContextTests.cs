@@ -1,0 +1,87 @@
+using System.Linq;
+using Microsoft.Xna.Framework;
+using CalteRia.Audio;
+using CalteRia.Context;
+using CalteRia.Scene;
+using CalteRia.Stages;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace CalteRia.Tests
+{
+    /// <summary>Contexts as the program switches, ticks and draws them: the stage, and what goes over it.</summary>
+    [Collection("Device")]
+    public class ContextTests
+    {
+        /// <summary>Frames of the program: a tick, the graphics work that the loader queued, a draw.</summary>
+        internal static void Frames(int count, bool active = true)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                CalteRiaGame.TickEngine(1f / 60, active);
+                DeviceTests.RunQueuedGraphicsWork();
+                CalteRiaGame.DrawEngine();
+                System.Threading.Thread.Sleep(1);
+            }
+        }
+
+        /// <summary>
+        /// Frames until the context manager has loaded its context and faded it in: two frames in a
+        /// row that are not loading, as the load ends on the tick after its thread does.
+        /// </summary>
+        internal static Context.Context Settle()
+        {
+            for (int i = 0, settled = 0; i < 600 && settled < 2; i++)
+            {
+                Frames(1);
+                settled = ContextManager.Singleton.Loading || !ContextManager.Singleton.Ready ? 0 : settled + 1;
+            }
+            Assert.False(ContextManager.Singleton.Loading);
+            return ContextManager.Singleton.CurrentContext;
+        }
+
+        /// <summary>The first stage, played as the program starts it.</summary>
+        internal static Stage PlayFirstStage()
+        {
+            MenuTests.Setup();
+            StageList.Singleton.SwitchToStage(StageList.Singleton.GetStageDataByIndex(0), true);
+            return Assert.IsType<Stage>(Settle());
+        }
+
+        [Fact]
+        public void FadingSwitch_AddsItsContextOnTheStage_AndThePopReturnsToTheStage()
+        {
+            Stage stage = PlayFirstStage();
+
+            // Added on top with a fade, as a recording's level is played: the stage stays beneath.
+            ContextManager.Singleton.SwitchToContext(StageList.Singleton.GetStageDataByIndex(0).CurrentLevelPath, 0.25f, Color.Red, true);
+            Scene2d added = Assert.IsType<Scene2d>(Settle());
+            Assert.Same(added, Scene2d.Active);
+
+            // Popped with a fade, the stage is current again, its level active and drawn.
+            ContextManager.Singleton.PopContext(0.25f, Color.Black);
+            Assert.Same(stage, Settle());
+            Assert.Same(stage.Level, Scene2d.Active);
+            Frames(3);
+        }
+
+        [Fact]
+        public void Stage_HandsItsLevelTheFocusLost_AndItsMusic()
+        {
+            Stage stage = PlayFirstStage();
+            var audio = (AudioManager)AudioManagerBase.Singleton;
+            SoundEventInstance music = audio.FMODMusicEvents.Single(e => e.Name == Scene2d.LEVEL_MUSIC_EVENT_PATH + stage.Level.Music);
+            Assert.True(music.IsPlaying);
+
+            // The game window loses focus: the level pauses.
+            Frames(1, active: false);
+            Assert.True(stage.Level.Paused);
+
+            // The stage ends: its level's music stops.
+            ContextManager.Singleton.SwitchToContext(typeof(Context.Context).FullName);
+            Settle();
+            Frames(2);
+            Assert.False(music.IsPlaying);
+        }
+    }
+}
