@@ -29,6 +29,9 @@ namespace CalteRia
         {
             base.Reset();
             BodyComponent.Position = Position;
+            BodyComponent.Reset();
+            // The body takes part in the scene's collisions from the start.
+            BodyComponent.Enabled = true;
         }
 
         public override Vector3 Position

@@ -5,6 +5,7 @@ using CalteRia.Gameplay;
 using CalteRia.Graphics.Playfield;
 using CalteRia.Physic;
 using CalteRia.Scene;
+using CalteRia.Stages;
 using Xunit;
 using Assert = Xunit.Assert;
 
@@ -79,6 +80,47 @@ namespace CalteRia.Tests
             GameObject2d another = pools.SpawnObject("Test\\Crate", new Vector3(0, 0, 0));
             Assert.NotSame(again, another);
             Assert.True(another.PoolObject);
+        }
+
+        /// <summary>
+        /// A level on the shipped playfield with one actor, "Hero", above the platform, whose
+        /// animation set has two animations (Idle, Attack); played as the program plays a stage.
+        /// </summary>
+        static Actor2d PlayHeroLevel()
+        {
+            string content = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Content");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(content, "2d", "Animations", "Menu", "Common", "Icons", "Hero.json"),
+                "{ \"TextureFilenames\": [ \"IconsTexture\" ], \"Animations\": [ { \"Name\": \"Idle\", \"Frames\": [ { \"Rect\": \"0 0 12 12\", \"Duration\": 1.0 } ] }, { \"Name\": \"Attack\", \"Frames\": [ { \"Rect\": \"0 0 12 12\", \"Duration\": 1.0 } ] } ] }");
+            string level = System.IO.Path.Combine(content, "Test", "Actors.json");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(level));
+            System.IO.File.WriteAllText(level, "{ \"$type\": \"CalteRia.Scene.Scene2d, CalteRia\", \"PlayfieldPath\": \"Level\\\\Playfield\\\\Stage1\\\\Level1\", \"GameObject2dList\": [ "
+                + "{ \"GameObject\": { \"$type\": \"CalteRia.Scene.GameCamera2d, CalteRia\", \"Name\": \"Camera\" } }, "
+                + "{ \"GameObject\": { \"$type\": \"CalteRia.Actor2d, CalteRia\", \"Name\": \"Hero\", \"AnimationSet\": \"2d\\\\Animations\\\\Menu\\\\Common\\\\Icons\\\\Hero\", \"Position\": \"100, 60, 0\" } } ] }");
+            MenuTests.Setup();
+            StageList.Singleton.SwitchToStage(new StageData { Name = "Test", Directory = "Test", Levels = { "Actors" } }, true);
+            Stage stage = Assert.IsType<Stage>(ContextTests.Settle());
+            return (Actor2d)stage.Level.GameObject2dList.Find(o => o.GameObject.Name == "Hero").GameObject;
+        }
+
+        [Fact]
+        public void Actor_OfALoadedLevel_PlaysTheAnimationItNames()
+        {
+            Actor2d hero = PlayHeroLevel();
+            hero.PlayAnimation("Attack");
+            ContextTests.Frames(1);
+            Assert.Equal("Attack", hero.Animator.CurrentAnimationName);
+            Assert.Equal(1, hero.Animator.CurrentAnimationID);
+        }
+
+        [Fact]
+        public void Actor_OfALoadedLevel_FallsOntoThePlatformBelow_AndStays()
+        {
+            Actor2d hero = PlayHeroLevel();
+            // Gravity as game code gives it; the level does the rest.
+            hero.BodyComponent.Displacement.Acceleration = new Vector3(0, 600, 0);
+            hero.BodyComponent.Displacement.MaxSpeed = new Vector3(0, 300, 0);
+            ContextTests.Frames(120);
+            Assert.Equal(new Vector3(100, 120, 0), hero.Position);
         }
 
         [Fact]

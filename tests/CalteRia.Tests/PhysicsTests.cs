@@ -24,25 +24,6 @@ namespace CalteRia.Tests
         }
 
         [Fact]
-        public void FallingBody_StopsOnTheTileBelow_AndStaysThere()
-        {
-            var layer = Floor();
-            var body = new RigidBody(new GameObject2d(), new Rectangle(0, 0, 8, 8)) { Position = new Vector3(24, 0, 0) };
-            body.Reset();
-            body.Displacement.Acceleration = new Vector3(0, 600, 0);
-            body.Displacement.MaxSpeed = new Vector3(0, 300, 0);
-
-            for (int frame = 0; frame < 120; frame++)
-            {
-                body.Tick(1f / 60f);
-                body.DoPlayfieldCollision(layer);
-            }
-
-            Assert.Equal(56f, body.Position.Y);
-            Assert.Equal(24f, body.Position.X);
-        }
-
-        [Fact]
         public void RayCast_HitsTheBodyOnItsNearSide_AndMissesBesideIt()
         {
             var body = new RigidBody(new GameObject2d(), new Rectangle(0, 0, 8, 8)) { Position = new Vector3(40, 16, 0) };

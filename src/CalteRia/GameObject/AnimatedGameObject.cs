@@ -47,8 +47,9 @@ namespace CalteRia.GameObject
         public override void Init()
         {
             base.Init();
-            Animator.Init();
+            // The set is loaded first, so that the animator's Init inits its data (the name index).
             Animator.AnimationSetPath = AnimationSet;
+            Animator.Init();
             Animator.AnimationStringMessageTriggered += OnAnimationStringMessage;
             Animator.AnimationCustomMessageTriggered += OnAnimationCustomMessage;
         }

@@ -30,8 +30,9 @@ namespace CalteRia.Menu.Control
         public override void Init()
         {
             base.Init();
-            Animator.Init();
+            // The set is loaded first, so that the animator's Init inits its data.
             Animator.AnimationSetPath = AnimationPath;
+            Animator.Init();
         }
 
         public override void Reset()
