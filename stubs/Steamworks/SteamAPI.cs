@@ -1,10 +1,13 @@
 // Stand-in for the Steamworks.NET API (namespace Steamworks): the members the engine calls. It
 // answers as a running Steam client with one local user. Results of asynchronous calls
 // (SteamAPICall_t) and callbacks are queued and handed out by SteamAPI.RunCallbacks, as the real
-// client does. Stats, achievements, leaderboards and cloud files are kept in memory as the calls
-// set them; every ownership question answers "not owned" unless a test's own call grants it.
+// client does. Leaderboards are kept in memory as the calls set them. The cloud files and the
+// achievements are kept on disk as the client keeps them, in a folder of the stand-in's own under the
+// user's data folder (SteamStandIn/<app id>), read back at Init and written as they change. Every
+// ownership question answers "not owned" unless a test's own call grants it.
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace Steamworks
 {
@@ -17,8 +20,15 @@ namespace Steamworks
 		static readonly List<ICallbackTarget> _listeners = new List<ICallbackTarget>();
 		static ulong _nextCall;
 
+		/// <summary>The folder of the app's cloud files and achievements, under the user's data folder.</summary>
+		internal static string DataFolder { get; private set; }
+
+		/// <summary>Starts as a client does: with the cloud files and achievements it kept on disk.</summary>
 		public static bool Init()
 		{
+			DataFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "SteamStandIn", SteamUtils.GetAppID().m_AppId.ToString());
+			SteamRemoteStorage.Load();
+			SteamUserStats.LoadAchievements();
 			return true;
 		}
 

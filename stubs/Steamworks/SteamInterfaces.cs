@@ -151,6 +151,26 @@ namespace Steamworks
 			return SteamAPI.Complete(new UserStatsReceived_t { m_nGameID = SteamUtils.GetAppID().m_AppId, m_eResult = EResult.k_EResultOK, m_steamIDUser = steamIDUser });
 		}
 
+		static string AchievementsFile => Path.Combine(SteamAPI.DataFolder, "achievements.txt");
+
+		/// <summary>The achievements unlocked before, one name a line.</summary>
+		internal static void LoadAchievements()
+		{
+			_achievements.Clear();
+			_unstoredAchievements.Clear();
+			if (File.Exists(AchievementsFile))
+			{
+				foreach (string name in File.ReadAllLines(AchievementsFile).Where(line => line.Length > 0))
+					_achievements[name] = true;
+			}
+		}
+
+		static void KeepAchievements()
+		{
+			Directory.CreateDirectory(SteamAPI.DataFolder);
+			File.WriteAllLines(AchievementsFile, _achievements.Where(a => a.Value).Select(a => a.Key));
+		}
+
 		public static bool GetAchievement(string pchName, out bool pbAchieved)
 		{
 			_achievements.TryGetValue(pchName, out pbAchieved);
@@ -162,6 +182,7 @@ namespace Steamworks
 			if (!_achievements.TryGetValue(pchName, out bool achieved) || !achieved)
 				_unstoredAchievements.Add(pchName);
 			_achievements[pchName] = true;
+			KeepAchievements();
 			return true;
 		}
 
@@ -171,6 +192,7 @@ namespace Steamworks
 			{
 				_achievements.Clear();
 				_unstoredAchievements.Clear();
+				KeepAchievements();
 			}
 			return true;
 		}
@@ -305,11 +327,26 @@ namespace Steamworks
 		static readonly Dictionary<string, byte[]> _files = new Dictionary<string, byte[]>();
 		static readonly Dictionary<ulong, KeyValuePair<string, byte[]>> _shared = new Dictionary<ulong, KeyValuePair<string, byte[]>>();
 
+		static string RemoteFolder => Path.Combine(SteamAPI.DataFolder, "remote");
+
+		/// <summary>The cloud files kept on disk, by their names within the remote folder.</summary>
+		internal static void Load()
+		{
+			_files.Clear();
+			if (!Directory.Exists(RemoteFolder))
+				return;
+			foreach (string file in Directory.GetFiles(RemoteFolder, "*", SearchOption.AllDirectories))
+				_files[Path.GetRelativePath(RemoteFolder, file).Replace(Path.DirectorySeparatorChar, '/')] = File.ReadAllBytes(file);
+		}
+
 		public static bool FileWrite(string pchFile, byte[] pvData, int cubData)
 		{
 			if (pvData == null || cubData < 0 || cubData > pvData.Length)
 				return false;
 			_files[pchFile] = pvData.Take(cubData).ToArray();
+			string path = Path.Combine(RemoteFolder, pchFile);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllBytes(path, _files[pchFile]);
 			return true;
 		}
 
@@ -334,7 +371,10 @@ namespace Steamworks
 
 		public static bool FileDelete(string pchFile)
 		{
-			return _files.Remove(pchFile);
+			if (!_files.Remove(pchFile))
+				return false;
+			File.Delete(Path.Combine(RemoteFolder, pchFile));
+			return true;
 		}
 
 		public static SteamAPICall_t FileShare(string pchFile)

@@ -22,8 +22,16 @@ namespace CalteRia.Tests
             DeviceTests.EnsureDevice();
             ContextManager.ThreadedSaveSystem = false;
             string home = Path.Combine(Path.GetTempPath(), "calteria-saves-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+            RestartSteam(home);
             return home;
+        }
+
+        /// <summary>What a restart of the program does to Steam, for the user of that data folder: shut down, then started again.</summary>
+        static void RestartSteam(string home)
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+            SteamHelper.Shutdown();
+            SteamHelper.Init();
         }
 
         [Fact]
@@ -42,7 +50,7 @@ namespace CalteRia.Tests
         }
 
         [Fact]
-        public void Save_GoesToTheSteamCloud_WhenSteamRuns_AndIsReadBackFromIt()
+        public void Save_GoesToTheSteamCloud_WhenSteamRuns_AndIsReadBackFromIt_AfterARestart()
         {
             string home = NewSaveFolder();
             var system = new SaveSystem();
@@ -52,9 +60,14 @@ namespace CalteRia.Tests
             save.Stats[0].Increment(3f);
             save.RequestSave = true;
             system.Tick();
-            Assert.False(Directory.Exists(home));
+            Assert.False(Directory.Exists(Path.Combine(home, system.CompanyName)));
             Assert.True(Steamworks.SteamRemoteStorage.FileExists(save.Filename));
 
+            // Kept in the user's data folder: a user of another one has no such file, and ours
+            // has it again after a restart.
+            RestartSteam(home + "-other");
+            Assert.False(Steamworks.SteamRemoteStorage.FileExists(save.Filename));
+            RestartSteam(home);
             var again = new SaveSystem();
             var loaded = new UserSave(0);
             again.AddSave(loaded);
@@ -100,8 +113,7 @@ namespace CalteRia.Tests
         [Fact]
         public void StatReachingItsGoal_UnlocksItsAchievementOnce_ThroughTheAchievementThread()
         {
-            NewSaveFolder();
-            Steamworks.SteamRemoteStorage.FileDelete(new UserSave(0).Filename);   // a fresh player: no save in the cloud
+            string home = NewSaveFolder();   // a fresh player: no save in the cloud, no achievement
             var manager = AchievementManagerBase.Singleton;
             manager.Add(new StatAchievementInfo("PlayedTen", StatID.TimePlayed, 10));
             var system = new SaveSystem();
@@ -127,6 +139,11 @@ namespace CalteRia.Tests
                 Steamworks.SteamAPI.RunCallbacks();
                 Assert.Equal(new[] { "PlayedTen" }, stored);
                 Assert.True(save.RequestSave);
+
+                RestartSteam(home + "-other");
+                Assert.True(Steamworks.SteamUserStats.GetAchievement("PlayedTen", out bool achieved) && !achieved);
+                RestartSteam(home);
+                Assert.True(Steamworks.SteamUserStats.GetAchievement("PlayedTen", out achieved) && achieved);
             }
             finally
             {
