@@ -36,9 +36,10 @@ namespace CalteRia.GameObject
         public override void Init()
         {
             base.Init();
-            _animator.Init();
             _animator.EnableAnimationMessages = false;
+            // The set is loaded first, so that the animator's Init inits its data (the name index).
             _animator.AnimationSetPath = AnimationSet;
+            _animator.Init();
         }
 
         public override void Reset()
