@@ -388,7 +388,7 @@ namespace CalteRia.Graphics.Animations
 
             if (AnimationData != null)
                 AnimationData.Init();
-            else
+            else if (!string.IsNullOrEmpty(AnimationSetPath))
                 _log.Warn("Could not init animation data for anim set '{0}' since it's not loaded yet.", AnimationSetPath);
         }
 
