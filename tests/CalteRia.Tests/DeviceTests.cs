@@ -103,6 +103,18 @@ namespace CalteRia.Tests
             }
         }
 
+        [Fact]
+        public void TextWithAShadow_KeepsTheTextsColourOnItsGlyphs()
+        {
+            const string text = "Show Music Sound Shadows";
+            Color[] plain = DrawInto(160, () => Renderer.DrawTextAligned(0, Vector2.Zero, text, Color.White, Color.Transparent, Renderer.Alignment.Left));
+            Color[] shadowed = DrawInto(160, () => Renderer.DrawTextAlignedDropShadow(0, Vector2.Zero, Vector2.One, text, Color.White, Color.Transparent, Color.Black, Renderer.Alignment.Left));
+            Assert.Contains(Color.White, plain);
+            for (int i = 0; i < plain.Length; i++)
+                if (plain[i] == Color.White)
+                    Assert.Equal(Color.White, shadowed[i]);
+        }
+
         class Layer : ISubLayer
         {
             public readonly string Name;

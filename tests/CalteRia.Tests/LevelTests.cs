@@ -82,24 +82,50 @@ namespace CalteRia.Tests
             Assert.True(another.PoolObject);
         }
 
+        /// <summary>A level of the test stage on the shipped playfield, with a camera and the objects given, played as a stage.</summary>
+        static Scene2d PlayTestLevel(string name, string objects)
+        {
+            string level = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Content", "Test", name + ".json");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(level));
+            System.IO.File.WriteAllText(level, "{ \"$type\": \"CalteRia.Scene.Scene2d, CalteRia\", \"PlayfieldPath\": \"Level\\\\Playfield\\\\Stage1\\\\Level1\", \"GameObject2dList\": [ "
+                + "{ \"GameObject\": { \"$type\": \"CalteRia.Scene.GameCamera2d, CalteRia\", \"Name\": \"Camera\" } }, " + objects + " ] }");
+            MenuTests.Setup();
+            StageList.Singleton.SwitchToStage(new StageData { Name = "Test", Directory = "Test", Levels = { name } }, true);
+            return Assert.IsType<Stage>(ContextTests.Settle()).Level;
+        }
+
         /// <summary>
         /// A level on the shipped playfield with one actor, "Hero", above the platform, whose
         /// animation set has two animations (Idle, Attack); played as the program plays a stage.
         /// </summary>
         static Actor2d PlayHeroLevel()
         {
-            string content = System.IO.Path.Combine(System.AppContext.BaseDirectory, "Content");
-            System.IO.File.WriteAllText(System.IO.Path.Combine(content, "2d", "Animations", "Menu", "Common", "Icons", "Hero.json"),
+            System.IO.File.WriteAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Content", "2d", "Animations", "Menu", "Common", "Icons", "Hero.json"),
                 "{ \"TextureFilenames\": [ \"IconsTexture\" ], \"Animations\": [ { \"Name\": \"Idle\", \"Frames\": [ { \"Rect\": \"0 0 12 12\", \"Duration\": 1.0 } ] }, { \"Name\": \"Attack\", \"Frames\": [ { \"Rect\": \"0 0 12 12\", \"Duration\": 1.0 } ] } ] }");
-            string level = System.IO.Path.Combine(content, "Test", "Actors.json");
-            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(level));
-            System.IO.File.WriteAllText(level, "{ \"$type\": \"CalteRia.Scene.Scene2d, CalteRia\", \"PlayfieldPath\": \"Level\\\\Playfield\\\\Stage1\\\\Level1\", \"GameObject2dList\": [ "
-                + "{ \"GameObject\": { \"$type\": \"CalteRia.Scene.GameCamera2d, CalteRia\", \"Name\": \"Camera\" } }, "
-                + "{ \"GameObject\": { \"$type\": \"CalteRia.Actor2d, CalteRia\", \"Name\": \"Hero\", \"AnimationSet\": \"2d\\\\Animations\\\\Menu\\\\Common\\\\Icons\\\\Hero\", \"Position\": \"100, 60, 0\" } } ] }");
-            MenuTests.Setup();
-            StageList.Singleton.SwitchToStage(new StageData { Name = "Test", Directory = "Test", Levels = { "Actors" } }, true);
-            Stage stage = Assert.IsType<Stage>(ContextTests.Settle());
-            return (Actor2d)stage.Level.GameObject2dList.Find(o => o.GameObject.Name == "Hero").GameObject;
+            Scene2d level = PlayTestLevel("Actors", "{ \"GameObject\": { \"$type\": \"CalteRia.Actor2d, CalteRia\", \"Name\": \"Hero\", \"AnimationSet\": \"2d\\\\Animations\\\\Menu\\\\Common\\\\Icons\\\\Hero\", \"Position\": \"100, 60, 0\" } }");
+            return (Actor2d)level.GameObject2dList.Find(o => o.GameObject.Name == "Hero").GameObject;
+        }
+
+        [Fact]
+        public void Cutscene_OfALoadedLevel_ShowsItsDialogLine_ThenGoesOnToItsNextAction()
+        {
+            const string box = "11111111-1111-1111-1111-111111111111", hero = "22222222-2222-2222-2222-222222222222";
+            Scene2d level = PlayTestLevel("Talk", "{ \"GameObject\": { \"$type\": \"CalteRia.Cutscenes.CutscenePlayer, CalteRia\", \"Name\": \"Talk\", \"PlayOnStart\": true, \"Cutscene\": { "
+                + "\"Casting\": [ { \"$type\": \"CalteRia.Cutscenes.DialogCutsceneCast, CalteRia\", \"ID\": \"" + box + "\", \"Position\": \"40, 20, 0\", \"BoxSize\": \"240, 24\", \"TextOffset\": \"8, 6\", \"LineOffset\": \"0, 12\" }, "
+                + "{ \"$type\": \"CalteRia.Cutscenes.CutsceneCast, CalteRia\", \"ID\": \"" + hero + "\" } ], "
+                + "\"Actions\": [ { \"$type\": \"CalteRia.Cutscenes.DialogAction, CalteRia\", \"Cast\": \"" + box + "\", \"TextID\": { \"ID\": \"mnuNetworkGameFull\" }, \"Duration\": 0.5 }, "
+                + "{ \"$type\": \"CalteRia.Cutscenes.SetHorizontalFlipCutsceneAction, CalteRia\", \"Cast\": \"" + hero + "\", \"IsFlipped\": true } ] } } }");
+            var player = (CalteRia.Cutscenes.CutscenePlayer)level.GameObject2dList.Find(o => o.GameObject.Name == "Talk").GameObject;
+            var dialog = (CalteRia.Cutscenes.DialogCutsceneCast)player.Cutscene.Casting[0];
+
+            ContextTests.Frames(10);
+            Assert.Equal(new[] { "The online game is full." }, dialog.Dialog.Lines);
+            Assert.False(player.Cutscene.Casting[1].HorizontalFlipped);
+
+            // The line's time is over: the next action runs, and the cutscene ends.
+            ContextTests.Frames(40);
+            Assert.True(player.Cutscene.Casting[1].HorizontalFlipped);
+            Assert.False(player.IsPlaying);
         }
 
         [Fact]

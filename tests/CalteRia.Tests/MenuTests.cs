@@ -77,6 +77,36 @@ namespace CalteRia.Tests
             Assert.Equal(new[] { "B", "A", "C" }, answered);
         }
 
+        class ShownPopup : Popup
+        {
+            public Dialog Text => ((DialogControl)_menu.GetMenuObjectByName("DialogControl")).Dlg;
+        }
+
+        [Fact]
+        public void Popup_LaysOutItsSentence_AndReturnsTheChoiceMade()
+        {
+            InputManagerBase input = Setup();
+            var keyboard = new MenuController();
+            keyboard.Reset();
+            keyboard.SetInputType(SyrirenInputType.Keyboard, 0);
+            var popup = new ShownPopup();
+            popup.Init();
+            MenuButtons answer = MenuButtons.None;
+            popup.Show(Popup.PopupPriority.Regular, "Save the game?", Popup.PopupType.Info, Popup.PopupInputType.Ok, keyboard, b => answer = b,
+                options: new List<CalteRia.Localisation.LocID> { new("mnuBack"), new("mnuConfirm") });
+            Assert.Equal(new[] { "Save the game?" }, popup.Text.Lines);
+
+            // The second choice lies to the right of the first.
+            foreach (Keys key in new[] { Keys.None, Keys.Right, Keys.None, Keys.Enter, Keys.None })
+            {
+                InputTests.Frame(input, key);
+                keyboard.Tick(1f / 60);
+                popup.Tick(1f / 60);
+            }
+            Assert.Equal(MenuButtons.Accept, answer);
+            Assert.False(popup.Visible);
+        }
+
         [Fact]
         public void Menu_MovesItsSelectionWithTheKeys_AndAcceptsTheSelectedItem()
         {

@@ -268,6 +268,11 @@ namespace CalteRia.Cutscenes
             set { Dialog.TextSoundEnabled = value; }
         }
 
+        /// <summary>The dialog's box, its text's padding and its line spacing, as the cutscene's content gives them.</summary>
+        public Vector2 BoxSize { get { return Dialog.BoxSize; } set { Dialog.BoxSize = value; } }
+        public Vector2 TextOffset { get { return Dialog.TextOffset; } set { Dialog.TextOffset = value; } }
+        public Vector2 LineOffset { get { return Dialog.LineOffset; } set { Dialog.LineOffset = value; } }
+
         public override void Init(Cutscene cutscene)
         {
             base.Init(cutscene);

@@ -236,6 +236,7 @@ namespace CalteRia.Graphics
                 state.ShaderData.WorldViewProjection = transform * (state.Projection ?? Matrix.Identity);
                 state.Shader.ApplyData(this, state.ShaderData);
             }
+            _drawsInBatch = 0;
             _spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, ForcedSamplerState ?? SamplerState.PointClamp,
                 state.DepthEnabled ? DepthStencilState.Default : DepthStencilState.None, RasterizerState.CullNone, state.Effect, transform);
             _batchOpen = true;
@@ -249,9 +250,18 @@ namespace CalteRia.Graphics
             return new Color(color.R * tint.R / 255, color.G * tint.G / 255, color.B * tint.B / 255, color.A * tint.A / 255);
         }
 
-        private static float Depth(float priority)
+        /// <summary>
+        /// Draws since the batch began. The batch sorts back to front but keeps no order among
+        /// equal depths, so each draw is put a step nearer than the one before: at one priority
+        /// the later draw is in front, as a text's shadow drawn first stays behind its text.
+        /// </summary>
+        private int _drawsInBatch;
+        private const float DRAW_ORDER_RANGE = 0.1f, DRAW_ORDER_STEP = 2e-7f;
+
+        private float Depth(float priority)
         {
-            return MathHelper.Clamp(priority, 0f, 1f);
+            float order = Math.Min(++_drawsInBatch * DRAW_ORDER_STEP, DRAW_ORDER_RANGE);
+            return MathHelper.Clamp(priority, 0f, 1f) * (1f - DRAW_ORDER_RANGE) + DRAW_ORDER_RANGE - order;
         }
 
         #region Textures

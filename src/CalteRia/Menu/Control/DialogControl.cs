@@ -46,6 +46,13 @@ namespace CalteRia.Menu.Control
             set { Dlg.LineOffset = value; }
         }
 
+        /// <summary>The dialog is drawn and measured where the control is.</summary>
+        public override Vector3 Position
+        {
+            get { return base.Position; }
+            set { base.Position = value; Dlg.Position = Position2D; }
+        }
+
         public override void Init()
         {
             base.Init();
@@ -74,9 +81,11 @@ namespace CalteRia.Menu.Control
             Dlg.Render();
         }
 
+        /// <summary>The box's width and the height of the lines laid out in it (the box's own before any text).</summary>
         public override Rectangle GetSelectionZone()
         {
-            return new Rectangle((int)Position2D.X, (int)Position2D.Y, (int)BoxSize.X, (int)BoxSize.Y);
+            int lines = System.Math.Min(Dlg.LineCount, Dlg.LinesPerBox);
+            return new Rectangle((int)Position2D.X, (int)Position2D.Y, (int)BoxSize.X, lines > 0 ? lines * (int)LineOffset.Y : (int)BoxSize.Y);
         }
     }
 }
