@@ -32,7 +32,7 @@ using CalteRia.UGC;
 /// The start of the program: creates the engine's managers in the order they read each other,
 /// starts the preloading of the global assets, switches to the first stage of the stage list,
 /// then ticks and draws each frame. Options: --cheats (cheat menu on F1, level select on F2,
-/// save-game editor on F6), --frames N (exit after N frames).
+/// save-game editor on F6, record on F7, play the recording on F8), --frames N (exit after N frames).
 /// </summary>
 public static class Program
 {
@@ -74,6 +74,7 @@ public class GameDLCManager : DLCManager
 }
 
 /// <summary>A player's save, one file per player slot.</summary>
+[Serializable]
 public class GamePlayerSave : PlayerSave
 {
     public GamePlayerSave(int playerIndex) : base(playerIndex)
@@ -165,6 +166,11 @@ public class CalteRiaGame : Game
         InAppPurchaseManager.Singleton.Init();
         DiscordManager.Singleton.Init();
         new GameRecorder();
+        if (CheatManager.Enabled)
+        {
+            GameRecorder.Singleton.RecordKey = Microsoft.Xna.Framework.Input.Keys.F7;
+            GameRecorder.Singleton.PlayKey = Microsoft.Xna.Framework.Input.Keys.F8;
+        }
 
         ContextManager.Singleton.Init();
         ContextManager.Singleton.StartPreLoadingGlobalAssets();

@@ -1,7 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
 using CalteRia.Audio;
 using CalteRia.Context;
+using CalteRia.Input;
 using CalteRia.Scene;
 using CalteRia.Stages;
 using Xunit;
@@ -82,6 +85,52 @@ namespace CalteRia.Tests
             Settle();
             Frames(2);
             Assert.False(music.IsPlaying);
+        }
+
+        /// <summary>A frame of the program with these keys held on the keyboard (as the window's keyboard reports them); the keys the engine then reads.</summary>
+        static Keys[] Held(params Keys[] keys)
+        {
+            var live = (List<Keys>)typeof(Keyboard).GetField("_keys", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+            live.Clear();
+            live.AddRange(keys);
+            Frames(1);
+            live.Clear();
+            return Keys.GetValues<Keys>().Where(k => k != Keys.F7 && k != Keys.F8 && InputManager.Singleton.IsKeyPressed(k)).ToArray();
+        }
+
+        /// <summary>Frames with no key held while the recorder plays: the keys read in each (the frame that ends the playback reads none).</summary>
+        static List<Keys[]> PlayedBack()
+        {
+            var played = new List<Keys[]>();
+            for (Keys[] keys = Held(); GameRecorder.Singleton.IsPlaying && played.Count < 600; keys = Held())
+                played.Add(keys);
+            return played;
+        }
+
+        [Fact]
+        public void Recorder_RecordsOnF7_PlaysBackOnF8_AndFromItsSavedFile()
+        {
+            PlayFirstStage();
+            var recorder = GameRecorder.Singleton;
+            var recorded = new List<Keys[]> { Held(Keys.F7) };
+            Assert.True(recorder.IsRecording);
+            foreach (Keys[] keys in Enumerable.Repeat(new[] { Keys.Right }, 10).Concat(Enumerable.Repeat(new[] { Keys.Right, Keys.Up }, 5)).Append(new Keys[0]))
+                recorded.Add(Held(keys));
+            Held(Keys.F7);
+            Assert.True(recorder.IsIdle);
+
+            Held();
+            var played = new List<Keys[]> { Held(Keys.F8) };
+            Assert.True(recorder.IsPlaying);
+            played.AddRange(PlayedBack());
+            Assert.Equal(recorded, played);
+
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "calteria-recordings-" + System.Guid.NewGuid().ToString("N"));
+            recorder.Recording.Save(folder);
+            GameRecording loaded = GameRecording.Load(Assert.Single(System.IO.Directory.GetFiles(folder, "*.rec")));
+            Assert.IsType<GamePlayerSave>(loaded.SaveGame);
+            recorder.StartPlayback(loaded);
+            Assert.Equal(recorded, PlayedBack());
         }
     }
 }

@@ -6,6 +6,7 @@ using CalteRia.Context;
 using CalteRia.Data;
 using CalteRia.Graphics;
 using CalteRia.Graphics.Playfield;
+using CalteRia.Menu;
 using CalteRia.Scene;
 using Xunit;
 using Assert = Xunit.Assert;
@@ -28,10 +29,11 @@ namespace CalteRia.Tests
             var game = new Game();
             var graphics = new GraphicsDeviceManager(game);
             ((IGraphicsDeviceManager)graphics).CreateDevice();
-            // The engine starts as the program starts it; saves go to a folder of the tests' own,
+            // The engine starts as the program starts it, with --cheats; saves go to a folder of the tests' own,
             // written when a test ticks the save system.
             ContextManager.ThreadedSaveSystem = false;
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "calteria-tests-" + Guid.NewGuid().ToString("N")));
+            CheatManager.Enabled = true;
             CalteRiaGame.StartEngine(game, graphics);
             // MonoGame's loop runs the graphics work that other threads (the preloading of the
             // global assets) queue for the thread of the device; the tests have no loop, so this

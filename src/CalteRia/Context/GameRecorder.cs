@@ -207,6 +207,12 @@ public class GameRecorder {
 
         //Handle Key Presses
         if (!IsPlaying && input.IsKeyJustPressed(RecordKey, false)) {
+            // Record starts a recording from idle; the record key while recording stops it.
+            if (IsIdle) {
+                StartRecording();
+            } else {
+                Stop();
+            }
         } else if (!IsRecording &&
                    input.IsKeyJustPressed(PlayKey, false) || (IsPlaying &&
                                                               input.SomeonePressedStart(false, out _) !=

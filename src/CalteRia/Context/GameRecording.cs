@@ -171,18 +171,43 @@ namespace CalteRia.Context
 
 			string file = string.Format("{0:HH-mm-ss} - {1} Frames - Duration {2:F3}s.rec", DateTime.Now, mFrames.Count, Duration);
 			string filePath = Path.Combine(path, file);
-			Stream stream = File.Open(filePath, FileMode.OpenOrCreate);
-			IFormatter formatter = new BinaryFormatter();
-			formatter.Serialize(stream, this);
-			stream.Close();
+			using (Stream stream = File.Open(filePath, FileMode.OpenOrCreate))
+			{
+				IFormatter formatter = NewFormatter();
+				formatter.Serialize(stream, this);
+			}
 		}
 
 		public static GameRecording Load(string path)
 		{
 			using (Stream stream = File.Open(path, FileMode.Open))
 			{
-				IFormatter formatter = new BinaryFormatter();
+				IFormatter formatter = NewFormatter();
 				return formatter.Deserialize(stream) as GameRecording;
+			}
+		}
+
+		/// <summary>A binary formatter that writes MonoGame's Vector3 (not marked serializable, as XNA's was) by its fields.</summary>
+		private static IFormatter NewFormatter()
+		{
+			var selector = new SurrogateSelector();
+			selector.AddSurrogate(typeof(Vector3), new StreamingContext(StreamingContextStates.All), new FieldsSurrogate());
+			return new BinaryFormatter { SurrogateSelector = selector };
+		}
+
+		private class FieldsSurrogate : ISerializationSurrogate
+		{
+			public void GetObjectData(object obj, SerializationInfo info, StreamingContext context)
+			{
+				foreach (var field in obj.GetType().GetFields())
+					info.AddValue(field.Name, field.GetValue(obj));
+			}
+
+			public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
+			{
+				foreach (var field in obj.GetType().GetFields())
+					field.SetValue(obj, info.GetValue(field.Name, field.FieldType));
+				return obj;
 			}
 		}
 	}

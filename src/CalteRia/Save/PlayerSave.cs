@@ -13,6 +13,7 @@ using CalteRia.Utilities;
 
 namespace CalteRia.Save
 {
+	[Serializable]
 	public class PlayerSave : StatsAchievementsSave
 	{
 		public override bool StatsAndAchievementEnabled

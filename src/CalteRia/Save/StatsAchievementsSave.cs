@@ -7,6 +7,7 @@ using CalteRia.Stats;
 namespace CalteRia.Save
 {
     /// <summary>A save that holds the stats and the lock state of each achievement of its player.</summary>
+    [System.Serializable]
     public abstract class StatsAchievementsSave : SaveBase
     {
         protected StatsAchievementsSave()

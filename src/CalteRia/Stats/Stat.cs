@@ -4,6 +4,7 @@ using System.IO;
 namespace CalteRia.Stats
 {
     /// <summary>A player statistic: a whole count (Discrete) or a measure (Continuous).</summary>
+    [Serializable]
     public class Stat
     {
         public enum StatTypeEnum
