@@ -208,6 +208,7 @@ public class CalteRiaGame : Game
         LeaderboardManagerBase.Singleton.Tick();
         InAppPurchaseManager.Singleton.Tick();
         UGCWebAPI.Singleton.Tick();
+        UGCManager.Singleton.Tick();
         DebugSettings.Singleton.Tick(deltaTime);
     }
 

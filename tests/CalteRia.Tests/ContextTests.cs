@@ -132,5 +132,46 @@ namespace CalteRia.Tests
             recorder.StartPlayback(loaded);
             Assert.Equal(recorded, PlayedBack());
         }
+
+        /// <summary>The pixels of the program's window as the last frame drew them.</summary>
+        static Color[] Screen()
+        {
+            var device = CalteRia.Graphics.Renderer.Singleton.GraphicsDevice;
+            var pixels = new Color[device.PresentationParameters.BackBufferWidth * device.PresentationParameters.BackBufferHeight];
+            device.GetBackBufferData(pixels);
+            return pixels;
+        }
+
+        [Fact]
+        public void F4_DrawsTheNetworkOverlay_OverTheStage()
+        {
+            PlayFirstStage();
+            Held();
+            Color[] stage = Screen();
+            Held();
+            Assert.Equal(stage, Screen());
+            Held(Keys.F4);
+            Color[] overlay = Screen();
+            Held();
+            Held(Keys.F4);
+            Assert.NotEqual(stage, overlay);
+        }
+
+        [Fact]
+        public void ImmediateStop_StopsASoundAtOnce_AndAFadingOneFadesOut()
+        {
+            MenuTests.Setup();
+            var audio = (AudioManager)AudioManagerBase.Singleton;
+            int confirm = CalteRia.Data.MenuSettings.Singleton.MenuConfirmSound.GetIndex();
+            SoundEventInstance sound = audio.FMODSFXEvents[confirm];
+
+            audio.PlaySound(confirm);
+            audio.StopSound(confirm, true);
+            Assert.False(sound.IsPlaying || sound.IsStopping);
+
+            audio.PlaySound(confirm);
+            audio.StopSound(confirm, false);
+            Assert.True(sound.IsStopping);
+        }
     }
 }

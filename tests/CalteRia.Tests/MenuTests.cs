@@ -77,6 +77,24 @@ namespace CalteRia.Tests
             Assert.Equal(new[] { "B", "A", "C" }, answered);
         }
 
+        class HeardHUD : CalteRia.Scene.HUD.GameHUD
+        {
+            public int Changed;
+            public override void OnLanguageChanged() => Changed++;
+        }
+
+        [Fact]
+        public void LanguageSwitch_ReachesALinkedHUD()
+        {
+            Setup();
+            var hud = new HeardHUD();
+            hud.Init();
+            var strings = CalteRia.Localisation.LocManager.Singleton;
+            strings.CurrentLanguage = strings.CurrentLanguage;
+            hud.Uninit();
+            Assert.Equal(1, hud.Changed);
+        }
+
         class ShownPopup : Popup
         {
             public Dialog Text => ((DialogControl)_menu.GetMenuObjectByName("DialogControl")).Dlg;

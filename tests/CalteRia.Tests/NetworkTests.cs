@@ -98,6 +98,18 @@ namespace CalteRia.Tests
             /// <summary>The peer hosts a lobby of the engine's lobby version (3), for four members, with room for the engine's player; the engine finds it and joins.</summary>
             public static Peer Host()
             {
+                Peer host = Lobby(3);
+                var network = NetworkManagerBase.Singleton;
+                network.FindGames(true);
+                host.Frames(60);
+                Assert.True(network.IsConnected && !network.IsHost);
+                host.Accept();
+                return host;
+            }
+
+            /// <summary>The peer hosts a lobby of this lobby version, for four members; the engine plays the first stage and signs in.</summary>
+            public static Peer Lobby(long version)
+            {
                 var host = new Peer();
                 var network = NetworkManagerBase.Singleton;
                 var lobbies = host._platform.GetLobbyInterface();
@@ -106,7 +118,7 @@ namespace CalteRia.Tests
                 host.Frames(2);
                 var modify = new UpdateLobbyModificationOptions { LobbyId = host._lobbyId, LocalUserId = host._id };
                 lobbies.UpdateLobbyModification(ref modify, out LobbyModification attributes);
-                foreach (var (key, value) in new[] { ("VERSION", 3L), ("SLOTS", 3L), ("MAXMB", 4L) })
+                foreach (var (key, value) in new[] { ("VERSION", version), ("SLOTS", 3L), ("MAXMB", 4L) })
                 {
                     var attribute = new LobbyModificationAddAttributeOptions { Attribute = new AttributeData { Key = key, Value = value }, Visibility = LobbyAttributeVisibility.Public };
                     attributes.AddAttribute(ref attribute);
@@ -115,18 +127,27 @@ namespace CalteRia.Tests
                 lobbies.UpdateLobby(ref update, null, (ref UpdateLobbyCallbackInfo info) => { });
                 host.SetMemberAttribute("GUESTS", (long)GuestID.Main);
                 host.Frames(2);
-                // The engine plays the first stage, as the program starts, signs in and searches.
+                // The engine plays the first stage, as the program starts, and signs in.
                 StageList.Singleton.SwitchToStage(StageList.Singleton.GetStageDataByIndex(0), true);
                 network.LogIn();
                 host.Frames(60);
-                network.FindGames(true);
-                host.Frames(60);
-                Assert.True(network.IsConnected && !network.IsHost);
-                host.Accept();
                 return host;
             }
 
-            void Accept()
+            public string LobbyId => _lobbyId;
+
+            public void SetLobbyAttribute(string key, long value)
+            {
+                var lobbies = _platform.GetLobbyInterface();
+                var modify = new UpdateLobbyModificationOptions { LobbyId = _lobbyId, LocalUserId = _id };
+                lobbies.UpdateLobbyModification(ref modify, out LobbyModification attributes);
+                var attribute = new LobbyModificationAddAttributeOptions { Attribute = new AttributeData { Key = key, Value = value }, Visibility = LobbyAttributeVisibility.Public };
+                attributes.AddAttribute(ref attribute);
+                var update = new UpdateLobbyOptions { LobbyModificationHandle = attributes };
+                lobbies.UpdateLobby(ref update, null, (ref UpdateLobbyCallbackInfo info) => { });
+            }
+
+            public void Accept()
             {
                 var accept = new AcceptConnectionOptions { LocalUserId = _id, RemoteUserId = EpicHelper.LocalUserId, SocketId = Game };
                 _platform.GetP2PInterface().AcceptConnection(ref accept);
@@ -188,6 +209,7 @@ namespace CalteRia.Tests
                 Frames(2);
                 NetworkManagerBase.Singleton.Disconnect();
                 Frames(10);
+                ClosePopups();
             }
         }
 
@@ -347,6 +369,45 @@ namespace CalteRia.Tests
             Assert.False(ContextManager.Singleton.Loading);
             Assert.IsType<Stage>(ContextManager.Singleton.CurrentContext);
             Assert.Equal(new Vector3(40, 50, 0), crate.Position);
+        }
+
+        /// <summary>Closes the popups the engine showed, as the player does.</summary>
+        static void ClosePopups()
+        {
+            while (ContextManager.Singleton.Popup.Visible)
+                ContextManager.Singleton.Popup.Accept(false);
+        }
+
+        [Fact]
+        public void Guest_KickedByAPacketOfTheHost_LeavesTheGame()
+        {
+            using var host = Peer.Host();
+            var network = NetworkManagerBase.Singleton;
+            PacketBase kick = network.PacketMan.PacketReadWriters[(int)PacketType.KickPlayer];
+            host.Send(Written(kick, PacketType.KickPlayer, PlayerManager.Singleton.LocalHostPlayer.PlayerID));
+            host.Frames(10);
+            Assert.Equal(NetworkSessionState.Disconnected, network.CurrentState);
+            Assert.True(ContextManager.Singleton.Popup.Visible);
+            ClosePopups();
+        }
+
+        [Fact]
+        public void JoinByLobbyId_RefusedForItsVersion_LeavesTheNextJoinFree()
+        {
+            using var host = Peer.Lobby(2);
+            var network = NetworkManagerBase.Singleton;
+            network.FindSpecificLobbyToJoinAndJoin(host.LobbyId);
+            host.Frames(60);
+            Assert.Equal(NetworkSessionState.Disconnected, network.CurrentState);
+            Assert.True(ContextManager.Singleton.Popup.Visible);
+            ClosePopups();
+
+            host.SetLobbyAttribute("VERSION", 3);
+            host.Frames(2);
+            network.FindSpecificLobbyToJoinAndJoin(host.LobbyId);
+            host.Frames(60);
+            Assert.True(network.IsConnected && !network.IsHost);
+            host.Accept();
         }
 
         /// <summary>The bytes of one packet as the engine's packet manager writes it.</summary>

@@ -115,11 +115,13 @@ namespace CalteRia.Tests
             Assert.True(shop.IsBought(id));
         }
 
-        /// <summary>The test's own user-content server on this machine: it keeps what is uploaded and lists it.</summary>
+        /// <summary>The test's own user-content server on this machine: it registers the player, keeps what is uploaded, lists it and serves its files.</summary>
         sealed class UgcServer : IDisposable
         {
             readonly System.Net.HttpListener _listener = new System.Net.HttpListener();
             readonly List<string> _titles = new List<string>();
+            /// <summary>An item's file, by item id (the file that the uploads of an item hold).</summary>
+            public readonly Dictionary<int, byte[]> Files = new Dictionary<int, byte[]>();
             public readonly List<string> Bodies = new List<string>();
             public string Url { get; }
 
@@ -141,26 +143,62 @@ namespace CalteRia.Tests
                 try { context = _listener.EndGetContext(ar); } catch (Exception) { return; }
                 string body = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
                 string answer;
+                byte[] bytes = null;
                 lock (Bodies)
                 {
                     Bodies.Add(body);
-                    if (context.Request.Url.AbsolutePath.EndsWith("/create_item"))
+                    if (context.Request.Url.AbsolutePath.Contains("/files/"))
+                        bytes = Files[int.Parse(context.Request.Url.Segments.Last())];
+                    if (context.Request.Url.AbsolutePath.EndsWith("/register_user"))
+                        answer = "{\"user_id\": 5, \"env_id\": 2, \"access_token\": \"t\"}";
+                    else if (context.Request.Url.AbsolutePath.EndsWith("/create_item"))
                     {
                         _titles.Add(System.Text.RegularExpressions.Regex.Match(body, "name=\"?title\"?\\r\\n(?:.*\\r\\n)*?\\r\\n(.*)\\r\\n").Groups[1].Value);
                         answer = "{\"item_id\": " + _titles.Count + "}";
                     }
                     else if (context.Request.Url.AbsolutePath.EndsWith("/fetch_items_by_user"))
-                        answer = "{\"items\": [" + string.Join(",", _titles.Select((t, i) => "{\"id\": " + (i + 1) + ", \"title\": \"" + t + "\", \"description\": \"\", \"user_id\": 5, \"creation_time\": \"\", \"update_time\": \"\", \"tags\": [\"Ghost\"], \"uploads\": []}")) + "]}";
+                        answer = "{\"items\": [" + string.Join(",", _titles.Select((t, i) => "{\"id\": " + (i + 1) + ", \"title\": \"" + t + "\", \"description\": \"\", \"user_id\": 5, \"creation_time\": \"\", \"update_time\": \"\", \"tags\": [\"Ghost\"], \"uploads\": ["
+                            + (Files.ContainsKey(i + 1) ? "{\"id\": 1, \"filename\": \"recording.dat\", \"upload_url\": \"" + Url + "files/" + (i + 1) + "\"}" : "") + "]}")) + "]}";
                     else
                         answer = "{\"error\": \"unknown\"}";
                 }
-                byte[] bytes = System.Text.Encoding.UTF8.GetBytes(answer);
+                bytes ??= System.Text.Encoding.UTF8.GetBytes(answer);
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
                 _listener.BeginGetContext(Answer, null);
             }
 
+            /// <summary>An item of the player's, with its file.</summary>
+            public void Add(string title, byte[] file)
+            {
+                lock (Bodies)
+                {
+                    _titles.Add(title);
+                    Files[_titles.Count] = file;
+                }
+            }
+
             public void Dispose() => _listener.Close();
+        }
+
+        [Fact]
+        public void Leaderboard_WithNoRowSelected_GetsThePlayersOwnReplay_FromTheUgcService()
+        {
+            using var server = new UgcServer();
+            MenuTests.Setup();
+            EngineSettings.Singleton.UGCServerURL = server.Url;
+            byte[] replay = System.Text.Encoding.ASCII.GetBytes("GHOSTDATA");
+            server.Add("My run", replay);
+            var board = new Leaderboard(new LocID("lbTest" + Guid.NewGuid().ToString("N")), "Test", LeaderboardBase.SortMode.Descending, LeaderboardBase.DisplayType.Numeric) { GhostType = "Ghost", Selection = -1 };
+            LeaderboardManagerBase.Singleton.Add(board);
+
+            Assert.True(board.DownloadUGCFile());
+            for (var until = DateTime.Now.AddSeconds(10); board.GetUGCFileData() == null && DateTime.Now < until; )
+                ContextTests.Frames(1);
+
+            Assert.Equal(replay, board.GetUGCFileData());
+            Assert.Equal(5, UGCManager.Singleton.UserID);
+            Assert.Contains(server.Bodies, b => b.Contains("user_id=5"));
         }
 
         [Fact]

@@ -620,7 +620,7 @@ namespace CalteRia.Audio
 
             if (sfxIndex >= 0)
             {
-                _sfxEvents[sfxIndex].Stop(immediate);
+                _sfxEvents[sfxIndex].Stop(!immediate);
             }
         }
 

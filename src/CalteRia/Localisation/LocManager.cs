@@ -25,7 +25,17 @@ namespace CalteRia.Localisation
         /// <summary>The language codes, in the order they were added.</summary>
         public IReadOnlyList<string> Languages => _languages;
 
-        public int CurrentLanguage { get; set; }
+        /// <summary>Switching it sends the engine's LanguageChange message, so menus and HUDs refresh their text.</summary>
+        public int CurrentLanguage
+        {
+            get { return _currentLanguage; }
+            set
+            {
+                _currentLanguage = value;
+                Messaging.MessageSystem.Singleton?.SendMessage(null, (int)Messaging.MessageType.LanguageChange);
+            }
+        }
+        private int _currentLanguage;
 
         /// <summary>Adds the languages of a content file: for each language code, its strings by id.</summary>
         public void Load(string path)

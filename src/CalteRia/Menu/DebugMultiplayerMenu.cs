@@ -24,8 +24,9 @@ namespace CalteRia.Menu
                 Visible = false;
                 return;
             }
+            // The network manager draws its debug state only while its debug settings are on.
             if (InputManagerBase.Singleton.IsKeyJustPressed(Keys.F4))
-                Visible = !Visible;
+                DebugSettings.Singleton.Network.Enabled = Visible = !Visible;
         }
 
         public void Render()

@@ -1705,6 +1705,12 @@ namespace CalteRia.Networking {
                     EpicHelper.Interface.GetLobbyInterface().LeaveLobby(ref leaveOptions, null, OnLeaveLobby);
                 }
             }
+
+            // With no lobby to leave (a join refused before one was entered), the teardown ends here.
+            if (_currentLobbyId.Length == 0 && CurrentState == NetworkSessionState.Disconnecting) {
+                Epic.OnlineServices.Lobby.LeaveLobbyCallbackInfo noLobby = new() { ResultCode = Epic.OnlineServices.Result.Success };
+                OnLeaveLobby(ref noLobby);
+            }
         }
 
         void OnLeaveLobby(ref Epic.OnlineServices.Lobby.LeaveLobbyCallbackInfo data) {

@@ -1170,6 +1170,8 @@ namespace CalteRia.Networking
                     {
                         if (selection == 0)
                         {
+                            // Once, so the next ticks do not join again while this join is under way.
+                            AutoJoinGames = false;
                             JoinGame(lobby);
                         }
                         selection--;

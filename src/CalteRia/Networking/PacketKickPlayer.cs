@@ -17,7 +17,7 @@ public class PacketKickPlayer : PacketBase
   {
     byte playerId = _packetReader.ReadByte();
 
-    PlayerManager.Singleton.GetPlayerByID(playerId);
+    NetworkManagerBase.Singleton.PacketMan.KickPlayer(playerId);
 
     return true;
   }

@@ -1,5 +1,6 @@
 using CalteRia.Context;
 using CalteRia.Helper;
+using CalteRia.Localisation;
 using CalteRia.Messaging;
 using CalteRia.Player;
 using CalteRia.Scene;
@@ -292,7 +293,12 @@ public class PacketManager
     }
   }
 
+  /// <summary>A local player kicked by the host leaves the game, as a kick from the lobby makes it leave.</summary>
   public void KickPlayer(byte playerID)
   {
+    if (PlayerManager.Singleton.GetPlayerByID(playerID)?.IsLocalPlayer != true)
+      return;
+    ContextManager.Singleton.Popup.Show(Popup.PopupPriority.Regular, LocManager.Singleton.GetString("mnuNetworkKickedFromGame"), Popup.PopupType.Warning, Popup.PopupInputType.Ok, PlayerManager.Singleton.LocalHostPlayer?.Controller);
+    NetworkManagerBase.Singleton.Disconnect();
   }
 }

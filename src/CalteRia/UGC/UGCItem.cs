@@ -1,3 +1,4 @@
+using CalteRia.Leaderboards;
 using System.Collections.Generic;
 
 namespace CalteRia.UGC
@@ -53,21 +54,59 @@ namespace CalteRia.UGC
         /// <summary>The items found by the last fetch of each kind.</summary>
         public Dictionary<FetchType, List<UGCItem>> Items { get; } = new Dictionary<FetchType, List<UGCItem>>();
 
+        /// <summary>The player's own items being downloaded, each for the board it was fetched for.</summary>
+        private readonly List<(UGCWebAPI.DownloadRequest Request, UGCItem Item, LeaderboardBase Board)> _downloads = new List<(UGCWebAPI.DownloadRequest, UGCItem, LeaderboardBase)>();
+
+        /// <summary>The first fetch registers the player on the service, and keeps its ids, before it fetches.</summary>
         public void FetchUGC(List<string> requiredTags, FetchType type)
         {
+            if (UserID == 0)
+            {
+                UGCWebAPI.Singleton.RegisterUserAsync(UGCWebAPI.Singleton.GetPlatformAccountKey(), registered =>
+                {
+                    EnvID = registered?.EnvID ?? 0;
+                    UserID = registered?.UserID ?? 0;
+                    if (UserID != 0)
+                        FetchUGC(requiredTags, type);
+                });
+                return;
+            }
             if (type == FetchType.Personal)
-                UGCWebAPI.Singleton.FetchItemsByUserAsync(EnvID, UserID, requiredTags, result => OnFetched(type, result));
+                UGCWebAPI.Singleton.FetchItemsByUserAsync(EnvID, UserID, requiredTags, result => OnFetched(type, requiredTags, result));
             else
-                UGCWebAPI.Singleton.FetchItemsRandomAsync(EnvID, requiredTags, result => OnFetched(type, result));
+                UGCWebAPI.Singleton.FetchItemsRandomAsync(EnvID, requiredTags, result => OnFetched(type, requiredTags, result));
         }
 
-        private void OnFetched(FetchType type, UGCWebAPI.FetchItemsResult result)
+        private void OnFetched(FetchType type, List<string> requiredTags, UGCWebAPI.FetchItemsResult result)
         {
             var items = new List<UGCItem>();
+            LeaderboardBase board = type == FetchType.Personal ? LeaderboardManagerBase.Singleton?.Leaderboards.Find(b => requiredTags.Contains(b.Name)) : null;
             foreach (UGCWebAPI.FetchItemsResultItem found in result?.Items ?? new UGCWebAPI.FetchItemsResultItem[0])
-                items.Add(new UGCItem { ID = found.ID, Title = found.Title, Tags = new List<string>(found.Tags ?? new string[0]) });
+            {
+                var item = new UGCItem { ID = found.ID, Title = found.Title, Tags = new List<string>(found.Tags ?? new string[0]) };
+                items.Add(item);
+                if (board != null)
+                    _downloads.Add((UGCWebAPI.Singleton.DownloadItem(found), item, board));
+            }
             lock (Items)
                 Items[type] = items;
+        }
+
+        /// <summary>Gives each downloaded item its files, and its board the item as the player's own.</summary>
+        public void Tick()
+        {
+            for (int i = _downloads.Count - 1; i >= 0; i--)
+            {
+                var (request, item, board) = _downloads[i];
+                if (!request.Finished)
+                    continue;
+                _downloads.RemoveAt(i);
+                if (!request.Failed)
+                {
+                    item.Files = request.Files;
+                    board.PersonalUGCItem = item;
+                }
+            }
         }
     }
 }
