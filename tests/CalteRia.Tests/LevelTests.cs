@@ -119,7 +119,7 @@ namespace CalteRia.Tests
             var dialog = (CalteRia.Cutscenes.DialogCutsceneCast)player.Cutscene.Casting[0];
 
             ContextTests.Frames(10);
-            Assert.Equal(new[] { "The online game is full." }, dialog.Dialog.Lines);
+            Assert.Equal(new[] { new CalteRia.Localisation.LocID("mnuNetworkGameFull").GetString() }, dialog.Dialog.Lines);
             Assert.False(player.Cutscene.Casting[1].HorizontalFlipped);
 
             // The line's time is over: the next action runs, and the cutscene ends.
