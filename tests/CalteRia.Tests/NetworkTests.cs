@@ -116,15 +116,8 @@ namespace CalteRia.Tests
                 var create = new CreateLobbyOptions { LocalUserId = host._id, MaxLobbyMembers = 4, PermissionLevel = LobbyPermissionLevel.Publicadvertised, PresenceEnabled = true, BucketId = PlatformsExtraInfo.CurrentDeviceBucketID, DisableHostMigration = true };
                 lobbies.CreateLobby(ref create, null, (ref CreateLobbyCallbackInfo info) => host._lobbyId = info.LobbyId);
                 host.Frames(2);
-                var modify = new UpdateLobbyModificationOptions { LobbyId = host._lobbyId, LocalUserId = host._id };
-                lobbies.UpdateLobbyModification(ref modify, out LobbyModification attributes);
                 foreach (var (key, value) in new[] { ("VERSION", version), ("SLOTS", 3L), ("MAXMB", 4L) })
-                {
-                    var attribute = new LobbyModificationAddAttributeOptions { Attribute = new AttributeData { Key = key, Value = value }, Visibility = LobbyAttributeVisibility.Public };
-                    attributes.AddAttribute(ref attribute);
-                }
-                var update = new UpdateLobbyOptions { LobbyModificationHandle = attributes };
-                lobbies.UpdateLobby(ref update, null, (ref UpdateLobbyCallbackInfo info) => { });
+                    host.SetLobbyAttribute(key, value);
                 host.SetMemberAttribute("GUESTS", (long)GuestID.Main);
                 host.Frames(2);
                 // The engine plays the first stage, as the program starts, and signs in.
@@ -136,14 +129,25 @@ namespace CalteRia.Tests
 
             public string LobbyId => _lobbyId;
 
-            public void SetLobbyAttribute(string key, long value)
+            public void SetLobbyAttribute(string key, long value) => UpdateLobby(modification =>
+            {
+                var attribute = new LobbyModificationAddAttributeOptions { Attribute = new AttributeData { Key = key, Value = value }, Visibility = LobbyAttributeVisibility.Public };
+                modification.AddAttribute(ref attribute);
+            });
+
+            public void SetMemberAttribute(string key, long value) => UpdateLobby(modification =>
+            {
+                var attribute = new LobbyModificationAddMemberAttributeOptions { Attribute = new AttributeData { Key = key, Value = value }, Visibility = LobbyAttributeVisibility.Public };
+                modification.AddMemberAttribute(ref attribute);
+            });
+
+            void UpdateLobby(Action<LobbyModification> change)
             {
                 var lobbies = _platform.GetLobbyInterface();
                 var modify = new UpdateLobbyModificationOptions { LobbyId = _lobbyId, LocalUserId = _id };
-                lobbies.UpdateLobbyModification(ref modify, out LobbyModification attributes);
-                var attribute = new LobbyModificationAddAttributeOptions { Attribute = new AttributeData { Key = key, Value = value }, Visibility = LobbyAttributeVisibility.Public };
-                attributes.AddAttribute(ref attribute);
-                var update = new UpdateLobbyOptions { LobbyModificationHandle = attributes };
+                lobbies.UpdateLobbyModification(ref modify, out LobbyModification modification);
+                change(modification);
+                var update = new UpdateLobbyOptions { LobbyModificationHandle = modification };
                 lobbies.UpdateLobby(ref update, null, (ref UpdateLobbyCallbackInfo info) => { });
             }
 
@@ -163,17 +167,6 @@ namespace CalteRia.Tests
                     DeviceTests.RunQueuedGraphicsWork();
                     System.Threading.Thread.Sleep(2);
                 }
-            }
-
-            public void SetMemberAttribute(string key, long value)
-            {
-                var lobbies = _platform.GetLobbyInterface();
-                var modify = new UpdateLobbyModificationOptions { LobbyId = _lobbyId, LocalUserId = _id };
-                lobbies.UpdateLobbyModification(ref modify, out LobbyModification members);
-                var attribute = new LobbyModificationAddMemberAttributeOptions { Attribute = new AttributeData { Key = key, Value = value }, Visibility = LobbyAttributeVisibility.Public };
-                members.AddMemberAttribute(ref attribute);
-                var update = new UpdateLobbyOptions { LobbyModificationHandle = members };
-                lobbies.UpdateLobby(ref update, null, (ref UpdateLobbyCallbackInfo info) => { });
             }
 
             public void Send(byte[] packets)
