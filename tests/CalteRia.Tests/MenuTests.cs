@@ -37,6 +37,15 @@ namespace CalteRia.Tests
             return input;
         }
 
+        /// <summary>A menu controller on the keyboard.</summary>
+        static MenuController Keyboard()
+        {
+            var keyboard = new MenuController();
+            keyboard.Reset();
+            keyboard.SetInputType(SyrirenInputType.Keyboard, 0);
+            return keyboard;
+        }
+
         [Fact]
         public void LevelSelect_OpensOnF2_ListingTheStageFolders_AndTheirLevels()
         {
@@ -104,9 +113,7 @@ namespace CalteRia.Tests
         public void Popup_LaysOutItsSentence_AndReturnsTheChoiceMade()
         {
             InputManagerBase input = Setup();
-            var keyboard = new MenuController();
-            keyboard.Reset();
-            keyboard.SetInputType(SyrirenInputType.Keyboard, 0);
+            MenuController keyboard = Keyboard();
             var popup = new ShownPopup();
             popup.Init();
             MenuButtons answer = MenuButtons.None;
@@ -137,9 +144,7 @@ namespace CalteRia.Tests
             menu.Add(list);
             menu.Init();
             menu.Focus = list;
-            var keyboard = new MenuController();
-            keyboard.Reset();
-            keyboard.SetInputType(SyrirenInputType.Keyboard, 0);
+            MenuController keyboard = Keyboard();
             menu.Controller = keyboard;
 
             foreach (Keys key in new[] { Keys.None, Keys.Down, Keys.None, Keys.Down, Keys.None, Keys.Up, Keys.None, Keys.Enter })
@@ -157,9 +162,7 @@ namespace CalteRia.Tests
         public void Dialog_ShowsOneLineABox_AndAdvancesOnAccept_UntilItEnds()
         {
             InputManagerBase input = Setup();
-            var keyboard = new MenuController();
-            keyboard.Reset();
-            keyboard.SetInputType(SyrirenInputType.Keyboard, 0);
+            MenuController keyboard = Keyboard();
             var dialog = new Dialog { LineOffset = new Vector2(0, 10), BoxSize = new Vector2(300, 10), IsInteractive = true };
             dialog.Init();
             dialog.Play("The first line\nThe second line", keyboard);
