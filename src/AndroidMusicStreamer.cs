@@ -96,8 +96,14 @@ public void Close()
 
 private void MusicDecodeLoop()
 {
-    while (!mAbort && !mOutputDone)
-        MusicDecodeIteration();
+    try
+    {
+        while (!mAbort && !mOutputDone)
+            MusicDecodeIteration();
+    }
+    catch (ThreadInterruptedException)
+    {
+    }
 }
 
 
