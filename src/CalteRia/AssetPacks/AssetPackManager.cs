@@ -44,8 +44,8 @@ namespace CalteRia.AssetPacks
             }
 
             string path = ContextManager.Singleton.GlobalContentManager.GetFilePath(ASSET_PACK_PATH);
-            // The loadUnlisted argument is not passed on.
-            LoadPacksFromFolder(path, false);
+            // The loadUnlisted argument is passed on.
+            LoadPacksFromFolder(path, loadUnlisted);
         }
 
         public void LoadPacksFromFolder(string path, bool loadUnlisted = false)
@@ -67,7 +67,7 @@ namespace CalteRia.AssetPacks
                     // which match the keys of PacksLoadedByPath.
                     string assetPackPath = PathManager.RemoveFileExtension(fileInfo.FullName);
                     assetPackPath = PathManager.GetContentManagerRelativePath(assetPackPath);
-                    LoadPack(assetPackPath, false);
+                    LoadPack(assetPackPath, loadUnlisted);
                 }
             }
         }
@@ -81,7 +81,7 @@ namespace CalteRia.AssetPacks
 
             foreach (string path in paths)
             {
-                LoadPack(path, false);
+                LoadPack(path, loadUnlisted);
             }
         }
 
@@ -96,8 +96,8 @@ namespace CalteRia.AssetPacks
             // replaces the earlier entry in PacksLoadedByPath.
             var pack = ContextManager.Singleton.LoadContent<AssetPack>(path, true, false);
 
-            // Unlisted packs load only when asked for. This path is always reached with
-            // loadUnlisted false, so unlisted packs are always skipped.
+            // Unlisted packs load only when asked for. Callers pass loadUnlisted through,
+            // so unlisted packs are skipped unless it is true.
             if (pack.IsUnlisted == true && loadUnlisted == false)
             {
                 return null;
