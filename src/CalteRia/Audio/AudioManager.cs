@@ -298,8 +298,8 @@ namespace CalteRia.Audio
             if (_initialized && !param.IsEmpty)
             {
                 int idx = param.GetIndex();
-                // The upper bound uses <=, so idx equal to Length passes this check.
-                if (idx >= 0 && idx <= _globalParameters.Length)
+                // The upper bound uses <, so idx equal to Length fails this check.
+                if (idx >= 0 && idx < _globalParameters.Length)
                 {
                     float value = 0;
                     _studioSystem.getParameterByID(_globalParameters[idx].id, out value);
