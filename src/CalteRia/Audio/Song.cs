@@ -357,11 +357,11 @@ namespace CalteRia.Audio
                         if (amount > readSize)
                             amount = readSize;
 
-                        // When looping, the position is moved back by DataSize so reading
-                        // continues from the earlier data.
+                        // When looping, the position is moved back to StartPos so reading
+                        // continues from the first sample.
                         if (loop && amount < readSize && Stream.Position >= DataSize)
                         {
-                            Stream.Position -= DataSize;
+                            Stream.Position = StartPos;
                         }
                     }
 
@@ -817,6 +817,7 @@ namespace CalteRia.Audio
                             buffer = new byte[bufferSize];
                             log.Info("Allocating new byte read buffer of {0}", Helpers.ToHumanReadableByteSize(buffer.Length));
                         }
+                        readBufferBytes.Remove(buffer);
                         bufferHandle = System.Runtime.InteropServices.GCHandle.Alloc(buffer, System.Runtime.InteropServices.GCHandleType.Pinned);
 
                         // The float buffer needs bufferSize / 2 entries, one per 16-bit output
@@ -827,6 +828,7 @@ namespace CalteRia.Audio
                             oggReadBuffer = new float[bufferSize / 2];
                             log.Info("Allocating new float read buffer of {0}", Helpers.ToHumanReadableByteSize(oggReadBuffer.Length));
                         }
+                        readBufferFloats.Remove(oggReadBuffer);
                     }
                 }
             }
@@ -857,9 +859,9 @@ namespace CalteRia.Audio
 
                 if (soundEffect.State == SoundState.Playing && soundEffect.PendingBufferCount <= 1)
                 {
-                    var stream = streams[currentStream];
+                    var stream = currentStream < streams.Count ? streams[currentStream] : null;
 
-                    if ((!loop) && currentStream >= streams.Count && soundEffect.PendingBufferCount == 0 && stream.DataSize == 0)
+                    if ((!loop) && stream == null && soundEffect.PendingBufferCount == 0)
                         StopImmediate();
                 }
             }
@@ -901,7 +903,11 @@ namespace CalteRia.Audio
                     RequestedPositionInStream = -1;
                 }
                 else if (soundEffect != null && soundEffect.State != SoundState.Paused && !IsStopping)
+                {
                     currentStream = 0;
+                    foreach (var s in streams)
+                        s.Position = s.StartPos;
+                }
 
                 if (soundEffect == null)
                 {
@@ -911,7 +917,7 @@ namespace CalteRia.Audio
 
                 PreparePlayVolume();
 
-                soundEffect.IsLooped = loop;
+                soundEffect.IsLooped = false;
                 if (!soundEffect.IsDisposed)
                     soundEffect.Play();
             }
@@ -982,6 +988,7 @@ namespace CalteRia.Audio
                             // When the main track ends without looping, the buffer is padded with
                             // silence and submitted at full length.
                             amount = bufferSize;
+                            currentStream++;
                         }
                     }
 
