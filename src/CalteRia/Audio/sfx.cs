@@ -44,10 +44,9 @@ namespace CalteRia.Audio
         public SFX( string filename, float volume, int poolSize, SoundLoopType loopType, SFXChannel[] channels, SoundCutOffType cutOffType, Range randomPitch, bool isVO, float cooldown)
             : this(Path.GetFileNameWithoutExtension(filename), cooldown)
         {
-            // The pool has poolSize slots, but looping sounds fill only slot 0; other members
-            // check _soundEffect, not each slot, so a looping sound with poolSize above 1 leaves
-            // null slots they will read.
-            _soundEffectInstance = new SoundEffectInstance[poolSize];
+            // The pool has poolSize slots for one-shots; looping sounds get a single slot, since
+            // other members check _soundEffect, not each slot.
+            _soundEffectInstance = new SoundEffectInstance[loopType == SoundLoopType.NoLoop ? poolSize : 1];
             // Only the file name without folder or extension becomes the SoundID, so sounds in
             // different folders with the same name share an ID.
             _soundEffect = ContextManager.Singleton.LoadContent<SoundEffect>(filename);
@@ -84,7 +83,7 @@ namespace CalteRia.Audio
         public SFX(string assetName, byte[] data, float volume, int poolSize, SoundLoopType loopType, SFXChannel[] channels, SoundCutOffType cutOffType, Range randomPitch, bool isVO, float cooldown)
             : this(assetName, cooldown)
         {
-            _soundEffectInstance = new SoundEffectInstance[poolSize];
+            _soundEffectInstance = new SoundEffectInstance[loopType == SoundLoopType.NoLoop ? poolSize : 1];
             try
             {
                 // Raw data is read as 48 kHz; if construction fails, the sound becomes a silent
@@ -383,8 +382,7 @@ namespace CalteRia.Audio
 
         public void FadeIn(float duration)
         {
-            // A duration of zero or less applies the target volume at once and leaves the fade
-            // state unchanged.
+            // A duration of zero or less applies the target volume at once and ends any fade.
             if(duration > 0)
             {
                 _fadeTimer = duration;
@@ -393,6 +391,7 @@ namespace CalteRia.Audio
             }
             else
             {
+                _fadeState = FadeState.None;
                 SetVolumeInternal(AudioManagerBase.Singleton.FinalSoundVolume, false);
             }
         }
