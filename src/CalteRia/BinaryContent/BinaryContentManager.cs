@@ -62,7 +62,7 @@ namespace CalteRia.BinaryContent
 				// Generic read/writers are skipped here. FindReadWriterForClassType builds closed
 				// ones on demand. For a content type linked by two read/writers, the later one
 				// wins.
-				if (_readWriters.ContainsKey(t) == false && t.IsSubclassOf(typeof(BinaryReadWriter)) && !t.IsGenericType)
+				if (_readWriters.ContainsKey(t) == false && t.IsSubclassOf(typeof(BinaryReadWriter)) && !t.IsGenericType && !t.IsAbstract)
 				{
 					BinaryReadWriter readWriter	= (BinaryReadWriter)Activator.CreateInstance(t);
 					_readWriters[t] = readWriter;
@@ -188,9 +188,9 @@ namespace CalteRia.BinaryContent
         {
             // Output is always written beside the source file with a .pbn extension. Example:
             // Levels/a.xml becomes Levels/a.pbn.
-            string saveFileName = Path.GetDirectoryName(filename) + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(filename) + ".pbn";
+            string saveFileName = Path.Combine(Path.GetDirectoryName(filename), Path.GetFileNameWithoutExtension(filename) + ".pbn");
             
-            if(!Directory.Exists(Path.GetDirectoryName(saveFileName)))
+            if(!string.IsNullOrEmpty(Path.GetDirectoryName(saveFileName)) && !Directory.Exists(Path.GetDirectoryName(saveFileName)))
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(saveFileName));
             }
