@@ -136,6 +136,10 @@ namespace CalteRia.Combat
             // The timer is left as is; with the flag cleared, Tick stops counting it down.
             _isInvulnerable = false;
             _blinkAccumulatedTime = 0f;
+            if (_owner != null)
+            {
+                _owner.InvisibleFromBlinking = false;
+            }
         }
 
         /// <summary>
