@@ -110,9 +110,9 @@ namespace CalteRia.Cutscenes
       if (cast != null && !this.ShouldSkip(cast, fastforward) && (cast.CanDoCutsceneActions && this.CutscenePlayer != null) && this.TargetCastID != Guid.Empty)
       {
         CutsceneCast castInstance = this.CutscenePlayer.Cutscene.GetCastInstance(this.TargetCastID);
-        // The cast is a CurveObject. If the game object is any other type, this throws.
+        // The cast is a CurveObject. If the game object is any other type, no path is set.
         if (castInstance != null && castInstance.Cast is BasicGameObjectCutsceneCast gameObjectCast)
-          this._path = (CurveObject) gameObjectCast.GameObject;
+          this._path = gameObjectCast.GameObject as CurveObject;
       }
       // If no path is found, Tick and End do nothing, but the step still lasts Duration seconds.
       this._timer = 0.0f;
