@@ -70,7 +70,7 @@ namespace CalteRia.Cutscenes
         /// <summary>
         /// With no active scene the action counts as done at once, so it cannot block the cutscene.
         /// </summary>
-        public override bool IsDone => Scene2d.Active?.CurrentCamera.IsShaking ?? true;
+        public override bool IsDone => !(Scene2d.Active?.CurrentCamera.IsShaking ?? false);
 
         public override string UIDisplay => $"Shake camera over {Duration} seconds";
 
