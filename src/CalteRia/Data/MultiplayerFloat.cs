@@ -42,7 +42,9 @@ namespace CalteRia.Data
 
 		public object Clone()
 		{
-			return MemberwiseClone();
+			MultiplayerFloat copy = (MultiplayerFloat)MemberwiseClone();
+			copy._values = (float[])_values?.Clone();
+			return copy;
 		}
 
 		public override string ToString()
