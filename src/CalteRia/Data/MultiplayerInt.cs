@@ -42,7 +42,9 @@ namespace CalteRia.Data
 		
 		public object Clone()
 		{
-			return MemberwiseClone();
+			MultiplayerInt clone = (MultiplayerInt)MemberwiseClone();
+			clone._values = (int[])_values.Clone();
+			return clone;
 		}
 
 		/// <summary>
