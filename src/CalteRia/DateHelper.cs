@@ -16,6 +16,11 @@ namespace CalteRia
         {
             string result = "";
 
+            if ((format & TimeFormat.Seconds) != 0)
+            {
+                time = (float)Math.Ceiling(time);
+            }
+
             if ((format & TimeFormat.Hours) != 0)
             {
                 int hours = (int)(time / 3600);
@@ -50,7 +55,7 @@ namespace CalteRia
             return result;
         }
 
-        private static DateTime ms_currentDate = DateTime.UtcNow;
+        private static DateTime ms_currentDate = DateTime.Now;
         private static int ms_timeElapsedSinceLastDateUpdate = 0;
         private static bool ms_fetchedNistTime = false;
         public static DateTime GetNetworkTime()
@@ -93,7 +98,7 @@ namespace CalteRia
             int currentTimeElapsedSinceLastDateUpdate = Environment.TickCount - ms_timeElapsedSinceLastDateUpdate;
             if ((ms_currentDate + TimeSpan.FromMilliseconds(currentTimeElapsedSinceLastDateUpdate)).Day != ms_currentDate.Day)
             {
-                ms_currentDate = DateTime.UtcNow;
+                ms_currentDate = DateTime.Now;
                 ms_timeElapsedSinceLastDateUpdate = Environment.TickCount;
                 ms_fetchedNistTime = false;
             }
@@ -104,7 +109,7 @@ namespace CalteRia
                 {
                     try
                     {
-                        // The flag is set before the request, so after three failures the UtcNow
+                        // The flag is set before the request, so after three failures the local Now
                         // fallback stays in place until the day changes.
                         ms_timeElapsedSinceLastDateUpdate = Environment.TickCount;
                         ms_fetchedNistTime = true;
