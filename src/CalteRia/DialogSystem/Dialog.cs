@@ -316,7 +316,7 @@ namespace CalteRia.DialogSystem
             // If the box is resized while waiting on a finished block, the current line is clamped
             // so it never points past the new box or the dialog.
             if (IsPlaying && _waitForNext)
-                _currentLine = Math.Min(_linesPerBox, _dialog.Count) - 1;
+                _currentLine = Math.Min(_linesPerBox, _dialog.Count - _currentBlock * _linesPerBox) - 1;
         }
 
         public void Play(string text, float duration)
@@ -1077,10 +1077,10 @@ namespace CalteRia.DialogSystem
                     bool onLastLineOfDialog = _currentBlock * _linesPerBox + _currentLine >= _dialog.Count - 1;
                     if (onLastLineOfDialog && _choiceList != null)
                     {
-                        // Render the flashing dialog more arrow.
+                        // Render the choice cursor at the selected choice.
                         if (_moreArrowAnim.AnimationSetPath != "")
                         {
-                            _moreArrowAnim.SetPosition(_renderPosition - LineOffset + _arrowPos + previousEndXPos * Vector2.UnitX + Offset);
+                            _moreArrowAnim.SetPosition(_choicePos[_selectedChoice] - DIALOG_CHOICE_ARROW_OFFSET + Offset);
                             _moreArrowAnim.Render(RenderPriority);
                         }
 
