@@ -353,8 +353,8 @@ namespace CalteRia
 
         static void EpicLogin()
         {
-            // CanLoginToEpic is always false here, so no token is copied and useEpicToken stays
-            // false.
+            // CanLoginToEpic is always false here, so the block below copies no token and
+            // useEpicToken stays false.
             _epicLoggingIn = CanLoginToEpic;
 
             Epic.OnlineServices.Connect.LoginOptions loginOptions = new Epic.OnlineServices.Connect.LoginOptions();
@@ -371,8 +371,8 @@ namespace CalteRia
 
             Epic.OnlineServices.Connect.Credentials creds = new Epic.OnlineServices.Connect.Credentials();
 
-            // Logins that did not start as ExternalAuth read copiedUserAuthToken.Value, which
-            // throws when no token was copied.
+            // Logins that did not start as ExternalAuth use the Epic auth token, copied here when
+            // it was not copied above.
             if (_lastLoginCredType == LoginCredentialType.ExternalAuth && !useEpicToken)
             {
                 creds.Type = ExternalCredentialType.SteamSessionTicket;
@@ -380,7 +380,12 @@ namespace CalteRia
             }
             else
             {
-                creds.Token = copiedUserAuthToken.Value.AccessToken;
+                if (copiedUserAuthToken == null)
+                {
+                    var copyAuthTokenOptions = new Epic.OnlineServices.Auth.CopyUserAuthTokenOptions();
+                    Interface.GetAuthInterface().CopyUserAuthToken(ref copyAuthTokenOptions, _epicUserId, out copiedUserAuthToken);
+                }
+                creds.Token = copiedUserAuthToken?.AccessToken;
                 creds.Type = ExternalCredentialType.Epic;
             }
 
@@ -597,8 +602,8 @@ namespace CalteRia
                         LocalUserId = EpicUserId
                     };
 
-                    // relog is passed as client data; the callback below does not read it and
-                    // always calls Login().
+                    // relog is passed as client data; the callback below reads it to decide
+                    // whether to call Login().
                     Interface.GetAuthInterface().Logout(ref options, relog, OnLogoutCallback);
                 }
                 else if(LocalUserId != null)
@@ -654,6 +659,11 @@ namespace CalteRia
             {
                 _log.Error("Failed to authenticate " + data.ResultCode.ToString());
 
+                if (_lastLoginCredType == LoginCredentialType.RefreshToken)
+                {
+                    RefreshToken = null;
+                }
+
                 // A persistent auth rejected as invalid falls back to a Steam ticket login instead
                 // of disconnecting.
                 if (data.ResultCode == Result.InvalidAuth && _lastLoginCredType == LoginCredentialType.PersistentAuth)
@@ -684,13 +694,17 @@ namespace CalteRia
             {
                 _log.Error($"Failed to logout. Error code: {data.ResultCode.ToString()}");
             }
-            // Local state is cleared and a new Login starts whether or not the logout succeeded.
+            // Local state is cleared whether or not the logout succeeded; a new Login starts only
+            // when relog was requested.
             _epicUserId = null;
             _localUserId = null;
             _loggedIn = false;
             _loggingOut = false;
 
-            Login();
+            if (data.ClientData is bool relog && relog)
+            {
+                Login();
+            }
         }
 
         static void OnDeletePersistentAuthCallback(ref Epic.OnlineServices.Auth.DeletePersistentAuthCallbackInfo data)
