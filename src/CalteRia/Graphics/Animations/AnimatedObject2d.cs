@@ -618,7 +618,10 @@ namespace CalteRia.Graphics.Animations
             animatedObject2d.VerticalFlipped = flag2;
             // The animation is applied before the frame, because the id setter resets the frame to
             // 0. Applying the frame first would lose it.
+            bool animationMessages = animatedObject2d.EnableAnimationMessages;
+            animatedObject2d.EnableAnimationMessages = false;
             animatedObject2d.CurrentAnimationID = (int)num1;
+            animatedObject2d.EnableAnimationMessages = animationMessages;
             animatedObject2d.CurrentFrameID = (int)num2;
             this._playReversed = flag3;
             // The field is written directly, not through the BlinkType setter, so the swapped
