@@ -339,9 +339,9 @@ namespace CalteRia.Graphics.Animations
         /// <param name="paletteID">The palette to use.</param>
         public void StartShaderEffect(int paletteID)
         {
-            // Pushes only when a palette is named and enabled. It relies on LoadTextures having
-            // already created _indexedShaderData for that palette.
-            if (!String.IsNullOrEmpty(ShaderPalette) && IsShaderPaletteEnabled)
+            // Pushes only when a palette is named and enabled, and LoadTextures has already
+            // created _indexedShaderData for that palette.
+            if (!String.IsNullOrEmpty(ShaderPalette) && IsShaderPaletteEnabled && HasIndexedShader)
             {
                 _indexedShaderData.PaletteID = paletteID;
                 _shaderStarted = true;
