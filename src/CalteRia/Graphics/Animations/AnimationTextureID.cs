@@ -35,7 +35,10 @@ namespace CalteRia.Graphics.Animations
                 {
                     var data = GetRootAnimationData();
                     if (data != null)
-                        return data.TextureFilenames.Contains(ID);
+                    {
+                        var prefix = data.TextureFilenames.FirstOrDefault();
+                        return data.TextureFilenames.Any(name => name == ID || (name.Length >= prefix.Length && name.Substring(prefix.Length) == ID));
+                    }
                 }
                 return false;
             }
