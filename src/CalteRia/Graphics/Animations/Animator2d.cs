@@ -205,10 +205,10 @@ namespace CalteRia.Graphics.Animations
                     if (DebugSettings.Singleton.LogOutput.Enabled && DebugSettings.Singleton.LogOutput.GameObject.Enabled &&
                         DebugSettings.Singleton.LogOutput.GameObject.Animation)
                     {
-                        // This indexes with the requested value rather than the stored id, so it
-                        // throws if the value was out of range and debug logging is on.
+                        // The name is taken from the stored id, which is always in range after the
+                        // fallback above.
                         _log.Debug("[ANIM] Anim change - was {0}, requested {1} ({2}), current {3}", 
-                            oldAnimName, AnimationData.Animations[value].Name, value, CurrentAnimationName);
+                            oldAnimName, AnimationData.Animations[_currentAnimationID].Name, value, CurrentAnimationName);
                     }
                 }
             }
