@@ -538,7 +538,7 @@ namespace CalteRia.Graphics.Animations
 				Renderer.Singleton.DrawTexture(texDraw, rectDraw,
 					pos,
 					args.FrameOffset,
-					rotation,
+					args.Rotation,
 					scale, args.SpriteEffects, color,
 					priority);
 			}
