@@ -1418,7 +1418,7 @@ namespace CalteRia.Graphics
 
             // The renderer's forced tint is saved here and restored at the end, so it must not be
             // changed by an early return in between. The only early return after this point, for
-            // an unknown custom button, leaves it modified.
+            // an unknown custom button, restores it first.
             Color? oldTint = null;
             if (forceTint)
             {
@@ -1623,6 +1623,10 @@ namespace CalteRia.Graphics
                     }
                     else
                     {
+                        if (forceTint)
+                        {
+                            Renderer.Singleton.ForcedTint = oldTint;
+                        }
                         return rect;
                     }
                 }
