@@ -221,10 +221,13 @@ namespace CalteRia.Graphics
 
         public ParticleInstance Clone()
         {
-            // MemberwiseClone is shallow: Project and Priority are class-typed properties whose
-            // references the copy shares, so changing Priority's contents on one entry also
-            // changes the other. AnglePair is shallow-copied the same way.
-            return (ParticleInstance)MemberwiseClone();
+            // MemberwiseClone is shallow: Project is a class-typed property whose reference the
+            // copy shares. Priority gets its own copy of the ID, so each entry has its own.
+            // AnglePair is shallow-copied.
+            var copy = (ParticleInstance)MemberwiseClone();
+            if (Priority != null)
+                copy.Priority = new RenderPriorityID(Priority.ID);
+            return copy;
         }
 
         /// <summary>
