@@ -29,8 +29,8 @@ namespace CalteRia.Graphics
             Timer = instance.ParticleInstanceDelay;
             CurrentOffset = instance.Offset;
             SpawnLoopCount = 0;
-            // LastAngle is not cleared here, so a reset entry keeps the angle from its previous
-            // run.
+            // LastAngle is cleared here, so a reset entry behaves like a fresh one.
+            LastAngle = null;
             LastSpawnOffset = null;
         }
     }
