@@ -803,7 +803,7 @@ namespace CalteRia.Graphics.Playfield
 			int layerYDelta = layer.Height * layer.TileScale;
 			// Counts rows up from the map bottom, and clamps so off-map positions map onto edge
 			// tiles.
-			xyPos.Y = SyrirenMath.Clamp(layer.Height - (int)(layerYDelta - pos.Y) / layer.TileScale, 0, Heightmap.Length - 1);
+			xyPos.Y = SyrirenMath.Clamp(layer.Height - (int)Math.Ceiling((layerYDelta - pos.Y) / layer.TileScale), 0, Heightmap.Length - 1);
 			xyPos.X = SyrirenMath.Clamp((int)pos.X / layer.TileScale, 0, Heightmap[(int)xyPos.Y].Length - 1);
 
 			return xyPos;
