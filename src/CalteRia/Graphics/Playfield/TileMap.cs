@@ -36,6 +36,14 @@ namespace CalteRia.Graphics.Playfield
 			this.Height = (short)tilemap[0].Count;
 
 			this.mTileFill = new Tile[Width, Height];
+
+			for (short x = 0; x < this.Width; x++)
+			{
+				for (short y = 0; y < this.Height; y++)
+				{
+					this.mTileFill[x, y] = tilemap[x][y];
+				}
+			}
 			
 			int sparseCount = 0;
 
