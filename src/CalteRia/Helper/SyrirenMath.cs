@@ -1746,7 +1746,7 @@ namespace CalteRia.Helper
         }
 
         /// <summary>
-        /// Grows rect so it includes the scaled-then-rotated, rounded corner vec. An Empty rect
+        /// Grows rect so it includes the scaled-then-rotated, rounded corner vec. A negative width
         /// marks the first corner, and it is seeded at that point with zero size. The
         /// non-short-circuit | evaluates both sides, and first forces every branch.
         /// </summary>
@@ -1756,7 +1756,7 @@ namespace CalteRia.Helper
             vec = Vector2.Transform(vec, rotationMatrix);
             vec.X = (int)Math.Round(vec.X);
             vec.Y = (int)Math.Round(vec.Y);
-            bool first = rect == Rectangle.Empty;
+            bool first = rect.Width < 0;
             if (vec.X < rect.X | first)
             {
                 rect.Width = rect.Width + (int)(rect.X - vec.X);
@@ -1829,7 +1829,7 @@ namespace CalteRia.Helper
             {
                 if (scale != 1 || rotation != 0)
                 {
-                    Rectangle newRect = Rectangle.Empty;
+                    Rectangle newRect = new Rectangle(0, 0, -1, -1);
                     var mtxScale = Matrix.CreateScale(scale);
                     var mtxRot = Matrix.CreateRotationZ(rotation);
                     newRect = PivotPoint(new Vector2(rect.Left, rect.Top), newRect, mtxScale, mtxRot);
@@ -2103,7 +2103,7 @@ namespace CalteRia.Helper
 
             while (mask != 0)
             {
-                mask >>= 1;
+                mask = (int)((uint)mask >> 1);
                 result++;
             }
 
