@@ -33,7 +33,7 @@ namespace CalteRia.Input
 
         /// <summary>
         /// Resolves the Steam handle now; a parameterless instance resolves it later, on the first
-        /// call to GetButtonForInput.
+        /// call to GetButtonForInput or Tick.
         /// </summary>
         public InputActionID(string id) : base(id)
         {
@@ -175,9 +175,10 @@ namespace CalteRia.Input
         {
             base.Tick(controllerType, handle, deltaTime);
 
-            if (SteamHelper.Initialized && _steamInputHandle != null && controllerType == SyrirenInputType.CustomPlatformControllers && handle != 0)
+            if (SteamHelper.Initialized && controllerType == SyrirenInputType.CustomPlatformControllers && handle != 0)
             {
-                if (_steamInputHandle.Valid && _steamInputHandle.HandleSource == SteamInputHandle.HandleType.Digital)
+                UpdateSteamInputHandle();
+                if (_steamInputHandle != null && _steamInputHandle.Valid && _steamInputHandle.HandleSource == SteamInputHandle.HandleType.Digital)
                 {
                     // The previous state must be shifted before the new read, or the just-pressed
                     // and just-released edges would compare a state with itself.
