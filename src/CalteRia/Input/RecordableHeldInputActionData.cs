@@ -19,7 +19,7 @@ namespace CalteRia.Input
 
         public bool Equals(RecordableHeldInputActionData other)
         {
-            return (RecordedIsJustTriggered == other.RecordedIsJustTriggered);
+            return !(other is null) && (RecordedIsJustTriggered == other.RecordedIsJustTriggered);
         }
 
         public override bool Equals(object obj)
