@@ -30,6 +30,7 @@ namespace CalteRia.Input
 
         public bool Equals(RecordableInputActionData other)
         {
+            if (ReferenceEquals(other, null)) return false;
             return (RecordedIsTriggered == other.RecordedIsTriggered &&
             RecordedIsJustTriggered == other.RecordedIsJustTriggered &&
             RecordedValue == other.RecordedValue &&
