@@ -301,7 +301,6 @@ namespace CalteRia.Leaderboards
             }
             else
             {
-                UGCStateFlag = UGCStates.ResultFail;
                 _log.Warn("Failure: _uploadingScore");
             }
         }
@@ -368,11 +367,8 @@ namespace CalteRia.Leaderboards
                 }
                 else
                 {
-                    UGCStateFlag = UGCStates.ResultFail;
-                    _log.Warn("UGCStates.ResultFail _filenameShare=" + _filenameShare);
+                    _log.Info("No file to share _filenameShare=" + _filenameShare);
                 }
-
-                UGCStateFlag = UGCStates.ResultOK;
             }
             else
             {
@@ -449,7 +445,7 @@ namespace CalteRia.Leaderboards
             }
             else
             {
-                Refresh(FetchedBaseRank + 10, LeaderboardManagerBase.FilterType.Overall);
+                Refresh(FetchedBaseRank + 10, FetchType);
             }
         }
 
@@ -463,7 +459,7 @@ namespace CalteRia.Leaderboards
             }
             else
             {
-                Refresh(FetchedBaseRank - 10, LeaderboardManagerBase.FilterType.Overall);
+                Refresh(FetchedBaseRank - 10, FetchType);
             }
 
         }
