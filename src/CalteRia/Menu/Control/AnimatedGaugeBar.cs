@@ -638,24 +638,29 @@ namespace CalteRia.Menu.Control
             // Setup End bar animations
             if (IsHighlighted && BarAnimHighlightSupported && !BarAnimHighlighted.IsEmpty)
             {
-                // A missing highlighted cap hides that animator. Nothing in this method sets it
-                // visible again, so that end stays hidden until some other code shows it.
+                // A missing highlighted cap hides that animator; a present one shows it again.
+                _animatorBarLeft.Visible = true;
                 if (BarLeftAnimHighlighted.IsEmpty) _animatorBarLeft.Visible = false;
                 else _animatorBarLeft.CurrentAnimationID = BarLeftAnimHighlighted.GetAnimID();
 
+                _animatorBar.Visible = true;
                 _animatorBar.CurrentAnimationID = BarAnimHighlighted.GetAnimID();
 
+                _animatorBarRight.Visible = true;
                 if (BarRightAnimHighlighted.IsEmpty) _animatorBarRight.Visible = false;
                 else _animatorBarRight.CurrentAnimationID = BarRightAnimHighlighted.GetAnimID();
             }
             // Setup Regular anim
             else if (BarAnim.IsValid)
             {
+                _animatorBarLeft.Visible = true;
                 if (BarLeftAnim.IsEmpty) _animatorBarLeft.Visible = false;
                 else _animatorBarLeft.CurrentAnimationID = BarLeftAnim.GetAnimID();
 
+                _animatorBar.Visible = true;
                 _animatorBar.CurrentAnimationID = BarAnim.GetAnimID();
 
+                _animatorBarRight.Visible = true;
                 if (BarRightAnim.IsEmpty) _animatorBarRight.Visible = false;
                 else _animatorBarRight.CurrentAnimationID = BarRightAnim.GetAnimID();
             }
