@@ -302,14 +302,14 @@ namespace CalteRia.Menu.Control
 		}
 
 		/// <summary>
-		/// UpdateAnimations is called without anchor arguments here, so each part's
-		/// OverlayUseAnchor and OverlayOffset fall back to false and zero.
+		/// UpdateAnimations is passed the control's OverlayUseAnchor and OverlayOffset, so each
+		/// part follows the configured overlay placement.
 		/// </summary>
 		private void UpdateParts()
 		{
 			for (int i = 0; i < _parts.Count; i++)
 			{
-				_parts[i].UpdateAnimations(i == _selectionIndex);
+				_parts[i].UpdateAnimations(i == _selectionIndex, OverlayUseAnchor, OverlayOffset);
 			}
 		}
 
@@ -317,7 +317,7 @@ namespace CalteRia.Menu.Control
 		{
 			SelectionChanged = false;
 			base.Tick(deltaTime);
-			for (int i = 0; i < _parts.Count-1; i++)
+			for (int i = 0; i < _parts.Count; i++)
 			{
 				_parts[i].Tick(i == SelectedIndex, false, deltaTime);
 			}
@@ -417,7 +417,7 @@ namespace CalteRia.Menu.Control
 			base.Render();
 			// Rendering indexes _parts directly, so it expects at least one part whenever this
 			// runs.
-			if(CarouselItemThreshold > 0)
+			if(CarouselItemThreshold > 0 && _parts.Count > 0)
 			{
 				int iteration = CarouselPartsShownMinimum;
 				int currentIteration = 0;
@@ -785,7 +785,7 @@ namespace CalteRia.Menu.Control
 			{
 				if (Background.AnimationData != null)
 				{
-					Background.GetCurrentFrameRect(true);
+					return Background.GetCurrentFrameRect(true);
 				}
 				return Overlay.GetCurrentFrameRect(true);
 			}
