@@ -154,7 +154,7 @@ namespace CalteRia.Menu.Control
                 }
 
                 // On fill flair
-                if (theDuration == 0.0F && ratio == 1.0F)
+                if (FlashOnFillDuration > 0F && ratio == 1.0F)
                 {
                     _flashDuration = FlashOnFillDuration;
                     _flashRatio = 1F;
