@@ -177,7 +177,7 @@ namespace CalteRia.Menu.Control
 		public float GetWidth()
 		{
 			float w = 0f;
-			if (DisplayText.Length > 0)
+			if (!string.IsNullOrEmpty(DisplayText))
 			{
 				w = Renderer.Singleton.MeasureString(TextFont.GetFontIndex(), DisplayText).X;
 			}
@@ -223,7 +223,7 @@ namespace CalteRia.Menu.Control
 
 			Vector2 stringsize = Vector2.Zero;
 
-			string displayText = DisplayText;
+			string displayText = DisplayText ?? "";
 
 			// Text taller than one line is raised by half the extra height; e.g. 20 px text
 			// against a 12 px "A" moves up by 4.
