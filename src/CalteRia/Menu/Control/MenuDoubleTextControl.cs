@@ -257,8 +257,8 @@ public class MenuDoubleTextControl : MenuObject
 
     /// <summary>
     /// The second text begins at Position2D plus the first text's scaled width plus a 1-unit gap,
-    /// the same gap GetSize adds. Both texts are drawn with the same alignment, so any alignment
-    /// other than Left shifts each part on its own and they no longer sit side by side as measured.
+    /// the same gap GetSize adds. The alignment shifts both texts together as one block, matching
+    /// GetSelectionZone, so they stay side by side as measured.
     /// </summary>
     public override void Render()
     {
@@ -269,19 +269,22 @@ public class MenuDoubleTextControl : MenuObject
         // Stays zero when the first text is null, so the second text then starts 1 unit to the
         // right of Position2D.
         var sizeText = Vector2.Zero;
+        var start = Position2D;
+        if (TextAlignement == Alignment.Centered) start.X -= GetSize().X / 2.0f;
+        else if (TextAlignement == Alignment.Right) start.X -= GetSize().X;
         if (displayedText != null)
         {
             sizeText = Renderer.Singleton.MeasureString(FirstTextFont.GetFontIndex(), displayedText) *
                        FirstScale;
             renderer.DrawTextAlignedDropShadow(
                 FirstTextFont.GetFontIndex(),
-                Position2D,
+                start,
                 FirstDropShadowOffset,
                 displayedText,
                 FirstTextColor,
                 FirstOutlineColor,
                 FirstDropShadowColor,
-                TextAlignement,
+                Alignment.Left,
                 FirstScale,
                 keepInSafeFrame: KeepInSafeFrame,
                 renderPriority: GetRenderPriority());
@@ -292,13 +295,13 @@ public class MenuDoubleTextControl : MenuObject
         {
             renderer.DrawTextAlignedDropShadow(
                 SecondTextFont.GetFontIndex(),
-                Position2D + new Vector2(sizeText.X + 1.0f, 0.0f),
+                start + new Vector2(sizeText.X + 1.0f, 0.0f),
                 SecondDropShadowOffset,
                 displayedTextSecond,
                 SecondTextColor,
                 SecondOutlineColor,
                 SecondDropShadowColor,
-                TextAlignement,
+                Alignment.Left,
                 SecondScale,
                 keepInSafeFrame: KeepInSafeFrame,
                 renderPriority: GetRenderPriority());
