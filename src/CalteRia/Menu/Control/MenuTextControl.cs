@@ -222,7 +222,7 @@ namespace CalteRia.Menu.Control
             // touching this control.
             var res = (MenuTextControl)base.Clone();
             res.TextFont = (FontID)TextFont.Clone();
-            res.Text = (LocID)Text.Clone();
+            res.Text = (LocID)Text?.Clone();
             return res;
         }
     }
