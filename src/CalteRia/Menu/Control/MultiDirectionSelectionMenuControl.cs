@@ -82,6 +82,8 @@ namespace CalteRia.Menu.Control
 		/// </summary>
 		public bool ValidateSelection()
 		{
+			if (SelectedItem == null)
+				return false;
 			if (SelectedItem.Disabled || SelectedItem.Hidden)
 			{
 				int maxIter = Items.Count;
