@@ -156,6 +156,12 @@ namespace CalteRia.Tests
 
             Assert.Equal(1, list.Selection);
             Assert.Equal(new object[] { 1 }, chosen);
+
+            // Without looping, a move onto a hidden last item stays on the item it left.
+            list.Items[2].Hidden = true;
+            list.CanSelectionLoop = false;
+            list.Selection = 2;
+            Assert.Equal(1, list.Selection);
         }
 
         [Fact]

@@ -327,6 +327,7 @@ namespace CalteRia.Menu.Control
                 // continues the same way the user moved. A jump bigger than one, or no move at
                 // all, is treated as moving forward.
                 int direction = value - this._selectedItem;
+                int oldSelection = this._selectedItem;
 
                 // Avoid infinite loop
                 if (System.Math.Abs(direction) > 1 || direction == 0)
@@ -377,7 +378,12 @@ namespace CalteRia.Menu.Control
                 {
                     if (this.Items[this._selectedItem].Hidden || (!this.AllowSelectingDisabled && this.Items[this._selectedItem].Disabled))
                     {
+                        if (this._lastValidSelection == null)
+                        {
+                            this._lastValidSelection = oldSelection;
+                        }
                         this.Selection += direction;
+                        this._lastValidSelection = null;
                     }
                 }
 
@@ -1156,10 +1162,8 @@ namespace CalteRia.Menu.Control
                 this._cursorChild.Visible = ((this.IsMenuFocus || this.RenderAsActiveWhenNotInFocus) && (this.SelectedItem != null));
                 if (this.SelectedItem != null)
                 {
-                    // The alignment comes from the item saved when focus changed, while the zone
-                    // comes from the current selection; the two are different when
-                    // UseIndividualItemAlignement is set.
-                    Renderer.Alignment align = this.UseIndividualItemAlignement ? this.Items[_previousSelection].Alignement : this.Alignment;
+                    // The alignment and the zone both come from the current selection.
+                    Renderer.Alignment align = this.UseIndividualItemAlignement ? this.SelectedItem.Alignement : this.Alignment;
                     Rectangle com = this.SelectedItem.GetSelectionZone(Position2D, align);
                     // The offset measured in Init keeps the child cursor placed relative to the
                     // selected item's bottom-left corner, the same way it sat relative to the
@@ -1284,7 +1288,7 @@ namespace CalteRia.Menu.Control
                                     GamePadButtonType btnType;
 
                                     BaseController.GetDefaultButtonsForAction(this.Controller == null ? MenuController.DefaultController : this.Controller,
-                                        this.Controller.MenuAccept, out btnType, this._tempButtonList);
+                                        (this.Controller == null ? MenuController.DefaultController : this.Controller).MenuAccept, out btnType, this._tempButtonList);
 
                                     int count = 1;
 
