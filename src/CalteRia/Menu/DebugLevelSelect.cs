@@ -295,11 +295,8 @@ namespace CalteRia.Menu
 
 					if (_currentDirStack.Count > 0)
 					{
-						// Copying the stack and popping one entry leaves out the last pushed
-						// folder name from the prefix.
-						var stack = new Stack<string>(_currentDirStack);
-						stack.Pop();
-						string[] dirs = stack.ToArray();
+						// The prefix is every folder entered, from the root down, as for a level.
+						string[] dirs = _currentDirStack.ToArray();
 						for (int i = dirs.Length - 1; i >= 0; i--)
 						{
 							levelSubPath += dirs[i] + Path.DirectorySeparatorChar;
