@@ -92,10 +92,10 @@ namespace CalteRia
 			if (typeof(T) == typeof(UGCUpdate_Req))
 			{
 				UGCUpdate_Req req = prop as UGCUpdate_Req;
-				// Only the title has '&' replaced, so an '&' in the description or file name adds
+				// The title, description and file name have '&' replaced, so none of them adds
 				// extra fields to the payload. A null title throws here.
-				strRet.Append(req.m_modFileID).Append("&").Append(req.m_rgchTitle.Replace('&', '_')).Append("&").Append(req.m_rgchDescription)
-					.Append("&").Append(req.m_rgchFileName);
+				strRet.Append(req.m_modFileID).Append("&").Append(req.m_rgchTitle.Replace('&', '_')).Append("&").Append(req.m_rgchDescription?.Replace('&', '_'))
+					.Append("&").Append(req.m_rgchFileName?.Replace('&', '_'));
 			}
 			else if (typeof(T) == typeof(UGCDel_Req))
 			{
