@@ -75,13 +75,8 @@ namespace CalteRia.Tests
                 Assert.True(network.IsConnected && network.IsHost);
 
                 var lobbies = guest._platform.GetLobbyInterface();
-                var searchOptions = new CreateLobbySearchOptions { MaxResults = 10 };
-                lobbies.CreateLobbySearch(ref searchOptions, out LobbySearch search);
-                var find = new LobbySearchFindOptions { LocalUserId = guest._id };
-                search.Find(ref find, null, (ref LobbySearchFindCallbackInfo info) => { });
-                guest.Frames(2);
                 var first = new LobbySearchCopySearchResultByIndexOptions { LobbyIndex = 0 };
-                Assert.Equal(Result.Success, search.CopySearchResultByIndex(ref first, out LobbyDetails lobby));
+                Assert.Equal(Result.Success, guest.Search().CopySearchResultByIndex(ref first, out LobbyDetails lobby));
                 Result joined = Result.UnexpectedError;
                 var join = new JoinLobbyOptions { LobbyDetailsHandle = lobby, LocalUserId = guest._id };
                 lobbies.JoinLobby(ref join, null, (ref JoinLobbyCallbackInfo info) => { joined = info.ResultCode; guest._lobbyId = info.LobbyId; });
@@ -128,6 +123,17 @@ namespace CalteRia.Tests
             }
 
             public string LobbyId => _lobbyId;
+
+            /// <summary>A search of the public lobbies, done.</summary>
+            public LobbySearch Search()
+            {
+                var searchOptions = new CreateLobbySearchOptions { MaxResults = 10 };
+                _platform.GetLobbyInterface().CreateLobbySearch(ref searchOptions, out LobbySearch search);
+                var find = new LobbySearchFindOptions { LocalUserId = _id };
+                search.Find(ref find, null, (ref LobbySearchFindCallbackInfo info) => { });
+                Frames(2);
+                return search;
+            }
 
             public void SetLobbyAttribute(string key, long value) => UpdateLobby(modification =>
             {
@@ -225,6 +231,17 @@ namespace CalteRia.Tests
             guest.Send(Written(network.PacketMan.PacketReadWriters[(int)PacketType.Message], PacketType.Message, new PacketMessageInfo(null, null, (int)CalteRia.Messaging.MessageType.Custom + 7)));
             guest.Frames(10);
             Assert.Equal(1, listener.Heard);
+        }
+
+        [Fact]
+        public void Host_LocksItsLobby_WhichNoSearchFindsThen()
+        {
+            using var guest = Peer.Join();
+            NetworkManagerBase.Singleton.ChangeLobbyLocked(true);
+            guest.Frames(30);
+            Assert.True(NetworkManagerBase.Singleton.LobbyLocked);
+            var count = new LobbySearchGetSearchResultCountOptions();
+            Assert.Equal(0u, guest.Search().GetSearchResultCount(ref count));
         }
 
         [Fact]

@@ -452,7 +452,11 @@ namespace CalteRia.Networking {
 
             if (resultSetInviteAllowed != Epic.OnlineServices.Result.Success) {
                 _log.Error($"Could not set InvitesAllowed. Error code: {resultSetInviteAllowed}");
+                return;
             }
+
+            var finishOptions = new Epic.OnlineServices.Lobby.UpdateLobbyOptions() { LobbyModificationHandle = modif };
+            interf.UpdateLobby(ref finishOptions, null, OnLobbyUpdateFinished);
         }
 
         void SetPermissionLevel(Epic.OnlineServices.Lobby.LobbyPermissionLevel val) {
@@ -479,7 +483,11 @@ namespace CalteRia.Networking {
 
             if (resultPermissionLevel != Epic.OnlineServices.Result.Success) {
                 _log.Error($"Could not set PermissionLevel. Error code: {resultPermissionLevel}");
+                return;
             }
+
+            var finishOptions = new Epic.OnlineServices.Lobby.UpdateLobbyOptions() { LobbyModificationHandle = modif };
+            interf.UpdateLobby(ref finishOptions, null, OnLobbyUpdateFinished);
         }
 
         /// <summary>
@@ -829,7 +837,7 @@ namespace CalteRia.Networking {
 
                 var visibilityOptions = new Epic.OnlineServices.Lobby.LobbyModificationSetPermissionLevelOptions
                 {
-                    PermissionLevel = GetPermissionLevel(_gameType)
+                    PermissionLevel = LobbyLocked ? Epic.OnlineServices.Lobby.LobbyPermissionLevel.Inviteonly : GetPermissionLevel(_gameType)
                 };
 
                 // Each step returns on failure, and the modification is then never submitted. A
@@ -2300,8 +2308,9 @@ namespace CalteRia.Networking {
                 Epic.OnlineServices.Lobby.Attribute? lockedAttrib = GetLobbyAttribute(_currentLobbyDetails, LOCKED_ATTRIBUTE_KEY);
                 if (lockedAttrib.HasValue) locked = lockedAttrib.Value.Data.Value.Value.AsBool.Value;
                 // Applies a lock change made elsewhere (by the host) through the same path as a
-                // local change, which also sends the invite and permission updates.
-                if (locked != LobbyLocked) ChangeLobbyLocked(locked);
+                // local change. The host keeps its own lock, which its earlier updates may not
+                // show yet.
+                if (!IsHost && locked != LobbyLocked) ChangeLobbyLocked(locked);
             }
         }
 
