@@ -1213,8 +1213,8 @@ using Microsoft.Xna.Framework;
                     // Disabled or out-of-scene bodies release their linked children before removal
                     // so no child keeps pointing at a parent that is no longer simulated.
                     body.CleanupLinkedChildren();
-                    // The body is not removed from _cacheNeedTest here; TestBodyCollisions skips
-                    // it through its Enabled check.
+                    // The body is also removed from _cacheNeedTest so it is no longer tested.
+                    _cacheNeedTest.Remove(body);
                     _activeRigidBodies.Remove(body);
                     foreach (ListOfUnique<RigidBody> lstBodies in _cacheCollisionType.Values)
                     {
