@@ -28,7 +28,7 @@ namespace CalteRia.Physic
 		/// Every multiplier is 0, so speed becomes 0 in all four directions.
 		/// </summary>
 		public static SpeedModifer Stop = new SpeedModifer(0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, true);
-		public static SpeedModifer Pass = new SpeedModifer();
+		public static SpeedModifer Pass = new SpeedModifer(0f, 0f, 0f, 0f, 1f, 1f, 1f, 1f, true);
 	}
 
 	public static class CollisionMaskData
