@@ -1524,8 +1524,8 @@ namespace CalteRia.Physic
             }
             collisionRect = CollisionRect;
             // The pit test uses the tile under the centre of the rectangle. Note that the X centre
-            // is computed from the rectangle's Height.
-            int playfieldXOrigin = (int)(collisionRect.X + collisionRect.Height / 2 + intermediatePosition.X) / collisionLayer.TileScale;
+            // is computed from the rectangle's Width.
+            int playfieldXOrigin = (int)(collisionRect.X + collisionRect.Width / 2 + intermediatePosition.X) / collisionLayer.TileScale;
             int playfieldYOrigin = (int)(collisionRect.Y + collisionRect.Height / 2 + intermediatePosition.Y) / collisionLayer.TileScale;
             Vector2 originalPos = new Vector2(playfieldXOrigin * collisionLayer.TileScale + collisionLayer.TileScale / 2, playfieldYOrigin * collisionLayer.TileScale + collisionLayer.TileScale / 2);
 
@@ -1621,11 +1621,11 @@ namespace CalteRia.Physic
                         // Each sub-step moves and resolves X first, then Y.
                         if (doVerticalAxisCollision)
                         {
-                            intermediatePosition.Y += normDistance.Y * factor;
+                            intermediatePosition.Y += normDistance.Y * Math.Min(factor, 1f - currentFactor);
                         }
                         else
                         {
-                            intermediatePosition.X += normDistance.X * factor;
+                            intermediatePosition.X += normDistance.X * Math.Min(factor, 1f - currentFactor);
                         }
                         if ((doVerticalAxisCollision && normDistance.Y != 0f) || (!doVerticalAxisCollision && normDistance.X != 0f))
                         {
