@@ -430,9 +430,8 @@ namespace CalteRia.Player
             {
                 if(Players[idx].IsLocalPlayer && Players[idx] != LocalHostPlayer)
                 {
-                    // RemovePlayer takes a player ID, but an index is passed here, so this relies
-                    // on IDs matching positions.
-                    RemovePlayer(idx);
+                    // RemovePlayer takes a player ID, so the player's own ID is passed.
+                    RemovePlayer(Players[idx].PlayerID);
                     idx = Players.Count - 1;
                     continue;
                 }
@@ -753,10 +752,10 @@ namespace CalteRia.Player
 
         public void ResetPlayers()
         {
-            // Passes list indices as player IDs; with IDs 0..n-1 packed this removes everyone.
+            // Passes each player's own ID, so everyone is removed whatever the IDs are.
             for (int idx = _playerInfo.Count - 1; idx >= 0; idx--)
             {
-                RemovePlayer(idx);
+                RemovePlayer(_playerInfo[idx].PlayerID);
             }
         }
 
