@@ -511,13 +511,14 @@ namespace CalteRia
 				}
 				// A kick is checked before the reconnect result, and it wins even when
 				// reconnection happened in the same tick.
+				Popup.PopupMessage currentPopup = this.CurrentPopup;
 				if (this.HandleKick())
 				{
 					if (this.CurrentPopup.Callback != null)
 					{
 						this.CurrentPopup.Callback(MenuButtons.MenuActionX);
 					}
-					this.DequeueMessage();
+					this.DequeueMessage(currentPopup);
 					return;
 				}
 				if (flag)
@@ -526,7 +527,7 @@ namespace CalteRia
 					{
 						this.CurrentPopup.Callback(MenuButtons.Accept);
 					}
-					this.DequeueMessage();
+					this.DequeueMessage(currentPopup);
 				}
 			}
 		}
@@ -595,15 +596,12 @@ namespace CalteRia
 		}
 
 		/// <summary>
-		/// Drops the visible popup and lays out the next one; with an empty queue PreparePopup
-		/// returns at once.
+		/// Drops the given popup wherever its callback left it in the queue and lays out the
+		/// visible one; with an empty queue PreparePopup returns at once.
 		/// </summary>
-		private void DequeueMessage()
+		private void DequeueMessage(Popup.PopupMessage message)
 		{
-			if (this._popupQueue.Count > 0)
-			{
-				this._popupQueue.RemoveAt(this._popupQueue.Count - 1);
-			}
+			this._popupQueue.Remove(message);
 			this.PreparePopup();
 		}
 
@@ -629,7 +627,7 @@ namespace CalteRia
 					{
 						currentPopup.Callback(MenuButtons.Accept);
 					}
-					this.DequeueMessage();
+					this.DequeueMessage(currentPopup);
 					MenuController controller = this._menu.Controller;
 					if (controller != null)
 					{
@@ -660,7 +658,7 @@ namespace CalteRia
 				{
 					currentPopup.Callback(MenuButtons.Cancel);
 				}
-				this.DequeueMessage();
+				this.DequeueMessage(currentPopup);
 				MenuController controller = this._menu.Controller;
 				if (controller != null)
 				{
@@ -681,7 +679,7 @@ namespace CalteRia
 				{
 					currentPopup.Callback(MenuButtons.MenuActionX);
 				}
-				this.DequeueMessage();
+				this.DequeueMessage(currentPopup);
 				MenuController controller = this._menu.Controller;
 				if (controller != null)
 				{

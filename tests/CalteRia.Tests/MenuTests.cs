@@ -84,6 +84,17 @@ namespace CalteRia.Tests
             while (popup.Visible)
                 Assert.True(popup.Accept(false));
             Assert.Equal(new[] { "B", "A", "C" }, answered);
+
+            // A higher priority popup shown by an answer comes up next, and the answered one goes.
+            popup.Show(Popup.PopupPriority.Regular, "D", Popup.PopupType.Info, Popup.PopupInputType.Ok, null, b =>
+            {
+                answered.Add("D");
+                popup.Show(Popup.PopupPriority.Urgent, "E", Popup.PopupType.Warning, Popup.PopupInputType.Ok, null, c => answered.Add("E"));
+            });
+            Assert.True(popup.Accept(false));
+            Assert.True(popup.Accept(false));
+            Assert.False(popup.Visible);
+            Assert.Equal(new[] { "B", "A", "C", "D", "E" }, answered);
         }
 
         class HeardHUD : CalteRia.Scene.HUD.GameHUD
