@@ -202,7 +202,7 @@ namespace CalteRia.Scene
           MersenneTwister rand = new MersenneTwister(guidSeed.Value);
           using (var hasher = MD5.Create())
           {
-            foreach(var p in pool)
+            foreach(var p in pool ?? Enumerable.Empty<GameObjectData>())
             {
               var hash = hasher.ComputeHash(BitConverter.GetBytes(SyrirenMath.GetRandomInt(rand)));
               p.GameObject.Id = new Guid(hash);
@@ -569,8 +569,8 @@ namespace CalteRia.Scene
           }
 
           AddPoolInternal(_pools, _poolStack, actorTemplate, defaultSize, global);
-          // The retry drops global and indexAuthority, so those revert to their defaults.
-          spawned = SpawnObject(actorTemplate, position, forceGuid, sendToNetwork, reliable);
+          // The retry keeps global and indexAuthority.
+          spawned = SpawnObject(actorTemplate, position, forceGuid, sendToNetwork, reliable, global, indexAuthority);
         }
       }
       else //ADD NEW POOL TO FILL IN (warning)
@@ -581,7 +581,7 @@ namespace CalteRia.Scene
         AddPoolInternal(_pools, _poolStack, actorTemplate, 5, global);
 
         if (!ContextManager.Singleton.EditorMode)
-          spawned = SpawnObject(actorTemplate, position, sendToNetwork, reliable);
+          spawned = SpawnObject(actorTemplate, position, forceGuid, sendToNetwork, reliable, global, indexAuthority);
       }
 
       ReleaseLock();
