@@ -1043,10 +1043,10 @@ public class Scene2d : Context
         {
             for (int i = _openScenes.Count - 1; i >= 0; i--)
             {
-                var scene = _openScenes[_openScenes.Count - 1];
+                var scene = _openScenes[i];
                 if (scene == null || scene == this)
                 {
-                    _openScenes.RemoveAt(_openScenes.Count - 1);
+                    _openScenes.RemoveAt(i);
                 }
             }
         }
@@ -2459,6 +2459,7 @@ public class Scene2d : Context
 
                     GameObject2dList[sourceIdx].GameObject.Init();
                     GameObject2dList.RemoveAt(destIdx);
+                    break;
                 }
             }
         }
