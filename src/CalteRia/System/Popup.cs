@@ -272,7 +272,7 @@ namespace CalteRia.System
             // Show a popup dialogue.
             var newPopup = new PopupMessage(priority, title, text, popupType, controller, callback, tickBaseContext, customPrompt);
 
-            // insertIndex ends one past the lowest-index entry with a lower priority, or 0 if
+            // insertIndex ends one past the highest-index entry with a lower priority, or 0 if
             // there is none. An Urgent popup added to [Regular] gets index 1 and goes to the end.
             // A Regular popup added to [High] gets index 0 and waits behind it, and so does an
             // equal priority.
@@ -280,7 +280,10 @@ namespace CalteRia.System
             for (int i = _popupQueue.Count-1; i >= 0; --i)
             {
                 if (_popupQueue[i].Priority < priority)
+                {
                     insertIndex = i + 1;
+                    break;
+                }
             }
 
             _popupQueue.Insert(insertIndex, newPopup);
