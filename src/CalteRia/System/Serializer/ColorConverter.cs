@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using Newtonsoft.Json;
 using NLog;
 using System;
-using System.Threading;
+using System.Globalization;
 
 namespace CalteRia.Serializer
 {
@@ -18,9 +18,10 @@ namespace CalteRia.Serializer
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
             var color = (Color)value;
-            var listspace = Thread.CurrentThread.CurrentCulture.TextInfo.ListSeparator;
-            // Channels are written in R, G, B, A order, separated by the current culture's list
-            // separator plus a space, e.g. "255, 128, 0, 255" when that separator is a comma.
+            var listspace = CultureInfo.InvariantCulture.TextInfo.ListSeparator;
+            // Channels are written in R, G, B, A order, separated by a comma (the invariant
+            // culture's list separator, which the reader splits on) plus a space, e.g.
+            // "255, 128, 0, 255".
             var str = $"{color.R}{listspace} {color.G}{listspace} {color.B}{listspace} {color.A}";
             writer.WriteValue(str);
         }
