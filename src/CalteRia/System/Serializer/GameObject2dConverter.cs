@@ -37,6 +37,10 @@ namespace CalteRia.Serializer
 
                 writer.WriteEndObject();
             }
+            else
+            {
+                writer.WriteNull();
+            }
         }
 
         /// <summary>
