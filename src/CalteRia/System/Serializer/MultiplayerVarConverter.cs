@@ -3,6 +3,7 @@ using NLog;
 using CalteRia.Data;
 using CalteRia.Helper;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Collections.Generic;
 
@@ -46,7 +47,7 @@ namespace CalteRia.Serializer
 
             // Three entries give a string like "a b c". An empty Values array makes Aggregate
             // throw.
-            var str = components.Select(x => x.ToString()).Aggregate((q, w) => $"{q} {w}");
+            var str = components.Select(x => x.ToString(CultureInfo.InvariantCulture)).Aggregate((q, w) => $"{q} {w}");
             writer.WriteValue(str);
         }
 
