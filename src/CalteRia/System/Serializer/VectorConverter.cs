@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using CalteRia.Types;
 using CalteRia.Helper;
 using System;
+using System.Globalization;
 using NLog;
 using System.Collections.Generic;
 using System.Linq;
@@ -71,7 +72,7 @@ namespace CalteRia.Serializer
 
             // Every branch adds at least two components, which Aggregate needs because it throws
             // on an empty list.
-            var str = components.Select(x => x.ToString()).Aggregate((q, w) => $"{q} {w}");
+            var str = components.Select(x => x.ToString(CultureInfo.InvariantCulture)).Aggregate((q, w) => $"{q} {w}");
             writer.WriteValue(str);
         }
 
