@@ -44,7 +44,7 @@ namespace CalteRia.Utilities
             return GetAssemblyAttribute<AssemblyFileVersionAttribute>(ass, delegate (AssemblyFileVersionAttribute a) { return a.Version; });
         }
 
-        public static System.Version Version(this Assembly ass)
+        public static global::System.Version Version(this Assembly ass)
         {
             return ass.GetName().Version;
         }
