@@ -23,8 +23,8 @@ namespace Epic.OnlineServices.IntegratedPlatform
 		{
 			OnUserPreLogoutCallback callback;
 			UserPreLogoutCallbackInfo callbackInfo;
-			// Removes the callback after lookup, so each registration fires at most once.
-			if (Helper.TryGetAndRemoveCallback<UserPreLogoutCallbackInfoInternal, OnUserPreLogoutCallback, UserPreLogoutCallbackInfo>(ref data, out callback, out callbackInfo))
+			// Keeps the callback after lookup, so each registration fires on every logout.
+			if (Helper.TryGetCallback<UserPreLogoutCallbackInfoInternal, OnUserPreLogoutCallback, UserPreLogoutCallbackInfo>(ref data, out callback, out callbackInfo))
 			{
 				return callback(ref callbackInfo);
 			}
