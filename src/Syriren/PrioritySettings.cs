@@ -16,7 +16,7 @@ namespace Syriren {
 				2/8f,
 				1/8f,
 				0/8f,
-				1/8f,
+				-1/8f,
 		};
 
 		public enum Priority {
