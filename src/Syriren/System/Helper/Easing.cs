@@ -242,13 +242,13 @@ namespace CalteRia.Helper
         {
             /// <summary>
             /// The sine term dips below zero early on, which gives the overshoot; at p=1 it gives 1
-            /// - sin(pi/4), about 0.29, not 1.
+            /// - sin(pi), which is 1.
             /// </summary>
             public static float EaseIn(double p)
             {
                 return (float)(
                         (p * p * p)
-                      - (p * Math.Sin(p * Math.PI / 4)));
+                      - (p * Math.Sin(p * Math.PI)));
             }
 
             public static float EaseOut(double p)
@@ -257,7 +257,7 @@ namespace CalteRia.Helper
                 // at the mirrored step.
                 float f = (float)(1 - p);
                 return (float)(1
-                  - (f * f * f - f * Math.Sin(f * Math.PI / 4)));
+                  - (f * f * f - f * Math.Sin(f * Math.PI)));
             }
 
             public static float EaseInOut(double p)
@@ -266,13 +266,13 @@ namespace CalteRia.Helper
                 {
                     float f = (float)(2 * p);
                     return (float)(0.5
-                      * (f * f * f - f * Math.Sin(f * Math.PI / 4)));
+                      * (f * f * f - f * Math.Sin(f * Math.PI)));
                 }
                 else
                 {
                     float f = (float)(1 - (2 * p - 1));
                     return (float)(0.5
-                      * (1 - (f * f * f - f * Math.Sin(f * Math.PI / 4)))
+                      * (1 - (f * f * f - f * Math.Sin(f * Math.PI)))
                       + 0.5);
                 }
             }
