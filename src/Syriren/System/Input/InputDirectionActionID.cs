@@ -45,7 +45,7 @@ namespace Syriren.System.Input
                     }
                 }
 
-                return _deadZone;
+                return Math.Max(_deadZone, 0f);
             }
         }
 
