@@ -731,7 +731,7 @@ namespace Syriren.System.Input
                 for (int i = 0; i < PlayerManager.Singleton.Players.Count; i++)
                 {
                     MainController control = PlayerManager.Singleton.Players[i].Controller;
-                    if (control.IsJustTriggered(control.MenuStart))
+                    if (control != null && control.IsJustTriggered(control.MenuStart))
                         return PlayerManager.Singleton.Players[i].Controller.GetControllerType();
                 }
             }
