@@ -385,14 +385,15 @@ namespace SyrirenSerializer
         private Dictionary<string, List<PropertyData>> classPropertyDataCache = new Dictionary<string,List<PropertyData>>();
         public static JsonSerializer mSerializer = null;
         /// <summary>
-        /// Appends the class options from the JSON at path to gi. A missing file or a
+        /// Appends the class options from the JSON at path to gi, skipping any whose name gi
+        /// already has as an instance option. A missing file or a
         /// non-GameObject2d result adds nothing and is not cached.
         /// </summary>
         private void ReadGameObjectClassProperties(Scene2d.GameObjectInfo gi, string path)
         {
             if (classPropertyDataCache.ContainsKey(path))
             {
-                gi.InstanceOptions.AddRange(classPropertyDataCache[path]);
+                AddClassOptions(gi, classPropertyDataCache[path]);
             }
             else
             {
@@ -405,7 +406,7 @@ namespace SyrirenSerializer
                         object tempGO = mSerializer.Deserialize(reader);
                         if (tempGO is GameObject2d)
                         {
-                            gi.InstanceOptions.AddRange(((GameObject2d)tempGO).GameObjectPropertyList.ClassOptions);
+                            AddClassOptions(gi, ((GameObject2d)tempGO).GameObjectPropertyList.ClassOptions);
 
                             List<PropertyData> cachedPropertyDataList = new List<PropertyData>();
                             cachedPropertyDataList.AddRange(((GameObject2d)tempGO).GameObjectPropertyList.ClassOptions);
@@ -415,6 +416,22 @@ namespace SyrirenSerializer
                         tempGO = null;
                     }
                 }
+            }
+        }
+
+        private static void AddClassOptions(Scene2d.GameObjectInfo gi, IEnumerable<PropertyData> options)
+        {
+            int instanceCount = gi.InstanceOptions.Count;
+            foreach (PropertyData p in options)
+            {
+                bool found = false;
+                for (int i = 0; i < instanceCount && !found; ++i)
+                {
+                    if (gi.InstanceOptions[i].Name == p.Name)
+                        found = true;
+                }
+                if (!found)
+                    gi.InstanceOptions.Add(p);
             }
         }
 
