@@ -49,7 +49,7 @@ namespace SyrirenSerializer
             SyrirenObject data = (SyrirenObject)i_object;
             // An existing buffer is reused and must be at least DataSize bytes or the fixed-size
             // MemoryStream throws.
-            if (data.SerializedData == null)
+            if (data.SerializedData == null || data.SerializedData.Length < data.DataSize)
                 data.SerializedData = new byte[data.DataSize];
             if (data.DataSize > 0)
             {
