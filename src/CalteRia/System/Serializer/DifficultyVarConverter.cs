@@ -3,6 +3,7 @@ using NLog;
 using CalteRia.Data;
 using CalteRia.Helper;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Collections.Generic;
 
@@ -43,7 +44,7 @@ namespace CalteRia.Serializer
 
             // Values are written in Easy Normal Hard order, e.g. "1 2 3". If value were neither
             // type the list would be empty and Aggregate would throw.
-            var str = components.Select(x => x.ToString()).Aggregate((q, w) => $"{q} {w}");
+            var str = components.Select(x => x.ToString(CultureInfo.InvariantCulture)).Aggregate((q, w) => $"{q} {w}");
             writer.WriteValue(str);
         }
 
