@@ -487,16 +487,17 @@ namespace CalteRia.System
                     }
 
                     // A kick is checked first and wins over a plain close in the same tick.
+                    var shownPopup = CurrentPopup;
                     if (HandleKick())
                     {
                         CurrentPopup.Callback?.Invoke(MenuButtons.MenuActionX);
-                        DequeueMessage();
+                        DequeueMessage(shownPopup);
 
                     }
                     else if (closePopup)
                     {
                         CurrentPopup.Callback?.Invoke(MenuButtons.Accept);
-                        DequeueMessage();
+                        DequeueMessage(shownPopup);
                     }
                 }
             }
@@ -575,13 +576,12 @@ namespace CalteRia.System
             return false;
         }
         /// <summary>
-        /// Removes the shown popup and lays out the next one. On an empty queue PreparePopup does
-        /// nothing and Visible turns false.
+        /// Removes the given popup wherever its callback left it in the queue and lays out the
+        /// shown one. On an empty queue PreparePopup does nothing and Visible turns false.
         /// </summary>
-        private void DequeueMessage()
+        private void DequeueMessage(PopupMessage message)
         {
-            if (_popupQueue.Count > 0)
-                _popupQueue.RemoveAt(_popupQueue.Count - 1);
+            _popupQueue.Remove(message);
 
             PreparePopup();
         }
@@ -601,7 +601,7 @@ namespace CalteRia.System
                 {
                     AudioManager.Singleton.PlaySound(ConfirmSound, -1);
                     currentPopup.Callback?.Invoke(MenuButtons.Accept);
-                    DequeueMessage();
+                    DequeueMessage(currentPopup);
                     // This runs after DequeueMessage, so it resets the controller of the next
                     // popup if one was prepared. That keeps one press from confirming two popups.
                     _menu.Controller?.MenuAccept.Action.Reset();
@@ -626,7 +626,7 @@ namespace CalteRia.System
                 {
                     AudioManager.Singleton.PlaySound(CancelSound, -1);
                     currentPopup.Callback?.Invoke(MenuButtons.Cancel);
-                    DequeueMessage();
+                    DequeueMessage(currentPopup);
                     _menu.Controller?.MenuCancel.Action.Reset();
                 }
             }
@@ -649,7 +649,7 @@ namespace CalteRia.System
                 {
                     AudioManager.Singleton.PlaySound(ConfirmSound, -1);
                     currentPopup.Callback?.Invoke(MenuButtons.MenuActionX);
-                    DequeueMessage();
+                    DequeueMessage(currentPopup);
                     _menu.Controller?.MenuActionX.Action.Reset();
                 }
             }
