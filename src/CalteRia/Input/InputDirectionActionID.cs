@@ -63,7 +63,7 @@ namespace CalteRia.Input
                     }
                 }
 
-                return _deadZone;
+                return Math.Max(_deadZone, 0f);
             }
         }
 
