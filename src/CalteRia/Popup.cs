@@ -309,10 +309,9 @@ namespace CalteRia
 				return;
 			}
 			Popup.PopupMessage currentPopup = this.CurrentPopup;
-			// num is the bottom padding below the choices; num2 is the vertical spacing between
-			// stacked choices.
-			int num = 16;
-			int num2 = 24;
+			// The padding below the choices, and the vertical spacing between stacked choices.
+			int bottomPadding = 16;
+			int choiceSpacing = 24;
 			// Reset the width first so a previous long message does not leave the box widened.
 			this._dialog.BoxSize = this._dialogInitialBoxSize;
 			this._dialog.Dlg.Play(currentPopup.Message, null);
@@ -331,7 +330,7 @@ namespace CalteRia
 				this._dialog.Dlg.Play(currentPopup.Message, null);
 				this._dialog.Dlg.GoToEndOfBlock();
 			}
-			int num3 = 0;
+			int choicesHeight = 0;
 			if (currentPopup.Options != null)
 			{
 				this._menu.Focus = this._selection;
@@ -343,30 +342,28 @@ namespace CalteRia
 				{
 					this._selection.Add(new TextSelectionItem(current, defaultTextSelectionStyle), -1);
 				}
-				// Two choices sit side by side. With a box 200 wide, num4 is 50, so the items are
-				// 100 apart, starting 50 from the dialog's left edge.
+				// Two choices sit side by side. With a box 200 wide, quarterBoxWidth is 50, so the
+				// items are 100 apart, starting 50 from the dialog's left edge.
 				if (currentPopup.Options.Count == 2)
 				{
-					float num4 = this._dialogInitialBoxSize.X / 4f;
-					this._selection.Offset = new Vector2(num4 * 2f, 0f);
-					Microsoft.Xna.Framework.Vector3 position = this._selection.Position;
-					this._selection.Position = SyrirenMath.WithX(position, this._dialog.Dlg.Position.X + num4);
+					float quarterBoxWidth = this._dialogInitialBoxSize.X / 4f;
+					this._selection.Offset = new Vector2(quarterBoxWidth * 2f, 0f);
+					this._selection.Position = SyrirenMath.WithX(this._selection.Position, this._dialog.Dlg.Position.X + quarterBoxWidth);
 				}
 				else
 				{
-					Microsoft.Xna.Framework.Vector3 position = this._selection.Position;
-					this._selection.Position = SyrirenMath.WithX(position, EngineSettings.Singleton.GameResolution.X * 0.5f);
-					this._selection.Offset = new Vector2(0f, (float)num2);
+					this._selection.Position = SyrirenMath.WithX(this._selection.Position, EngineSettings.Singleton.GameResolution.X * 0.5f);
+					this._selection.Offset = new Vector2(0f, choiceSpacing);
 				}
 				// Use the tallest of the list and its items as the height reserved for the
 				// choices.
-				num3 = this._selection.GetSelectionZone().Height;
-				foreach (GameObject2d current2 in this._selection.Children)
+				choicesHeight = this._selection.GetSelectionZone().Height;
+				foreach (GameObject2d child in this._selection.Children)
 				{
-					int height = current2.GetSelectionZone().Height;
-					if (height > num3)
+					int height = child.GetSelectionZone().Height;
+					if (height > choicesHeight)
 					{
-						num3 = height;
+						choicesHeight = height;
 					}
 				}
 			}
@@ -378,35 +375,34 @@ namespace CalteRia
 			int width = (int)this._dialog.BoxSize.X;
 			// Window height is text height, plus top and bottom text padding, plus choice height,
 			// plus bottom padding.
-			int num5 = this._dialog.GetSelectionZone().Height + (int)this._dialog.TextOffset.Y * 2 + num3 + num;
-			int num6 = 0;
+			int windowHeight = this._dialog.GetSelectionZone().Height + (int)this._dialog.TextOffset.Y * 2 + choicesHeight + bottomPadding;
+			int titleHeight = 0;
 			if (this._titleText.Visible)
 			{
-				int height2 = this._titleText.GetSelectionZone().Height;
-				num6 = (int)this._titleOffsetFromWindow.Y + height2;
-				num5 += num6;
+				int titleTextHeight = this._titleText.GetSelectionZone().Height;
+				titleHeight = (int)this._titleOffsetFromWindow.Y + titleTextHeight;
+				windowHeight += titleHeight;
 			}
 			NinePatchControl ninePatchControl = (currentPopup.Type == Popup.PopupType.Warning) ? this._warningWindow : this._infoWindow;
 			this._warningWindow.Visible = (ninePatchControl == this._warningWindow);
 			this._infoWindow.Visible = (ninePatchControl == this._infoWindow);
 			// Center the window in the game resolution, rounded to whole pixels.
-			ninePatchControl.Position = new Microsoft.Xna.Framework.Vector3((float)Math.Round((double)((EngineSettings.Singleton.GameResolution.X - width) * 0.5f)), (float)Math.Round((double)((EngineSettings.Singleton.GameResolution.Y - num5) * 0.5f)), 0f);
-			ninePatchControl.Size = new Microsoft.Xna.Framework.Rectangle(ninePatchControl.Size.X, ninePatchControl.Size.Y, width, num5);
+			ninePatchControl.Position = new Microsoft.Xna.Framework.Vector3((float)Math.Round((double)((EngineSettings.Singleton.GameResolution.X - width) * 0.5f)), (float)Math.Round((double)((EngineSettings.Singleton.GameResolution.Y - windowHeight) * 0.5f)), 0f);
+			ninePatchControl.Size = new Microsoft.Xna.Framework.Rectangle(ninePatchControl.Size.X, ninePatchControl.Size.Y, width, windowHeight);
 			this._titleText.Position = SyrirenMath.WithY(this._titleText.Position, this._titleOffsetFromWindow.Y + (float)ninePatchControl.Position.Y);
-			this._dialog.Position = new Microsoft.Xna.Framework.Vector3((float)ninePatchControl.Position.X + this._dialogOffsetFromWindow.X, (float)ninePatchControl.Position.Y + this._dialogOffsetFromWindow.Y + (float)num6, 0f);
+			this._dialog.Position = new Microsoft.Xna.Framework.Vector3(ninePatchControl.Position.X + this._dialogOffsetFromWindow.X, ninePatchControl.Position.Y + this._dialogOffsetFromWindow.Y + titleHeight, 0f);
 			// The dialog box excludes the title band, which it is shifted below.
-			this._dialog.BoxSize = new Vector2((float)width, (float)(num5 - num6));
+			this._dialog.BoxSize = new Vector2(width, windowHeight - titleHeight);
 			if (this._selection.Visible)
 			{
-				int num7 = 0;
+				int choicesLift = 0;
 				// For a vertical list, lift the first item by the spacing of the others so the
 				// last one sits above the bottom padding.
 				if (currentPopup.Options.Count > 2)
 				{
-					num7 += (int)this._selection.Offset.Y * (this._selection.Items.Count - 1);
+					choicesLift += (int)this._selection.Offset.Y * (this._selection.Items.Count - 1);
 				}
-				Microsoft.Xna.Framework.Vector3 position2 = SyrirenMath.WithY(this._selection.Position, (float)ninePatchControl.Position.Y + (float)ninePatchControl.Size.Height - (float)num - (float)num7);
-				this._selection.Position = position2;
+				this._selection.Position = SyrirenMath.WithY(this._selection.Position, ninePatchControl.Position.Y + ninePatchControl.Size.Height - bottomPadding - choicesLift);
 				this._selection.RefreshPositioning();
 				this._selection.ResetSelection();
 			}
@@ -425,11 +421,11 @@ namespace CalteRia
 				{
 					if (playerInfo != null && playerInfo.IsLocalPlayer)
 					{
-						MainController controller2 = playerInfo.Controller;
-						if (controller2 != null)
+						MainController controller = playerInfo.Controller;
+						if (controller != null)
 						{
-							PlayerController playerController = controller2 as PlayerController;
-							if (playerController != null && !InputManagerBase.Singleton.IsDisconnected(controller2.GetControllerType(), controller2.InputHandle))
+							PlayerController playerController = controller as PlayerController;
+							if (playerController != null && !InputManagerBase.Singleton.IsDisconnected(controller.GetControllerType(), controller.InputHandle))
 							{
 								this._kickDisplayController = playerController;
 							}
@@ -476,37 +472,37 @@ namespace CalteRia
 			// Reconnect popups close themselves; Accept does not close them.
 			if (this.CurrentPopup != null && this.CurrentPopup.InputType == Popup.PopupInputType.ReconnectController && InputManagerBase.Singleton.GameActive && this._menu.Controller != null)
 			{
-				bool flag = false;
+				bool closePopup = false;
 				if (!this._menu.Controller.Disconnected())
 				{
-					flag = true;
+					closePopup = true;
 				}
 				else
 				{
 					// A controller no longer owned by any local player has nothing to wait for, so
 					// the popup closes.
-					bool flag2 = false;
+					bool ownedByLocalPlayer = false;
 					foreach (PlayerInfo playerInfo in PlayerManager.Singleton.Players)
 					{
 						if (playerInfo != null && playerInfo.IsLocalPlayer && playerInfo.Controller == this._menu.Controller)
 						{
-							flag2 = true;
+							ownedByLocalPlayer = true;
 							break;
 						}
 					}
-					if (!flag2)
+					if (!ownedByLocalPlayer)
 					{
-						flag = true;
+						closePopup = true;
 					}
-					ulong num = 0UL;
+					ulong handle = 0UL;
 					// Any device pressing A is bound to the waiting controller. Resetting the
 					// accept action stops the same press from also confirming the next menu.
-					SyrirenInputType syrirenInputType = InputManagerBase.Singleton.SomeonePressedA(false, true, out num);
+					SyrirenInputType syrirenInputType = InputManagerBase.Singleton.SomeonePressedA(false, true, out handle);
 					if (syrirenInputType != SyrirenInputType.None)
 					{
-						this._menu.Controller.SetInputType(syrirenInputType, num);
+						this._menu.Controller.SetInputType(syrirenInputType, handle);
 						this._menu.Controller.MenuAccept.Action.Reset();
-						flag = true;
+						closePopup = true;
 					}
 				}
 				// A kick is checked before the reconnect result, and it wins even when
@@ -521,7 +517,7 @@ namespace CalteRia
 					this.DequeueMessage(currentPopup);
 					return;
 				}
-				if (flag)
+				if (closePopup)
 				{
 					if (this.CurrentPopup.Callback != null)
 					{
