@@ -33,23 +33,22 @@ namespace CalteRia.Graphics.Animations
 
         public AnimatedObject2d()
         {
-            AnimatedObject2d animatedObject2d = this;
             this.PlaySpeed = 1f;
             this.Visible = true;
-            animatedObject2d.Position2D = Vector2.Zero;
-            animatedObject2d.HasJustChangedFrame = false;
-            animatedObject2d.HorizontalFlipped = false;
-            animatedObject2d.VerticalFlipped = false;
-            animatedObject2d.Delay = 0f;
-            animatedObject2d.Finished = false;
-            animatedObject2d.IsBlinking = false;
-            animatedObject2d.AnimColor = Color.White;
-            animatedObject2d.IsVisibleOnScreen = true;
-            animatedObject2d.IsAudibleOnScreen = true;
-            animatedObject2d.AnimationData = null;
-            animatedObject2d.AlignScreen = false;
-            animatedObject2d.OverrideTexture = null;
-            animatedObject2d.Scale = 1f;
+            this.Position2D = Vector2.Zero;
+            this.HasJustChangedFrame = false;
+            this.HorizontalFlipped = false;
+            this.VerticalFlipped = false;
+            this.Delay = 0f;
+            this.Finished = false;
+            this.IsBlinking = false;
+            this.AnimColor = Color.White;
+            this.IsVisibleOnScreen = true;
+            this.IsAudibleOnScreen = true;
+            this.AnimationData = null;
+            this.AlignScreen = false;
+            this.OverrideTexture = null;
+            this.Scale = 1f;
         }
 
         public bool AlignScreen { get; set; }
@@ -70,8 +69,7 @@ namespace CalteRia.Graphics.Animations
         {
             get
             {
-                AnimatedObject2d animatedObject2d = this;
-                return animatedObject2d.AnimationData != null;
+                return this.AnimationData != null;
             }
         }
 
@@ -96,19 +94,18 @@ namespace CalteRia.Graphics.Animations
 
             set
             {
-                AnimatedObject2d animatedObject2d = this;
                 if (this._blinkType == AnimatedObject2d.BlinkTypes.TextureSwap && value != AnimatedObject2d.BlinkTypes.TextureSwap)
                     this._currentAnimationTexture = this._blinkOriginalTexture;
                 else if (this._blinkType == AnimatedObject2d.BlinkTypes.ColorSwap && value != AnimatedObject2d.BlinkTypes.ColorSwap)
-                    animatedObject2d.AnimColor = this._blinkOriginalColor;
+                    this.AnimColor = this._blinkOriginalColor;
                 this._blinkType = value;
                 if (this._blinkType == AnimatedObject2d.BlinkTypes.TextureSwap)
                     this._blinkOriginalTexture = this._currentAnimationTexture;
                 else if (this._blinkType == AnimatedObject2d.BlinkTypes.ColorSwap)
-                    this._blinkOriginalColor = animatedObject2d.AnimColor;
+                    this._blinkOriginalColor = this.AnimColor;
                 // Each type change restarts the blink in its off phase. For Visibility this hides
                 // the object until the first toggle, because VisibleAndRendered needs IsBlinking.
-                animatedObject2d.IsBlinking = false;
+                this.IsBlinking = false;
                 this._blinkTimer = 0.0f;
             }
         }
@@ -117,8 +114,7 @@ namespace CalteRia.Graphics.Animations
         {
             get
             {
-                AnimatedObject2d animatedObject2d = this;
-                return animatedObject2d.AnimationData.Textures[0];
+                return this.AnimationData.Textures[0];
             }
         }
 
@@ -130,8 +126,7 @@ namespace CalteRia.Graphics.Animations
         {
             get
             {
-                AnimatedObject2d animatedObject2d = this;
-                return this._currentTimeInAnim + animatedObject2d.CurrentFrame.Duration - animatedObject2d.Delay;
+                return this._currentTimeInAnim + this.CurrentFrame.Duration - this.Delay;
             }
         }
 
@@ -144,11 +139,10 @@ namespace CalteRia.Graphics.Animations
 
             set
             {
-                AnimatedObject2d animatedObject2d = this;
                 this._animationSetPath = value;
                 if (string.IsNullOrEmpty(value))
                     return;
-                animatedObject2d.SetAnimationData(this.LoadAnimationData());
+                this.SetAnimationData(this.LoadAnimationData());
             }
         }
 
@@ -177,35 +171,34 @@ namespace CalteRia.Graphics.Animations
 
             set
             {
-                AnimatedObject2d animatedObject2d = this;
                 if (value < 0)
                 {
                     this._currentAnimationID = 0;
                     if (ContextManager.Singleton.EditorMode)
                         return;
-                    AnimatedObject2d._log.Warn("Animation id '{0}' is not valid for animation project '{1}'.", (object)value, (object)PathManager.GetFolderSafe(animatedObject2d.AnimationSetPath));
+                    AnimatedObject2d._log.Warn("Animation id '{0}' is not valid for animation project '{1}'.", value, PathManager.GetFolderSafe(this.AnimationSetPath));
                 }
                 else
                 {
                     // With no data loaded, a non-negative id is ignored and not stored.
-                    if (animatedObject2d.AnimationData == null)
+                    if (this.AnimationData == null)
                         return;
                     // Any valid assignment unpauses the object and makes it visible, even when the
                     // id is unchanged.
-                    animatedObject2d.Paused = false;
+                    this.Paused = false;
                     this.Visible = true;
                     // The previous name is captured before the id changes so the debug log can
                     // show the old and new animation.
-                    string s = GameInfoBase.DebugAnims && animatedObject2d.CurrentAnimationID >= 0 ? animatedObject2d.CurrentAnimationName : "";
+                    string s = GameInfoBase.DebugAnims && this.CurrentAnimationID >= 0 ? this.CurrentAnimationName : "";
                     // Setting the same id again does not restart playback. Reset and
                     // SetAnimationData write -1 into the field first to force this branch.
                     if (this._currentAnimationID != value)
                     {
-                        if (animatedObject2d.AnimationData.Animations.Count <= value)
+                        if (this.AnimationData.Animations.Count <= value)
                         {
                             this._currentAnimationID = 0;
                             if (!ContextManager.Singleton.EditorMode)
-                                AnimatedObject2d._log.Warn("Animation id '{0}' is not valid for animation project '{1}' which contains {2} animations.", (object)value, (object)PathManager.GetFolderSafe(animatedObject2d.AnimationSetPath), (object)animatedObject2d.AnimationData.Animations.Count);
+                                AnimatedObject2d._log.Warn("Animation id '{0}' is not valid for animation project '{1}' which contains {2} animations.", value, PathManager.GetFolderSafe(this.AnimationSetPath), this.AnimationData.Animations.Count);
                         }
                         else
                             this._currentAnimationID = value;
@@ -215,18 +208,18 @@ namespace CalteRia.Graphics.Animations
                         this._playReversed = false;
                         this._currentFrame = 0;
                         this._currentTimeInAnim = 0.0f;
-                        animatedObject2d.Finished = false;
-                        animatedObject2d.CycleOnLastFrame = animatedObject2d.AnimationData.Animations[this._currentAnimationID].CycleOnLastFrame;
-                        animatedObject2d.FreezeOnAllowedFrames = animatedObject2d.AnimationData.Animations[this._currentAnimationID].FreezeOnAllowedFrames;
-                        animatedObject2d.Delay = animatedObject2d.CurrentFrame.Duration;
+                        this.Finished = false;
+                        this.CycleOnLastFrame = this.AnimationData.Animations[this._currentAnimationID].CycleOnLastFrame;
+                        this.FreezeOnAllowedFrames = this.AnimationData.Animations[this._currentAnimationID].FreezeOnAllowedFrames;
+                        this.Delay = this.CurrentFrame.Duration;
                         // Set last so the new animation's first-frame messages fire once the id
                         // and frame are consistent.
-                        animatedObject2d.HasJustChangedFrame = true;
+                        this.HasJustChangedFrame = true;
                         if (!GameInfoBase.DebugAnims)
                             return;
                         // This logs Animations[value] using the requested id. If the id was out of
                         // range, that index is beyond the list.
-                        AnimatedObject2d._log.Debug("[ANIM] Anim change - was {0}, requested {1} ({2}), current {3}", (object)s, (object)animatedObject2d.AnimationData.Animations[value].Name, (object)value, (object)animatedObject2d.CurrentAnimationName);
+                        AnimatedObject2d._log.Debug("[ANIM] Anim change - was {0}, requested {1} ({2}), current {3}", s, this.AnimationData.Animations[value].Name, value, this.CurrentAnimationName);
                     }
                 }
             }
@@ -236,8 +229,7 @@ namespace CalteRia.Graphics.Animations
         {
             get
             {
-                AnimatedObject2d animatedObject2d = this;
-                return animatedObject2d.AnimationData == null ? null : animatedObject2d.AnimationData.Animations[animatedObject2d.CurrentAnimationID];
+                return this.AnimationData == null ? null : this.AnimationData.Animations[this.CurrentAnimationID];
             }
         }
 
@@ -245,14 +237,12 @@ namespace CalteRia.Graphics.Animations
         {
             get
             {
-                AnimatedObject2d animatedObject2d = this;
-                return animatedObject2d.AnimationData == null ? "" : animatedObject2d.CurrentAnimation.Name;
+                return this.AnimationData == null ? "" : this.CurrentAnimation.Name;
             }
 
             set
             {
-                AnimatedObject2d animatedObject2d = this;
-                animatedObject2d.CurrentAnimationID = animatedObject2d.GetAnimationByName(value);
+                this.CurrentAnimationID = this.GetAnimationByName(value);
             }
         }
 
@@ -260,8 +250,7 @@ namespace CalteRia.Graphics.Animations
         {
             get
             {
-                AnimatedObject2d animatedObject2d = this;
-                return animatedObject2d.AnimationData != null ? animatedObject2d.AnimationData.Animations.Count : 0;
+                return this.AnimationData != null ? this.AnimationData.Animations.Count : 0;
             }
         }
 
@@ -279,13 +268,12 @@ namespace CalteRia.Graphics.Animations
 
             set
             {
-                AnimatedObject2d animatedObject2d = this;
-                if (animatedObject2d.AnimationData == null)
+                if (this.AnimationData == null)
                     return;
-                if (animatedObject2d.AnimationData.PaletteTexture != null)
-                    this._currentAnimationTexture = 0 <= value && value < animatedObject2d.AnimationData.PaletteTexture.Height ? value : 0;
+                if (this.AnimationData.PaletteTexture != null)
+                    this._currentAnimationTexture = 0 <= value && value < this.AnimationData.PaletteTexture.Height ? value : 0;
                 else
-                    this._currentAnimationTexture = 0 <= value && value < animatedObject2d.AnimationData.Textures.Count ? value : 0;
+                    this._currentAnimationTexture = 0 <= value && value < this.AnimationData.Textures.Count ? value : 0;
             }
         }
 
@@ -293,10 +281,9 @@ namespace CalteRia.Graphics.Animations
         {
             get
             {
-                AnimatedObject2d animatedObject2d = this;
-                if (animatedObject2d.AnimationData == null)
+                if (this.AnimationData == null)
                     return 0;
-                return animatedObject2d.AnimationData.PaletteTexture != null ? animatedObject2d.AnimationData.PaletteTexture.Height - 1 : animatedObject2d.AnimationData.Textures.Count - 1;
+                return this.AnimationData.PaletteTexture != null ? this.AnimationData.PaletteTexture.Height - 1 : this.AnimationData.Textures.Count - 1;
             }
         }
 
@@ -307,10 +294,9 @@ namespace CalteRia.Graphics.Animations
         {
             get
             {
-                AnimatedObject2d animatedObject2d = this;
-                if (animatedObject2d.AnimationData == null)
+                if (this.AnimationData == null)
                     return 0;
-                return animatedObject2d.AnimationData.PaletteTexture == null ? 0 : 1;
+                return this.AnimationData.PaletteTexture == null ? 0 : 1;
             }
         }
 
@@ -318,8 +304,7 @@ namespace CalteRia.Graphics.Animations
         {
             get
             {
-                AnimatedObject2d animatedObject2d = this;
-                return animatedObject2d.GetAnimationDuration(animatedObject2d.CurrentAnimationID);
+                return this.GetAnimationDuration(this.CurrentAnimationID);
             }
         }
 
@@ -335,11 +320,10 @@ namespace CalteRia.Graphics.Animations
             // messages fire.
             set
             {
-                AnimatedObject2d animatedObject2d1 = this;
-                this._currentFrame = SyrirenMath.Clamp(value, 0, animatedObject2d1.CurrentAnimationFrameCount - 1);
+                this._currentFrame = SyrirenMath.Clamp(value, 0, this.CurrentAnimationFrameCount - 1);
                 this._currentTimeInAnim = 0.0f;
                 for (int index = 0; index < this._currentFrame; ++index)
-                    this._currentTimeInAnim += animatedObject2d1.AnimationData.Animations[this._currentAnimationID].Frames[index].Duration;
+                    this._currentTimeInAnim += this.AnimationData.Animations[this._currentAnimationID].Frames[index].Duration;
             }
         }
 
@@ -347,8 +331,7 @@ namespace CalteRia.Graphics.Animations
         {
             get
             {
-                AnimatedObject2d animatedObject2d = this;
-                return animatedObject2d.AnimationData != null ? animatedObject2d.CurrentAnimation.Frames.Count : 0;
+                return this.AnimationData != null ? this.CurrentAnimation.Frames.Count : 0;
             }
         }
 
@@ -360,8 +343,7 @@ namespace CalteRia.Graphics.Animations
         {
             get
             {
-                AnimatedObject2d animatedObject2d = this;
-                return animatedObject2d.CurrentAnimation == null || animatedObject2d.CurrentFrameID < 0 || animatedObject2d.CurrentFrameID >= animatedObject2d.CurrentAnimation.Frames.Count ? (AnimatedObject2dData.Frame)null : animatedObject2d.CurrentAnimation.Frames[animatedObject2d.CurrentFrameID];
+                return this.CurrentAnimation == null || this.CurrentFrameID < 0 || this.CurrentFrameID >= this.CurrentAnimation.Frames.Count ? (AnimatedObject2dData.Frame)null : this.CurrentAnimation.Frames[this.CurrentFrameID];
             }
         }
 
@@ -386,13 +368,12 @@ namespace CalteRia.Graphics.Animations
 
             private set
             {
-                AnimatedObject2d animatedObject2d = this;
                 // The field is written before messages are processed, so a handler reading
                 // HasJustChangedFrame sees true.
                 this._hasJustChangedFramed = value;
-                if (!value || animatedObject2d.CurrentFrame == null)
+                if (!value || this.CurrentFrame == null)
                     return;
-                animatedObject2d.ProcessAnimationMessages(animatedObject2d.CurrentFrame);
+                this.ProcessAnimationMessages(this.CurrentFrame);
             }
         }
 
@@ -402,10 +383,9 @@ namespace CalteRia.Graphics.Animations
         {
             get
             {
-                AnimatedObject2d animatedObject2d = this;
                 // With Visibility blinking, the object is drawn only during the blink phase. Every
                 // other type leaves drawing to Visible alone.
-                return this.Visible && (animatedObject2d.BlinkType != AnimatedObject2d.BlinkTypes.Visibility || animatedObject2d.IsBlinking);
+                return this.Visible && (this.BlinkType != AnimatedObject2d.BlinkTypes.Visibility || this.IsBlinking);
             }
         }
 
@@ -427,29 +407,27 @@ namespace CalteRia.Graphics.Animations
         #region M E T H O D S
         public void Init()
         {
-            AnimatedObject2d animatedObject2d = this;
             this.Visible = true;
-            animatedObject2d.BlinkType = AnimatedObject2d.BlinkTypes.None;
-            animatedObject2d.BlinkTexture = 0;
-            animatedObject2d.BlinkColor = Color.White;
-            animatedObject2d.BlinkTime = 0.1f;
+            this.BlinkType = AnimatedObject2d.BlinkTypes.None;
+            this.BlinkTexture = 0;
+            this.BlinkColor = Color.White;
+            this.BlinkTime = 0.1f;
             this._playReversed = false;
-            animatedObject2d.AudioMessageEnabled = true;
-            if (animatedObject2d.AnimationData != null)
+            this.AudioMessageEnabled = true;
+            if (this.AnimationData != null)
             {
-                animatedObject2d.AnimationData.Init();
+                this.AnimationData.Init();
             }
             else
             {
-                AnimatedObject2d._log.Warn("Could not init animation data for anim set '{0}' since it's not loaded yet.", (object)animatedObject2d.AnimationSetPath);
+                AnimatedObject2d._log.Warn("Could not init animation data for anim set '{0}' since it's not loaded yet.", this.AnimationSetPath);
             }
 
         }
 
         public void Uninit()
         {
-            AnimatedObject2d animatedObject2d = this;
-            animatedObject2d.ClearAnimMessageHandler();
+            this.ClearAnimMessageHandler();
         }
 
         /// <summary>
@@ -458,25 +436,24 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public void Reset()
         {
-            AnimatedObject2d animatedObject2d = this;
-            bool animationMessages = animatedObject2d.EnableAnimationMessages;
-            animatedObject2d.EnableAnimationMessages = false;
+            bool animationMessages = this.EnableAnimationMessages;
+            this.EnableAnimationMessages = false;
             // This keeps the current animation, turning a negative id into 0. Writing -1 first
             // makes the setter treat it as a change and restart from frame 0.
-            int num = SyrirenMath.Clamp(this._currentAnimationID, 0, int.MaxValue);
+            int animationId = SyrirenMath.Clamp(this._currentAnimationID, 0, int.MaxValue);
             this._currentAnimationID = -1;
-            animatedObject2d.CurrentAnimationID = num;
-            animatedObject2d.EnableAnimationMessages = animationMessages;
-            animatedObject2d.AnimColor = Color.White;
-            animatedObject2d.BlinkType = AnimatedObject2d.BlinkTypes.None;
-            animatedObject2d.BlinkTexture = 0;
-            animatedObject2d.BlinkColor = Color.White;
-            animatedObject2d.BlinkTime = 0.1f;
-            animatedObject2d.Scale = 1f;
-            animatedObject2d.HorizontalFlipped = false;
-            animatedObject2d.VerticalFlipped = false;
-            animatedObject2d.Rotation = 0.0f;
-            animatedObject2d.PlaySpeed = 1f;
+            this.CurrentAnimationID = animationId;
+            this.EnableAnimationMessages = animationMessages;
+            this.AnimColor = Color.White;
+            this.BlinkType = AnimatedObject2d.BlinkTypes.None;
+            this.BlinkTexture = 0;
+            this.BlinkColor = Color.White;
+            this.BlinkTime = 0.1f;
+            this.Scale = 1f;
+            this.HorizontalFlipped = false;
+            this.VerticalFlipped = false;
+            this.Rotation = 0.0f;
+            this.PlaySpeed = 1f;
         }
 
         /// <summary>
@@ -485,25 +462,24 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public void SetAnimationData(AnimatedObject2dData data)
         {
-            AnimatedObject2d animatedObject2d = this;
-            animatedObject2d.AnimationData = data;
+            this.AnimationData = data;
             this._currentFrame = 0;
             this._currentTimeInAnim = 0.0f;
-            if (animatedObject2d.AnimationData != null)
+            if (this.AnimationData != null)
             {
-                int num = SyrirenMath.Clamp(this._currentAnimationID, 0, animatedObject2d.AnimationData.Animations.Count - 1);
+                int animationId = SyrirenMath.Clamp(this._currentAnimationID, 0, this.AnimationData.Animations.Count - 1);
                 // As in Reset, -1 forces a full restart of the animation. Here messages are not
                 // suppressed, so the first frame's cues fire.
                 this._currentAnimationID = -1;
-                animatedObject2d.CurrentAnimationID = num;
+                this.CurrentAnimationID = animationId;
             }
             // This starts on the lowest valid texture id. With a palette texture that is 1,
             // otherwise 0.
-            animatedObject2d.CurrentAnimationTextureID = animatedObject2d.AnimationTextureIDMin;
+            this.CurrentAnimationTextureID = this.AnimationTextureIDMin;
             // Delay is cleared after the restart set it, so the first Tick expires at once and
             // advances past frame 0. Finished is cleared too.
-            animatedObject2d.Delay = 0.0f;
-            animatedObject2d.Finished = false;
+            this.Delay = 0.0f;
+            this.Finished = false;
         }
 
         /// <summary>
@@ -513,8 +489,7 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         private void ProcessAnimationMessages(AnimatedObject2dData.Frame frame)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (!animatedObject2d.EnableAnimationMessages || frame == null)
+            if (!this.EnableAnimationMessages || frame == null)
                 return;
             for (int index = 0; index < frame.Messages.Count; ++index)
             {
@@ -524,10 +499,10 @@ namespace CalteRia.Graphics.Animations
                     if (this.AnimMessageTriggered != null)
                     {
                         AnimMessageEventArgs e = new AnimMessageEventArgs(((AnimationStringMessage)message).Data);
-                        this.AnimMessageTriggered((object)this, e);
+                        this.AnimMessageTriggered(this, e);
                     }
                 }
-                else if (message is AnimationAudioMessage && animatedObject2d.AudioMessageEnabled && (this.Visible && animatedObject2d.IsAudibleOnScreen) && !ContextManager.Singleton.Loading)
+                else if (message is AnimationAudioMessage && this.AudioMessageEnabled && (this.Visible && this.IsAudibleOnScreen) && !ContextManager.Singleton.Loading)
                 {
                     AnimationAudioMessage animationAudioMessage = (AnimationAudioMessage)message;
                     AudioManager.Singleton.PlaySound(animationAudioMessage.SndID, -1);
@@ -542,14 +517,12 @@ namespace CalteRia.Graphics.Animations
 
         public void SetPosition(Vector2 pos)
         {
-            AnimatedObject2d animatedObject2d = this;
-            animatedObject2d.Position2D = pos;
+            this.Position2D = pos;
         }
 
         public void SetPosition(Vector3 pos)
         {
-            AnimatedObject2d animatedObject2d = this;
-            animatedObject2d.Position2D = SyrirenMath.To2D(pos);
+            this.Position2D = SyrirenMath.To2D(pos);
         }
 
         /// <summary>
@@ -559,15 +532,14 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public void WritePacket(BinaryWriter packetWriter)
         {
-            AnimatedObject2d animatedObject2d = this;
-            packetWriter.Write(this.Visible && animatedObject2d.AnimationData != null);
-            if (!this.Visible || animatedObject2d.AnimationData == null)
+            packetWriter.Write(this.Visible && this.AnimationData != null);
+            if (!this.Visible || this.AnimationData == null)
                 return;
-            packetWriter.Write(animatedObject2d.Rotation);
-            packetWriter.Write(animatedObject2d.HorizontalFlipped);
-            packetWriter.Write(animatedObject2d.VerticalFlipped);
-            packetWriter.Write((short)animatedObject2d.CurrentAnimationID);
-            packetWriter.Write((short)animatedObject2d.CurrentFrameID);
+            packetWriter.Write(this.Rotation);
+            packetWriter.Write(this.HorizontalFlipped);
+            packetWriter.Write(this.VerticalFlipped);
+            packetWriter.Write((short)this.CurrentAnimationID);
+            packetWriter.Write((short)this.CurrentFrameID);
             packetWriter.Write(this._playReversed);
             packetWriter.Write((byte)this._blinkType);
             if (this._blinkType == AnimatedObject2d.BlinkTypes.None)
@@ -575,7 +547,7 @@ namespace CalteRia.Graphics.Animations
             // The original texture is sent as one byte, so ids above 255 wrap.
             packetWriter.Write(this._blinkOriginalColor.PackedValue);
             packetWriter.Write((byte)this._blinkOriginalTexture);
-            packetWriter.Write(animatedObject2d.IsBlinking);
+            packetWriter.Write(this.IsBlinking);
             packetWriter.Write(this._blinkTimer);
         }
 
@@ -585,59 +557,58 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public void ReadPacket(BinaryReader packetReader, bool ignore = false)
         {
-            AnimatedObject2d animatedObject2d = this;
-            bool boolean = packetReader.ReadBoolean();
+            bool visible = packetReader.ReadBoolean();
             if (!ignore)
-                this.Visible = boolean;
-            if (!boolean)
+                this.Visible = visible;
+            if (!visible)
                 return;
-            float single = packetReader.ReadSingle();
-            bool flag1 = packetReader.ReadBoolean();
-            bool flag2 = packetReader.ReadBoolean();
-            short num1 = packetReader.ReadInt16();
-            short num2 = packetReader.ReadInt16();
-            bool flag3 = packetReader.ReadBoolean();
-            uint num3 = 0;
-            byte num4 = 0;
-            bool flag4 = false;
-            float num5 = 0.0f;
+            float rotation = packetReader.ReadSingle();
+            bool horizontalFlipped = packetReader.ReadBoolean();
+            bool verticalFlipped = packetReader.ReadBoolean();
+            short animationId = packetReader.ReadInt16();
+            short frameId = packetReader.ReadInt16();
+            bool playReversed = packetReader.ReadBoolean();
+            uint blinkOriginalColor = 0;
+            byte blinkOriginalTexture = 0;
+            bool isBlinking = false;
+            float blinkTimer = 0.0f;
             AnimatedObject2d.BlinkTypes blinkTypes = (AnimatedObject2d.BlinkTypes)packetReader.ReadByte();
             if (blinkTypes != AnimatedObject2d.BlinkTypes.None)
             {
-                num3 = packetReader.ReadUInt32();
-                num4 = packetReader.ReadByte();
-                flag4 = packetReader.ReadBoolean();
-                num5 = packetReader.ReadSingle();
+                blinkOriginalColor = packetReader.ReadUInt32();
+                blinkOriginalTexture = packetReader.ReadByte();
+                isBlinking = packetReader.ReadBoolean();
+                blinkTimer = packetReader.ReadSingle();
             }
             if (ignore)
                 return;
-            int currentFrameId = animatedObject2d.CurrentFrameID;
-            int currentAnimationId = animatedObject2d.CurrentAnimationID;
-            animatedObject2d.Rotation = single;
-            animatedObject2d.HorizontalFlipped = flag1;
-            animatedObject2d.VerticalFlipped = flag2;
+            int currentFrameId = this.CurrentFrameID;
+            int currentAnimationId = this.CurrentAnimationID;
+            this.Rotation = rotation;
+            this.HorizontalFlipped = horizontalFlipped;
+            this.VerticalFlipped = verticalFlipped;
             // The animation is applied before the frame, because the id setter resets the frame to
             // 0. Applying the frame first would lose it.
-            bool animationMessages = animatedObject2d.EnableAnimationMessages;
-            animatedObject2d.EnableAnimationMessages = false;
-            animatedObject2d.CurrentAnimationID = (int)num1;
-            animatedObject2d.EnableAnimationMessages = animationMessages;
-            animatedObject2d.CurrentFrameID = (int)num2;
-            this._playReversed = flag3;
+            bool animationMessages = this.EnableAnimationMessages;
+            this.EnableAnimationMessages = false;
+            this.CurrentAnimationID = animationId;
+            this.EnableAnimationMessages = animationMessages;
+            this.CurrentFrameID = frameId;
+            this._playReversed = playReversed;
             // The field is written directly, not through the BlinkType setter, so the swapped
             // texture or colour is not restored and the blink timer keeps the received value.
             this._blinkType = blinkTypes;
             if (this._blinkType != AnimatedObject2d.BlinkTypes.None)
             {
-                this._blinkOriginalColor.PackedValue = num3;
-                this._blinkOriginalTexture = (int)num4;
-                animatedObject2d.IsBlinking = flag4;
-                this._blinkTimer = num5;
+                this._blinkOriginalColor.PackedValue = blinkOriginalColor;
+                this._blinkOriginalTexture = blinkOriginalTexture;
+                this.IsBlinking = isBlinking;
+                this._blinkTimer = blinkTimer;
             }
             // Messages are re-fired only when the frame moved forward or the animation changed.
             // Backward moves, such as a loop wrap or reverse play, fire nothing on the receiving
             // side.
-            animatedObject2d.HasJustChangedFrame = currentFrameId < animatedObject2d.CurrentFrameID || currentAnimationId != animatedObject2d.CurrentAnimationID;
+            this.HasJustChangedFrame = currentFrameId < this.CurrentFrameID || currentAnimationId != this.CurrentAnimationID;
         }
 
         /// <summary>
@@ -647,14 +618,13 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public float GetCurrentAnimTimeRatio()
         {
-            AnimatedObject2d animatedObject2d = this;
-            float animationDuration = animatedObject2d.GetAnimationDuration(animatedObject2d.CurrentAnimationID);
-            float num1 = animatedObject2d.CurrentFrame.Duration - (float)animatedObject2d.Delay;
-            for (int index = 0; index < animatedObject2d.CurrentFrameID; ++index)
+            float animationDuration = this.GetAnimationDuration(this.CurrentAnimationID);
+            float elapsed = this.CurrentFrame.Duration - this.Delay;
+            for (int index = 0; index < this.CurrentFrameID; ++index)
             {
-                num1 += animatedObject2d.AnimationData.Animations[animatedObject2d.CurrentAnimationID].Frames[index].Duration;
+                elapsed += this.AnimationData.Animations[this.CurrentAnimationID].Frames[index].Duration;
             }
-            return num1 / animationDuration;
+            return elapsed / animationDuration;
         }
 
         /// <summary>
@@ -664,8 +634,7 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public int GetFrameIDAtTime(float time)
         {
-            AnimatedObject2d animatedObject2d = this;
-            AnimatedObject2dData.Animation currentAnimation = animatedObject2d.CurrentAnimation;
+            AnimatedObject2dData.Animation currentAnimation = this.CurrentAnimation;
             for (int index = 0; index < currentAnimation.Frames.Count; ++index)
             {
                 time -= currentAnimation.Frames[index].Duration;
@@ -677,8 +646,7 @@ namespace CalteRia.Graphics.Animations
 
         public void Play(string anim)
         {
-            AnimatedObject2d animatedObject2d = this;
-            animatedObject2d.CurrentAnimationName = anim;
+            this.CurrentAnimationName = anim;
         }
 
         /// <summary>
@@ -687,57 +655,52 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public void Replay(bool resetReversed = false)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.CurrentFrame == null)
+            if (this.CurrentFrame == null)
                 return;
             if (resetReversed)
                 this._playReversed = false;
-            this._currentFrame = this._playReversed ? animatedObject2d.CurrentAnimationFrameCount - 1 : 0;
-            animatedObject2d.HasJustChangedFrame = true;
+            this._currentFrame = this._playReversed ? this.CurrentAnimationFrameCount - 1 : 0;
+            this.HasJustChangedFrame = true;
             this._currentTimeInAnim = 0.0f;
             this.Visible = true;
-            animatedObject2d.Paused = false;
-            animatedObject2d.Finished = false;
-            animatedObject2d.Delay = animatedObject2d.CurrentFrame.Duration;
+            this.Paused = false;
+            this.Finished = false;
+            this.Delay = this.CurrentFrame.Duration;
         }
 
         public void Stop()
         {
-            AnimatedObject2d animatedObject2d = this;
             this.Visible = false;
-            animatedObject2d.Paused = true;
+            this.Paused = true;
         }
 
         public void Resume()
         {
-            AnimatedObject2d animatedObject2d = this;
             this.Visible = true;
-            animatedObject2d.Paused = false;
+            this.Paused = false;
         }
 
         public virtual void Tick(float deltaTime)
         {
-            AnimatedObject2d animatedObject2d = this;
             // The blink timer keeps running while the animation is paused or has no data. Blink
             // toggling does not depend on frame playback.
-            if (animatedObject2d.BlinkType != AnimatedObject2d.BlinkTypes.None)
+            if (this.BlinkType != AnimatedObject2d.BlinkTypes.None)
             {
                 this._blinkTimer += deltaTime;
                 // The comparison is strict, and the timer resets to 0 instead of carrying the
                 // overshoot. Each half-period is therefore at least BlinkTime and grows by up to
                 // one tick per toggle.
-                if ((double)this._blinkTimer > (double)animatedObject2d.BlinkTime)
+                if ((double)this._blinkTimer > (double)this.BlinkTime)
                 {
-                    animatedObject2d.IsBlinking = !animatedObject2d.IsBlinking;
+                    this.IsBlinking = !this.IsBlinking;
                     this._blinkTimer = 0.0f;
-                    switch (animatedObject2d.BlinkType)
+                    switch (this.BlinkType)
                     {
                         case AnimatedObject2d.BlinkTypes.TextureSwap:
-                            this._currentAnimationTexture = animatedObject2d.IsBlinking ? animatedObject2d.BlinkTexture : this._blinkOriginalTexture;
+                            this._currentAnimationTexture = this.IsBlinking ? this.BlinkTexture : this._blinkOriginalTexture;
                             break;
                         case AnimatedObject2d.BlinkTypes.ColorSwap:
-                            AnimatedObject2d animatedObject2d1 = this;
-                            animatedObject2d1.AnimColor = animatedObject2d.IsBlinking ? animatedObject2d.BlinkColor : this._blinkOriginalColor;
+                            this.AnimColor = this.IsBlinking ? this.BlinkColor : this._blinkOriginalColor;
                             break;
                     }
                 }
@@ -745,65 +708,64 @@ namespace CalteRia.Graphics.Animations
             // This is cleared every tick before the frame advance runs, so HasJustChangedFrame is
             // true for exactly one tick per frame change. Clearing it with false never fires
             // messages.
-            animatedObject2d.HasJustChangedFrame = false;
-            if (animatedObject2d.Paused || animatedObject2d.AnimationData == null)
+            this.HasJustChangedFrame = false;
+            if (this.Paused || this.AnimationData == null)
                 return;
             // Finished is only true for the single tick after the end is reached. Without
             // CycleOnLastFrame, the next expiry sees the saved flag and wraps to the first frame
             // (or to the last frame when reversed). So a looping animation holds its end frame for
             // one more frame duration before it restarts.
-            bool finished = animatedObject2d.Finished;
-            animatedObject2d.Finished = false;
+            bool finished = this.Finished;
+            this.Finished = false;
             // PlaySpeed scales the countdown. At 2 a frame of 0.1 lasts 0.05 of real time. At 0
             // the frame never ends, and a negative value makes Delay grow.
-            animatedObject2d.Delay -= (float)((double)deltaTime * (double)animatedObject2d.PlaySpeed);
+            this.Delay -= (float)((double)deltaTime * (double)this.PlaySpeed);
             // The epsilon stops float drift from leaving a tiny positive remainder that would cost
             // one extra tick. Any Delay under 0.00001 counts as expired.
-            if ((double)animatedObject2d.Delay >= (double)AnimatedObject2d.DelayEpsilon)
+            if ((double)this.Delay >= (double)AnimatedObject2d.DelayEpsilon)
                 return;
-            animatedObject2d.Delay = 0.0f;
-            AnimatedObject2dData.Animation animation = animatedObject2d.AnimationData.Animations[this._currentAnimationID];
+            this.Delay = 0.0f;
+            AnimatedObject2dData.Animation animation = this.AnimationData.Animations[this._currentAnimationID];
             // The end test depends on direction. Going forward it is the last index; going in
             // reverse it is index 0.
             if (!this._playReversed && this._currentFrame + 1 >= animation.Frames.Count || this._playReversed && this._currentFrame == 0)
             {
-                if (animatedObject2d.CycleOnLastFrame)
+                if (this.CycleOnLastFrame)
                 {
                     // Adding the final frame's duration makes _currentTimeInAnim equal the whole
                     // animation length while the animation sits paused and finished.
-                    this._currentTimeInAnim += animatedObject2d.CurrentFrame.Duration;
-                    animatedObject2d.Paused = true;
-                    animatedObject2d.Finished = true;
+                    this._currentTimeInAnim += this.CurrentFrame.Duration;
+                    this.Paused = true;
+                    this.Finished = true;
                 }
                 else if (finished)
                 {
                     this._currentFrame = this._playReversed ? animation.Frames.Count - 1 : 0;
                     this._currentTimeInAnim = 0.0f;
-                    animatedObject2d.HasJustChangedFrame = true;
+                    this.HasJustChangedFrame = true;
                 }
                 else
-                    animatedObject2d.Finished = true;
+                    this.Finished = true;
             }
             else
             {
-                this._currentTimeInAnim += animatedObject2d.CurrentFrame.Duration;
+                this._currentTimeInAnim += this.CurrentFrame.Duration;
                 if (this._playReversed)
                     --this._currentFrame;
                 else
                     ++this._currentFrame;
-                animatedObject2d.HasJustChangedFrame = true;
+                this.HasJustChangedFrame = true;
             }
             // Delay is only reloaded when a frame changed. After the first end-of-animation tick
             // it stays 0, so the very next tick expires again and takes the wrap branch.
-            if (!animatedObject2d.HasJustChangedFrame)
+            if (!this.HasJustChangedFrame)
                 return;
-            animatedObject2d.Delay = animatedObject2d.CurrentFrame.Duration;
+            this.Delay = this.CurrentFrame.Duration;
         }
 
         public Rectangle GetCurrentFrameRect(bool global = true)
         {
-            AnimatedObject2d animatedObject2d = this;
-            return animatedObject2d.GetFrameRect(this._currentAnimationID, this._currentFrame, global);
+            return this.GetFrameRect(this._currentAnimationID, this._currentFrame, global);
         }
 
         /// <summary>
@@ -813,24 +775,23 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public Rectangle GetFrameRect(int animationIndex, int frameIndex, bool global = true)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData != null && animationIndex >= 0 && animationIndex < animatedObject2d.AnimationData.Animations.Count)
+            if (this.AnimationData != null && animationIndex >= 0 && animationIndex < this.AnimationData.Animations.Count)
             {
-                AnimatedObject2dData.Animation animation = animatedObject2d.AnimationData.Animations[animationIndex];
+                AnimatedObject2dData.Animation animation = this.AnimationData.Animations[animationIndex];
                 if (frameIndex >= 0 && frameIndex < animation.Frames.Count)
                 {
                     Rectangle rect = animation.Frames[frameIndex].Rect;
                     Vector2 pos = animation.Frames[frameIndex].Pos;
                     rect.X = (int)pos.X;
                     rect.Y = (int)pos.Y;
-                    return animatedObject2d.TransformBox(rect, global);
+                    return this.TransformBox(rect, global);
                 }
             }
             Rectangle rectangle = new Rectangle(0, 0, 20, 20);
             if (global)
             {
-                rectangle.X = (int)animatedObject2d.Position2D.X;
-                rectangle.Y = (int)animatedObject2d.Position2D.Y;
+                rectangle.X = (int)this.Position2D.X;
+                rectangle.Y = (int)this.Position2D.Y;
             }
             return rectangle;
         }
@@ -841,52 +802,44 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public void PlayReversed()
         {
-            AnimatedObject2d animatedObject2d = this;
             this._playReversed = true;
-            animatedObject2d.CurrentFrameID = animatedObject2d.AnimationData.Animations[animatedObject2d.CurrentAnimationID].Frames.Count - animatedObject2d.CurrentFrameID - 1;
-            animatedObject2d.Delay = animatedObject2d.CurrentFrame.Duration;
+            this.CurrentFrameID = this.AnimationData.Animations[this.CurrentAnimationID].Frames.Count - this.CurrentFrameID - 1;
+            this.Delay = this.CurrentFrame.Duration;
         }
 
         public void Render()
         {
-            AnimatedObject2d animatedObject2d = this;
-            animatedObject2d.Render(0.0f);
+            this.Render(0.0f);
         }
 
         public void Render(float priority)
         {
-            AnimatedObject2d animatedObject2d = this;
-            animatedObject2d.Render(priority, animatedObject2d.CurrentAnimationID, animatedObject2d.CurrentFrameID);
+            this.Render(priority, this.CurrentAnimationID, this.CurrentFrameID);
         }
 
         public void Render(float priority, Vector2 size)
         {
-            AnimatedObject2d animatedObject2d = this;
-            this.Render(animatedObject2d.Position2D, priority, animatedObject2d.CurrentAnimationID, animatedObject2d.CurrentFrameID, animatedObject2d.CurrentAnimationTextureID, animatedObject2d.HorizontalFlipped, animatedObject2d.VerticalFlipped, animatedObject2d.AnimColor, new Vector2?(size));
+            this.Render(this.Position2D, priority, this.CurrentAnimationID, this.CurrentFrameID, this.CurrentAnimationTextureID, this.HorizontalFlipped, this.VerticalFlipped, this.AnimColor, new Vector2?(size));
         }
 
         public void Render(float priority, int animation, int frame)
         {
-            AnimatedObject2d animatedObject2d = this;
-            animatedObject2d.Render(priority, animation, frame, animatedObject2d.CurrentAnimationTextureID, animatedObject2d.AnimColor);
+            this.Render(priority, animation, frame, this.CurrentAnimationTextureID, this.AnimColor);
         }
 
         public void Render(float priority, int animation, int frame, int animationTexture, Color color)
         {
-            AnimatedObject2d animatedObject2d = this;
-            this.Render(animatedObject2d.Position2D, priority, animation, frame, animationTexture, animatedObject2d.HorizontalFlipped, animatedObject2d.VerticalFlipped, color, new Vector2?());
+            this.Render(this.Position2D, priority, animation, frame, animationTexture, this.HorizontalFlipped, this.VerticalFlipped, color, new Vector2?());
         }
 
         public void Render(Vector2 pos, float priority)
         {
-            AnimatedObject2d animatedObject2d = this;
-            this.Render(pos, priority, animatedObject2d.CurrentAnimationID, animatedObject2d.CurrentFrameID, animatedObject2d.CurrentAnimationTextureID, animatedObject2d.HorizontalFlipped, animatedObject2d.VerticalFlipped, animatedObject2d.AnimColor, new Vector2?());
+            this.Render(pos, priority, this.CurrentAnimationID, this.CurrentFrameID, this.CurrentAnimationTextureID, this.HorizontalFlipped, this.VerticalFlipped, this.AnimColor, new Vector2?());
         }
 
         public void Render(Vector2 pos, float priority, Vector2 size)
         {
-            AnimatedObject2d animatedObject2d = this;
-            this.Render(pos, priority, animatedObject2d.CurrentAnimationID, animatedObject2d.CurrentFrameID, animatedObject2d.CurrentAnimationTextureID, animatedObject2d.HorizontalFlipped, animatedObject2d.VerticalFlipped, animatedObject2d.AnimColor, new Vector2?(size));
+            this.Render(pos, priority, this.CurrentAnimationID, this.CurrentFrameID, this.CurrentAnimationTextureID, this.HorizontalFlipped, this.VerticalFlipped, this.AnimColor, new Vector2?(size));
         }
 
         /// <summary>
@@ -894,12 +847,11 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public virtual void Render(Vector2 pos, float priority, int animation, int frame, int animationTexture, bool horizontalFlip, bool verticalFlip, Color color, Vector2? size = null)
         {
-            AnimatedObject2d animatedObject2d = this;
             if (!this.VisibleAndRendered)
                 return;
-            if (animatedObject2d.AnimationData != null)
+            if (this.AnimationData != null)
             {
-                animatedObject2d.AnimationData.Render(pos, animation, frame, animationTexture, horizontalFlip, verticalFlip, animatedObject2d.Rotation, priority, animatedObject2d.Scale, color, size, animatedObject2d.OverrideTexture);
+                this.AnimationData.Render(pos, animation, frame, animationTexture, horizontalFlip, verticalFlip, this.Rotation, priority, this.Scale, color, size, this.OverrideTexture);
             }
             else
             {
@@ -917,9 +869,8 @@ namespace CalteRia.Graphics.Animations
 
         public bool HasAnimationByName(string name)
         {
-            AnimatedObject2d animatedObject2d = this;
             int result;
-            return animatedObject2d.TryGetAnimationByName(name, out result);
+            return this.TryGetAnimationByName(name, out result);
         }
 
         /// <summary>
@@ -928,11 +879,10 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public int GetAnimationByName(string name)
         {
-            AnimatedObject2d animatedObject2d = this;
             int result;
-            if (!animatedObject2d.TryGetAnimationByName(name, out result))
+            if (!this.TryGetAnimationByName(name, out result))
             {
-                string str = string.Format("Animation named '{0}' does not exist.", (object)name);
+                string str = string.Format("Animation named '{0}' does not exist.", name);
                 AnimatedObject2d._log.Warn(str);
             }
             return result;
@@ -940,8 +890,7 @@ namespace CalteRia.Graphics.Animations
 
         public bool TryGetAnimationByName(string name, out int result)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData != null && animatedObject2d.AnimationData.AnimationIndexesByName.TryGetValue(name, out result))
+            if (this.AnimationData != null && this.AnimationData.AnimationIndexesByName.TryGetValue(name, out result))
                 return true;
             result = -1;
             return false;
@@ -949,41 +898,36 @@ namespace CalteRia.Graphics.Animations
 
         public Vector2 TransformPoint(Vector2 point)
         {
-            AnimatedObject2d animatedObject2d = this;
-            return SyrirenMath.TransformPoint(point, animatedObject2d.Position2D, animatedObject2d.Scale, animatedObject2d.Rotation, animatedObject2d.HorizontalFlipped, animatedObject2d.VerticalFlipped);
+            return SyrirenMath.TransformPoint(point, this.Position2D, this.Scale, this.Rotation, this.HorizontalFlipped, this.VerticalFlipped);
         }
 
         public int GetAttackBoxCount()
         {
-            AnimatedObject2d animatedObject2d = this;
-            AnimatedObject2dData.Frame currentFrame = animatedObject2d.CurrentFrame;
+            AnimatedObject2dData.Frame currentFrame = this.CurrentFrame;
             return currentFrame == null ? 0 : currentFrame.AttackBoxes.Count;
         }
 
         public Rectangle GetAttackBox(int index, bool global = true)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData != null)
+            if (this.AnimationData != null)
             {
-                AnimatedObject2dData.Frame currentFrame = animatedObject2d.CurrentFrame;
+                AnimatedObject2dData.Frame currentFrame = this.CurrentFrame;
                 if (index >= 0 && index < currentFrame.AttackBoxes.Count)
-                    return animatedObject2d.TransformBox(currentFrame.AttackBoxes[index].Box, global);
+                    return this.TransformBox(currentFrame.AttackBoxes[index].Box, global);
             }
             return Rectangle.Empty;
         }
 
         public Rectangle TransformBox(Rectangle rect, bool global = true)
         {
-            AnimatedObject2d animatedObject2d = this;
-            return SyrirenMath.TransformBox(rect, global ? animatedObject2d.Position2D : Vector2.Zero, animatedObject2d.Scale, animatedObject2d.Rotation, animatedObject2d.HorizontalFlipped, animatedObject2d.VerticalFlipped);
+            return SyrirenMath.TransformBox(rect, global ? this.Position2D : Vector2.Zero, this.Scale, this.Rotation, this.HorizontalFlipped, this.VerticalFlipped);
         }
 
         public string GetAttackBoxName(int index)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData != null)
+            if (this.AnimationData != null)
             {
-                AnimatedObject2dData.Frame currentFrame = animatedObject2d.CurrentFrame;
+                AnimatedObject2dData.Frame currentFrame = this.CurrentFrame;
                 if (index >= 0 && index < currentFrame.AttackBoxes.Count)
                     return currentFrame.AttackBoxes[index].Name;
             }
@@ -992,11 +936,10 @@ namespace CalteRia.Graphics.Animations
 
         public bool TryGetAttackBoxByName(string name, out Rectangle result)
         {
-            AnimatedObject2d animatedObject2d = this;
             AnimatedObject2dData.HitBox hitBox;
-            if (animatedObject2d.AnimationData != null && animatedObject2d.CurrentFrame.AttackBoxesByName.TryGetValue(name, out hitBox))
+            if (this.AnimationData != null && this.CurrentFrame.AttackBoxesByName.TryGetValue(name, out hitBox))
             {
-                result = animatedObject2d.TransformBox(hitBox.Box, true);
+                result = this.TransformBox(hitBox.Box, true);
                 return true;
             }
             result = Rectangle.Empty;
@@ -1009,13 +952,12 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public Rectangle GetAttackBoxReach(int animID, string attackBoxName)
         {
-            AnimatedObject2d animatedObject2d = this;
             Rectangle rectangle = new Rectangle();
-            if (animatedObject2d.AnimationData != null && animID >= 0 && animID < animatedObject2d.AnimationData.Animations.Count)
+            if (this.AnimationData != null && animID >= 0 && animID < this.AnimationData.Animations.Count)
             {
-                for (int index1 = 0; index1 < animatedObject2d.AnimationData.Animations[animID].Frames.Count; ++index1)
+                for (int index1 = 0; index1 < this.AnimationData.Animations[animID].Frames.Count; ++index1)
                 {
-                    foreach (AnimatedObject2dData.HitBox hitBox in animatedObject2d.AnimationData.Animations[animID].Frames[index1].AttackBoxes)
+                    foreach (AnimatedObject2dData.HitBox hitBox in this.AnimationData.Animations[animID].Frames[index1].AttackBoxes)
                     {
                         if (hitBox.Name == attackBoxName)
                             rectangle = rectangle.IsEmpty ? hitBox.Box : Rectangle.Union(rectangle, hitBox.Box);
@@ -1027,10 +969,9 @@ namespace CalteRia.Graphics.Animations
 
         public int IndexOfMessage(int animID, string message, int startFrameID = 0)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData != null && animID >= 0 && animID < animatedObject2d.AnimationData.Animations.Count)
+            if (this.AnimationData != null && animID >= 0 && animID < this.AnimationData.Animations.Count)
             {
-                AnimatedObject2dData.Animation animation = animatedObject2d.AnimationData.Animations[animID];
+                AnimatedObject2dData.Animation animation = this.AnimationData.Animations[animID];
                 for (int index1 = startFrameID; index1 < animation.Frames.Count; ++index1)
                 {
                     foreach (AnimationMessage message1 in animation.Frames[index1].Messages)
@@ -1048,10 +989,9 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public int LastIndexOfMessage(int animID, string message, int startFrameID = int.MaxValue)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData != null && animID >= 0 && animID < animatedObject2d.AnimationData.Animations.Count)
+            if (this.AnimationData != null && animID >= 0 && animID < this.AnimationData.Animations.Count)
             {
-                AnimatedObject2dData.Animation animation = animatedObject2d.AnimationData.Animations[animID];
+                AnimatedObject2dData.Animation animation = this.AnimationData.Animations[animID];
                 if (startFrameID > animation.Frames.Count - 1)
                     startFrameID = animation.Frames.Count - 1;
                 for (int index1 = startFrameID; index1 >= 0; --index1)
@@ -1072,35 +1012,31 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public float GetTimeUntilMessage(int animID, string message, int startFrameID = 0)
         {
-            AnimatedObject2d animatedObject2d = this;
-            int frameAtTime = animatedObject2d.IndexOfMessage(animID, message, startFrameID);
-            return frameAtTime < 0 ? -1f : animatedObject2d.GetAnimationDuration(animID, frameAtTime);
+            int frameAtTime = this.IndexOfMessage(animID, message, startFrameID);
+            return frameAtTime < 0 ? -1f : this.GetAnimationDuration(animID, frameAtTime);
         }
 
         public int GetVulnerabilityBoxCount()
         {
-            AnimatedObject2d animatedObject2d = this;
-            return animatedObject2d.AnimationData != null ? animatedObject2d.CurrentFrame.VulnerabilityBoxes.Count : 0;
+            return this.AnimationData != null ? this.CurrentFrame.VulnerabilityBoxes.Count : 0;
         }
 
         public Rectangle GetVulnerabilityBox(int index, bool global = true)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData != null)
+            if (this.AnimationData != null)
             {
-                AnimatedObject2dData.Frame currentFrame = animatedObject2d.CurrentFrame;
+                AnimatedObject2dData.Frame currentFrame = this.CurrentFrame;
                 if (index >= 0 && index < currentFrame.VulnerabilityBoxes.Count)
-                    return animatedObject2d.TransformBox(currentFrame.VulnerabilityBoxes[index].Box, global);
+                    return this.TransformBox(currentFrame.VulnerabilityBoxes[index].Box, global);
             }
             return Rectangle.Empty;
         }
 
         public string GetVulnerabilityBoxName(int index)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData != null)
+            if (this.AnimationData != null)
             {
-                AnimatedObject2dData.Frame currentFrame = animatedObject2d.CurrentFrame;
+                AnimatedObject2dData.Frame currentFrame = this.CurrentFrame;
                 if (index >= 0 && index < currentFrame.VulnerabilityBoxes.Count)
                     return currentFrame.VulnerabilityBoxes[index].Name;
             }
@@ -1109,11 +1045,10 @@ namespace CalteRia.Graphics.Animations
 
         public bool TryGetVulnerabilityBoxByName(string name, out Rectangle result)
         {
-            AnimatedObject2d animatedObject2d = this;
             AnimatedObject2dData.HitBox hitBox;
-            if (animatedObject2d.AnimationData != null && animatedObject2d.CurrentFrame.VulnerabilityBoxesByName.TryGetValue(name, out hitBox))
+            if (this.AnimationData != null && this.CurrentFrame.VulnerabilityBoxesByName.TryGetValue(name, out hitBox))
             {
-                result = animatedObject2d.TransformBox(hitBox.Box);
+                result = this.TransformBox(hitBox.Box);
                 return true;
             }
             result = Rectangle.Empty;
@@ -1122,8 +1057,7 @@ namespace CalteRia.Graphics.Animations
 
         public int GetAnchorPointCount()
         {
-            AnimatedObject2d animatedObject2d = this;
-            return animatedObject2d.AnimationData != null ? animatedObject2d.CurrentFrame.AnchorPoints.Count : 0;
+            return this.AnimationData != null ? this.CurrentFrame.AnchorPoints.Count : 0;
         }
 
         /// <summary>
@@ -1132,22 +1066,20 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public Vector2 GetAnchorPoint(int index, bool global = true)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData != null)
+            if (this.AnimationData != null)
             {
-                AnimatedObject2dData.Frame currentFrame = animatedObject2d.CurrentFrame;
+                AnimatedObject2dData.Frame currentFrame = this.CurrentFrame;
                 if (index >= 0 && index < currentFrame.AnchorPoints.Count)
-                    return !global ? animatedObject2d.CurrentFrame.AnchorPoints[index].Point : animatedObject2d.TransformPoint(animatedObject2d.CurrentFrame.AnchorPoints[index].Point);
+                    return !global ? this.CurrentFrame.AnchorPoints[index].Point : this.TransformPoint(this.CurrentFrame.AnchorPoints[index].Point);
             }
-            return !global ? Vector2.Zero : animatedObject2d.Position2D;
+            return !global ? Vector2.Zero : this.Position2D;
         }
 
         public string GetAnchorName(int index)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData != null)
+            if (this.AnimationData != null)
             {
-                AnimatedObject2dData.Frame currentFrame = animatedObject2d.CurrentFrame;
+                AnimatedObject2dData.Frame currentFrame = this.CurrentFrame;
                 if (currentFrame != null && index >= 0 && index < currentFrame.AnchorPoints.Count)
                     return currentFrame.AnchorPoints[index].Name;
             }
@@ -1156,12 +1088,11 @@ namespace CalteRia.Graphics.Animations
 
         public bool TryGetAnchorPointByName(string name, out Vector2 result, bool global = true)
         {
-            AnimatedObject2d animatedObject2d = this;
-            AnimatedObject2dData.Frame currentFrame = animatedObject2d.CurrentFrame;
+            AnimatedObject2dData.Frame currentFrame = this.CurrentFrame;
             AnimatedObject2dData.AnchorPoint anchorPoint;
             if (currentFrame != null && currentFrame.AnchorPointsByName.TryGetValue(name, out anchorPoint))
             {
-                result = !global ? anchorPoint.Point : animatedObject2d.TransformPoint(anchorPoint.Point);
+                result = !global ? anchorPoint.Point : this.TransformPoint(anchorPoint.Point);
                 return true;
             }
             result = Vector2.Zero;
@@ -1174,15 +1105,14 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public Vector2 FindAnimationFirstAnchor(int animID, string anchorName)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData == null || animID < 0 || animID >= animatedObject2d.AnimationCount)
+            if (this.AnimationData == null || animID < 0 || animID >= this.AnimationCount)
                 return Vector2.Zero;
-            if (animatedObject2d.AnimationData != null)
+            if (this.AnimationData != null)
             {
-                for (int index = 0; index < animatedObject2d.AnimationData.Animations[animID].Frames.Count; ++index)
+                for (int index = 0; index < this.AnimationData.Animations[animID].Frames.Count; ++index)
                 {
                     AnimatedObject2dData.AnchorPoint anchorPoint;
-                    if (animatedObject2d.AnimationData.Animations[animID].Frames[index].AnchorPointsByName.TryGetValue(anchorName, out anchorPoint))
+                    if (this.AnimationData.Animations[animID].Frames[index].AnchorPointsByName.TryGetValue(anchorName, out anchorPoint))
                         return anchorPoint.Point;
                 }
             }
@@ -1191,12 +1121,11 @@ namespace CalteRia.Graphics.Animations
 
         public float GetAnimationDuration(int animID)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData == null || animID < 0 || animID >= animatedObject2d.AnimationCount)
+            if (this.AnimationData == null || animID < 0 || animID >= this.AnimationCount)
                 return 0.0f;
             float num = 0.0f;
-            for (int index = 0; index < animatedObject2d.AnimationData.Animations[animID].Frames.Count; ++index)
-                num += animatedObject2d.AnimationData.Animations[animID].Frames[index].Duration;
+            for (int index = 0; index < this.AnimationData.Animations[animID].Frames.Count; ++index)
+                num += this.AnimationData.Animations[animID].Frames[index].Duration;
             return num;
         }
 
@@ -1206,29 +1135,26 @@ namespace CalteRia.Graphics.Animations
         /// </summary>
         public float GetAnimationDuration(int animID, int lastFrame)
         {
-            AnimatedObject2d animatedObject2d = this;
-            if (animatedObject2d.AnimationData == null || animID < 0 || animID >= animatedObject2d.AnimationCount)
+            if (this.AnimationData == null || animID < 0 || animID >= this.AnimationCount)
                 return 0.0f;
             float num = 0.0f;
-            int count = lastFrame < animatedObject2d.AnimationData.Animations[animID].Frames.Count ? lastFrame : animatedObject2d.AnimationData.Animations[animID].Frames.Count;
+            int count = lastFrame < this.AnimationData.Animations[animID].Frames.Count ? lastFrame : this.AnimationData.Animations[animID].Frames.Count;
             for (int index = 0; index < count; ++index)
-                num += animatedObject2d.AnimationData.Animations[animID].Frames[index].Duration;
+                num += this.AnimationData.Animations[animID].Frames[index].Duration;
             return num;
         }
 
         public void StartShaderEffect()
         {
-            AnimatedObject2d animatedObject2d = this;
-            AnimatedObject2dData animationData = animatedObject2d.AnimationData;
+            AnimatedObject2dData animationData = this.AnimationData;
             if (animationData == null)
                 return;
-            animationData.StartShaderEffect(animatedObject2d.CurrentAnimationTextureID);
+            animationData.StartShaderEffect(this.CurrentAnimationTextureID);
         }
 
         public void StopShaderEffect()
         {
-            AnimatedObject2d animatedObject2d = this;
-            AnimatedObject2dData animationData = animatedObject2d.AnimationData;
+            AnimatedObject2dData animationData = this.AnimationData;
             if (animationData == null)
                 return;
             animationData.StopShaderEffect();
@@ -1236,8 +1162,7 @@ namespace CalteRia.Graphics.Animations
 
         public void LogDump(string prefix)
         {
-            AnimatedObject2d animatedObject2d = this;
-            AnimatedObject2d._log.Info(string.Format("[{0}] Ready={1} Visible={2} Anim={3}({4}) Frame={5}/{6} PlaySpeed={7} Paused={8} Finished={9} Delay={10} HFlipped={11} VFlipped={12} Scale={13}", (object)prefix, (object)animatedObject2d.Ready, (object)this.Visible, (object)animatedObject2d.CurrentAnimationName, (object)animatedObject2d.CurrentAnimationID, (object)animatedObject2d.CurrentFrameID, (object)animatedObject2d.CurrentAnimationFrameCount, (object)animatedObject2d.PlaySpeed, (object)animatedObject2d.Paused, (object)animatedObject2d.Finished, (object)animatedObject2d.Delay, (object)animatedObject2d.HorizontalFlipped, (object)animatedObject2d.VerticalFlipped, (object)animatedObject2d.Scale));
+            AnimatedObject2d._log.Info(string.Format("[{0}] Ready={1} Visible={2} Anim={3}({4}) Frame={5}/{6} PlaySpeed={7} Paused={8} Finished={9} Delay={10} HFlipped={11} VFlipped={12} Scale={13}", prefix, this.Ready, this.Visible, this.CurrentAnimationName, this.CurrentAnimationID, this.CurrentFrameID, this.CurrentAnimationFrameCount, this.PlaySpeed, this.Paused, this.Finished, this.Delay, this.HorizontalFlipped, this.VerticalFlipped, this.Scale));
         }
 
         /// <summary>
