@@ -217,9 +217,9 @@ namespace CalteRia.Graphics.Animations
                         this.HasJustChangedFrame = true;
                         if (!GameInfoBase.DebugAnims)
                             return;
-                        // This logs Animations[value] using the requested id. If the id was out of
-                        // range, that index is beyond the list.
-                        AnimatedObject2d._log.Debug("[ANIM] Anim change - was {0}, requested {1} ({2}), current {3}", s, this.AnimationData.Animations[value].Name, value, this.CurrentAnimationName);
+                        // The name is taken from the stored id, which is always in range after the
+                        // fallback above.
+                        AnimatedObject2d._log.Debug("[ANIM] Anim change - was {0}, requested {1} ({2}), current {3}", s, this.AnimationData.Animations[this._currentAnimationID].Name, value, this.CurrentAnimationName);
                     }
                 }
             }
