@@ -68,15 +68,15 @@ namespace SyrirenSerializer
             foreach (GameMenu.MenuObjectInfo objInfo in childList.Items)
             {
                 // The child is added and registered under its stored id before its data is read.
-                MenuObject obj2 = (MenuObject)GameMenu.CreateObject(objInfo.ClassName, Vector2.Zero, false);
-                data.Add(obj2);
-                obj2.Register(objInfo.Id);
+                MenuObject child = (MenuObject)GameMenu.CreateObject(objInfo.ClassName, Vector2.Zero, false);
+                data.Add(child);
+                child.Register(objInfo.Id);
                 // Each child body begins with its own type record, which selects the reader, so a
                 // child may use a subclass serializer.
                 BinaryReadWriter readWriter = BinaryContentManager.Singleton.ReadTypeReader(reader);
-                object obj1 = obj2;
-                readWriter.Read(reader, ref obj1);
-                readWriter.EndRead(reader, ref obj1);
+                object readTarget = child;
+                readWriter.Read(reader, ref readTarget);
+                readWriter.EndRead(reader, ref readTarget);
             }
 
             SyrirenObject.SerializingInstances = false;

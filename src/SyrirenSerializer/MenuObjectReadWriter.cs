@@ -53,15 +53,15 @@ namespace SyrirenSerializer
                 }
                 foreach (GameMenu.MenuObjectInfo objInfo in childList.Items)
                 {
-                    MenuObject obj2 = (MenuObject)GameMenu.CreateObject(objInfo.ClassName, Vector2.Zero, false);
+                    MenuObject child = (MenuObject)GameMenu.CreateObject(objInfo.ClassName, Vector2.Zero, false);
                     // Parent is set before reading so the child is linked even when its data has
                     // nested children of its own.
-                    obj2.SetParent(data);
-                    obj2.Register(objInfo.Id);
+                    child.SetParent(data);
+                    child.Register(objInfo.Id);
                     BinaryReadWriter readWriter = BinaryContentManager.Singleton.ReadTypeReader(reader);
-                    object obj1 = obj2;
-                    readWriter.Read(reader, ref obj1);
-                    readWriter.EndRead(reader, ref obj1);
+                    object readTarget = child;
+                    readWriter.Read(reader, ref readTarget);
+                    readWriter.EndRead(reader, ref readTarget);
                 }
             }
             else
