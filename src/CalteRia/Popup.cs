@@ -276,19 +276,19 @@ namespace CalteRia
 			// top. An equal priority lands below entries already queued, so it does not take over
 			// the screen. Example: queue [Regular, Urgent] plus High gives index 1, and Urgent
 			// stays visible.
-			int num = 0;
+			int insertIndex = 0;
 			for (int i = this._popupQueue.Count - 1; i >= 0; i--)
 			{
 				if (this._popupQueue[i].Priority < priority)
 				{
-					num = i + 1;
+					insertIndex = i + 1;
 					break;
 				}
 			}
-			this._popupQueue.Insert(num, item);
+			this._popupQueue.Insert(insertIndex, item);
 			// Only rebuild the layout when the new entry became the visible one; otherwise the
 			// popup on screen stays unchanged.
-			if (num == this._popupQueue.Count - 1)
+			if (insertIndex == this._popupQueue.Count - 1)
 			{
 				this.PreparePopup();
 			}

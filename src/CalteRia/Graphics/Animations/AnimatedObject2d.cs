@@ -955,9 +955,9 @@ namespace CalteRia.Graphics.Animations
             Rectangle rectangle = new Rectangle();
             if (this.AnimationData != null && animID >= 0 && animID < this.AnimationData.Animations.Count)
             {
-                for (int index1 = 0; index1 < this.AnimationData.Animations[animID].Frames.Count; ++index1)
+                for (int frameIndex = 0; frameIndex < this.AnimationData.Animations[animID].Frames.Count; ++frameIndex)
                 {
-                    foreach (AnimatedObject2dData.HitBox hitBox in this.AnimationData.Animations[animID].Frames[index1].AttackBoxes)
+                    foreach (AnimatedObject2dData.HitBox hitBox in this.AnimationData.Animations[animID].Frames[frameIndex].AttackBoxes)
                     {
                         if (hitBox.Name == attackBoxName)
                             rectangle = rectangle.IsEmpty ? hitBox.Box : Rectangle.Union(rectangle, hitBox.Box);
@@ -972,12 +972,12 @@ namespace CalteRia.Graphics.Animations
             if (this.AnimationData != null && animID >= 0 && animID < this.AnimationData.Animations.Count)
             {
                 AnimatedObject2dData.Animation animation = this.AnimationData.Animations[animID];
-                for (int index1 = startFrameID; index1 < animation.Frames.Count; ++index1)
+                for (int frameIndex = startFrameID; frameIndex < animation.Frames.Count; ++frameIndex)
                 {
-                    foreach (AnimationMessage message1 in animation.Frames[index1].Messages)
+                    foreach (AnimationMessage frameMessage in animation.Frames[frameIndex].Messages)
                     {
-                        if (message1 is AnimationStringMessage message2 && message2.Data == message)
-                            return index1;
+                        if (frameMessage is AnimationStringMessage stringMessage && stringMessage.Data == message)
+                            return frameIndex;
                     }
                 }
             }
@@ -994,12 +994,12 @@ namespace CalteRia.Graphics.Animations
                 AnimatedObject2dData.Animation animation = this.AnimationData.Animations[animID];
                 if (startFrameID > animation.Frames.Count - 1)
                     startFrameID = animation.Frames.Count - 1;
-                for (int index1 = startFrameID; index1 >= 0; --index1)
+                for (int frameIndex = startFrameID; frameIndex >= 0; --frameIndex)
                 {
-                    foreach (AnimationMessage message1 in animation.Frames[index1].Messages)
+                    foreach (AnimationMessage frameMessage in animation.Frames[frameIndex].Messages)
                     {
-                        if (message1 is AnimationStringMessage message2 && message2.Data == message)
-                            return index1;
+                        if (frameMessage is AnimationStringMessage stringMessage && stringMessage.Data == message)
+                            return frameIndex;
                     }
                 }
             }
@@ -1123,10 +1123,10 @@ namespace CalteRia.Graphics.Animations
         {
             if (this.AnimationData == null || animID < 0 || animID >= this.AnimationCount)
                 return 0.0f;
-            float num = 0.0f;
+            float duration = 0.0f;
             for (int index = 0; index < this.AnimationData.Animations[animID].Frames.Count; ++index)
-                num += this.AnimationData.Animations[animID].Frames[index].Duration;
-            return num;
+                duration += this.AnimationData.Animations[animID].Frames[index].Duration;
+            return duration;
         }
 
         /// <summary>
@@ -1137,11 +1137,11 @@ namespace CalteRia.Graphics.Animations
         {
             if (this.AnimationData == null || animID < 0 || animID >= this.AnimationCount)
                 return 0.0f;
-            float num = 0.0f;
+            float duration = 0.0f;
             int count = lastFrame < this.AnimationData.Animations[animID].Frames.Count ? lastFrame : this.AnimationData.Animations[animID].Frames.Count;
             for (int index = 0; index < count; ++index)
-                num += this.AnimationData.Animations[animID].Frames[index].Duration;
-            return num;
+                duration += this.AnimationData.Animations[animID].Frames[index].Duration;
+            return duration;
         }
 
         public void StartShaderEffect()

@@ -243,9 +243,9 @@ namespace CalteRia.Graphics.Playfield
 			{
 				item.PreTick();
 			}
-			foreach (GameObject2d item2 in _objectsToTick)
+			foreach (GameObject2d item in _objectsToTick)
 			{
-				item2.Tick(deltaTime);
+				item.Tick(deltaTime);
 			}
 		}
 

@@ -372,9 +372,9 @@ namespace CalteRia.Menu.Control
         /// </summary>
         public void SetSecondaryLocIDIndex(MenuButtons button, int index, Color? color=null)
         {
-            var index2 = FindMostSignificantBit((int)button);
-            _buttonSecondaryLocIDIndices[index2] = index;
-            _buttonSecondaryColor[index2] = color;
+            var buttonIndex = FindMostSignificantBit((int)button);
+            _buttonSecondaryLocIDIndices[buttonIndex] = index;
+            _buttonSecondaryColor[buttonIndex] = color;
             _layoutDirty = true;
         }
 
