@@ -386,11 +386,11 @@ namespace CalteRia
                 {
                     int networkID = reader.ReadInt32();
                     obj = scene.GetPlayerByNetInfoUniqueID(networkID, 0) as GameObject2d;
-                    if (forGameSync && obj == null)
+                    if (forGameSync)
                     {
-                        // The "needs" flag is read only when the player is not already in the
-                        // scene; if the player exists, the flag and any PlayerInfo packet stay
-                        // unread, and the size check then seeks past them.
+                        // The "needs" flag and any PlayerInfo packet are read whether or not the
+                        // player is already in the scene, as WriteGameObject writes them; only a
+                        // player that is not there yet is spawned.
                         bool needs = reader.ReadBoolean();
                         if (needs)
                         {
@@ -399,12 +399,15 @@ namespace CalteRia
                             if (playerInfo != null)
                             {
                                 playerInfo.ReadPacket(reader);
-                                scene.SpawnPlayer(playerInfo, false, Microsoft.Xna.Framework.Vector3.Zero, true);
-                                obj = (GameObject2d)scene.GetPlayerByNetInfoUniqueID(networkID, 0);
-                                // For the local player the packet bytes that follow are not
-                                // applied; the record is skipped through its size prefix instead.
-                                if (playerInfo.IsLocalPlayer)
-                                    skipPacket = true;
+                                if (obj == null)
+                                {
+                                    scene.SpawnPlayer(playerInfo, false, Microsoft.Xna.Framework.Vector3.Zero, true);
+                                    obj = (GameObject2d)scene.GetPlayerByNetInfoUniqueID(networkID, 0);
+                                    // For the local player the packet bytes that follow are not
+                                    // applied; the record is skipped through its size prefix instead.
+                                    if (playerInfo.IsLocalPlayer)
+                                        skipPacket = true;
+                                }
                             }
                             else
                                 skipPacket = true;

@@ -362,12 +362,18 @@ namespace CalteRia.Tests
 
             // The game comes with the objects of the host's level (written here by the stage, as a
             // host's is), and the guest's level reads them.
-            GameObject2d crate = ((Stage)ContextManager.Singleton.CurrentContext).Level.GameObject2dList.First(o => o.GameObject.Name == "Crate").GameObject;
+            Scene2d level = ((Stage)ContextManager.Singleton.CurrentContext).Level;
+            GameObject2d crate = level.GameObject2dList.First(o => o.GameObject.Name == "Crate").GameObject;
             crate.IsNetworkObject = true;
+            // A player already in the level takes its state from the game too.
+            var player = new TestPlayer { PlayerInfo = PlayerManager.Singleton.GetLocalHost(), IsNetworkObject = true };
+            player.Init();
+            level.AddGameObject(new CalteRia.Graphics.Playfield.GameObjectData(player, true));
+            level.Players[player.PlayerInfo] = new List<CalteRia.GameObject.IPlayer> { player };
             Vector3 loaded = crate.Position;
-            crate.Position = new Vector3(40, 50, 0);
+            crate.Position = player.Position = new Vector3(40, 50, 0);
             var sync = PacketSyncGame.GenerateSyncExport(engine);
-            crate.Position = loaded;
+            crate.Position = player.Position = loaded;
             // The loading ends once the host is ready in the stage's channel.
             host.Send(Written(packets[(int)PacketType.SyncGame], PacketType.SyncGame, sync));
             host.Frames(5);
@@ -379,6 +385,19 @@ namespace CalteRia.Tests
             Assert.False(ContextManager.Singleton.Loading);
             Assert.IsType<Stage>(ContextManager.Singleton.CurrentContext);
             Assert.Equal(new Vector3(40, 50, 0), crate.Position);
+            Assert.Equal(new Vector3(40, 50, 0), player.Position);
+        }
+
+        class TestPlayer : Actor2d, CalteRia.GameObject.IPlayer
+        {
+            public byte PlayerIndex { get; set; }
+            public PlayerInfo PlayerInfo { get; set; }
+            public bool IsReadyForCutsceneLock => true;
+            public bool CutsceneCollisionsEnabled { get; set; }
+            public bool CanDoCutsceneActions => true;
+            public bool IsActivePlayerObject => true;
+            public void SpawnIn(PlayerInfo playerInfo, bool spawnAtStart, bool forced) { }
+            public void Removed() { }
         }
 
         /// <summary>Closes the popups the engine showed, as the player does.</summary>
