@@ -169,6 +169,8 @@ namespace CalteRia.Context
         private volatile bool _useGlobalContentManager = false;
 
         private volatile PreloadingState _preloadingState = PreloadingState.Nothing;
+        /// <summary>Preload threads end at about the same time, so each adds its stage flag under this lock and none is lost.</summary>
+        private readonly object _preloadingStateLock = new object();
 
         private Dictionary<string, ContextInfo> preloadedContext = new Dictionary<string, ContextInfo>();
         private string preloadContext = string.Empty;
@@ -393,30 +395,35 @@ namespace CalteRia.Context
             }
 
             bool customPreloaders = false;
-            // Every IPreloadable in the calling assembly gets its own thread. It needs a
-            // parameterless constructor for Activator.CreateInstance.
-            foreach (var type in Helpers.GetLoadableTypes(Assembly.GetCallingAssembly()))
+            // The preloaders are counted under the lock that each one takes when it ends, so none
+            // can see the count reach zero before every one of them is counted.
+            lock (_preloadingStateLock)
             {
-                if (type.IsClass && typeof(IPreloadable).IsAssignableFrom(type))
+                // Every IPreloadable in the calling assembly gets its own thread. It needs a
+                // parameterless constructor for Activator.CreateInstance.
+                foreach (var type in Helpers.GetLoadableTypes(Assembly.GetCallingAssembly()))
                 {
-                    customPreloaders = true;
-                    IPreloadable preloadable = (IPreloadable)Activator.CreateInstance(type);
+                    if (type.IsClass && typeof(IPreloadable).IsAssignableFrom(type))
+                    {
+                        customPreloaders = true;
+                        IPreloadable preloadable = (IPreloadable)Activator.CreateInstance(type);
 
-                    Thread t = new System.Threading.Thread(PreloadCustom);
-                    t.Priority = System.Threading.ThreadPriority.BelowNormal;
-                    t.IsBackground = true;
-                    t.Name = $"Preload : {type.Name}";
-                    mGlobalLoadingThreads.Add(t);
-                    ++preloadCustomCount;
-                    t.Start(preloadable);
+                        Thread t = new System.Threading.Thread(PreloadCustom);
+                        t.Priority = System.Threading.ThreadPriority.BelowNormal;
+                        t.IsBackground = true;
+                        t.Name = $"Preload : {type.Name}";
+                        mGlobalLoadingThreads.Add(t);
+                        ++preloadCustomCount;
+                        t.Start(preloadable);
+                    }
                 }
-            }
 
-            // With no custom preloaders no thread will ever set this flag, so it is set here, or
-            // Finished could never be reached.
-            if (!customPreloaders)
-            {
-                _preloadingState |= PreloadingState.CustomPreloaders;
+                // With no custom preloaders no thread will ever set this flag, so it is set here, or
+                // Finished could never be reached.
+                if (!customPreloaders)
+                {
+                    _preloadingState |= PreloadingState.CustomPreloaders;
+                }
             }
         }
 
@@ -428,9 +435,12 @@ namespace CalteRia.Context
         private void PreloadCustom(object preloadable)
         {
             ((IPreloadable)preloadable).Preload();
-            --preloadCustomCount;
-            if (preloadCustomCount == 0)
-                _preloadingState |= PreloadingState.CustomPreloaders;
+            lock (_preloadingStateLock)
+            {
+                --preloadCustomCount;
+                if (preloadCustomCount == 0)
+                    _preloadingState |= PreloadingState.CustomPreloaders;
+            }
         }
 
         private void PreloadAudio()
@@ -438,7 +448,8 @@ namespace CalteRia.Context
             Microsoft.Xna.Framework.Threading.SetThreadType(Microsoft.Xna.Framework.Threading.Type.Loading);
 
             AudioManagerBase.Singleton.Init();
-            _preloadingState |= PreloadingState.Audio;
+            lock (_preloadingStateLock)
+                _preloadingState |= PreloadingState.Audio;
             _log.Info("Audio all preloaded.");
         }
 
@@ -447,7 +458,8 @@ namespace CalteRia.Context
             Microsoft.Xna.Framework.Threading.SetThreadType(Microsoft.Xna.Framework.Threading.Type.Loading);
 
             GlobalContentManager.CacheJsonFiles();
-            _preloadingState |= PreloadingState.JsonFiles;
+            lock (_preloadingStateLock)
+                _preloadingState |= PreloadingState.JsonFiles;
             _log.Info("PRELOAD : json files preloaded.");
         }
         
@@ -483,7 +495,8 @@ namespace CalteRia.Context
                 throw;
             }
 
-            _preloadingState |= PreloadingState.PoolManager;
+            lock (_preloadingStateLock)
+                _preloadingState |= PreloadingState.PoolManager;
             _log.Info("PRELOAD : pool object all allocated.");
         }
 		
@@ -515,7 +528,8 @@ namespace CalteRia.Context
 				SyrirenObject.InitReflectionCache(type);
 			}
 
-            _preloadingState |= PreloadingState.Reflection;
+            lock (_preloadingStateLock)
+                _preloadingState |= PreloadingState.Reflection;
             _log.Info("PRELOAD : reflection cache preloaded.");
         }
         
@@ -570,7 +584,8 @@ namespace CalteRia.Context
             // DLC loading runs only after every listed global asset has loaded.
             DLCManager.Singleton.Load();
 
-            _preloadingState |= PreloadingState.GlobalAsset;
+            lock (_preloadingStateLock)
+                _preloadingState |= PreloadingState.GlobalAsset;
             _globalLoadingThread = null;
             _log.Info("PRELOAD : global assets loaded");
         }
