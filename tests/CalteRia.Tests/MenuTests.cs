@@ -227,6 +227,15 @@ namespace CalteRia.Tests
             Assert.Equal(new Vector3(32, 0, 0), hero.Position);
             Assert.True(hero.HorizontalFlipped);
             Assert.False(player.IsPlaying);
+
+            // Skipped, a cutscene ends as played: the music that it starts and stops is stopped.
+            var audio = (CalteRia.Audio.AudioManager)CalteRia.Audio.AudioManagerBase.Singleton;
+            cutscene.Actions.Add(new PlayMusicCutsceneAction { Music = new CalteRia.Audio.MusicID { ID = "Stage1" } });
+            cutscene.Actions.Add(new StopMusicCutsceneAction());
+            player.Init();
+            player.Play();
+            player.Skip();
+            Assert.DoesNotContain(audio.FMODMusicEvents, music => music.IsPlaying);
         }
 
         [Fact]

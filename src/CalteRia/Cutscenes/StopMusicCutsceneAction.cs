@@ -37,9 +37,8 @@ namespace CalteRia.Cutscenes
     public override void Start(CutsceneCast cast, bool fastforward = false)
     {
       base.Start(cast, fastforward);
-      // On fast-forward the music is not stopped.
-      if (fastforward)
-        return;
+      // This runs on fast-forward as well, as Play Music does, so a skipped cutscene leaves no
+      // music playing that it stopped.
       float duration = (double) this.Duration > 0.0 ? this.Duration : 0.2f;
       AudioManagerBase.Singleton.StopMusic(duration);
     }
