@@ -98,8 +98,7 @@ namespace CalteRia.Cutscenes
         #region Serialization
 
         /// <summary>
-        /// The field order must match Write. DialogSoundEnabled is neither read nor written, so
-        /// after loading it stays false.
+        /// The field order must match Write.
         /// </summary>
         public override void Read(BinaryReader reader)
         {
@@ -107,6 +106,7 @@ namespace CalteRia.Cutscenes
             Duration = reader.ReadSingle();
             TextID = new LocID(reader.ReadString());
             DialogSoundID = new SoundID(reader.ReadString());
+            DialogSoundEnabled = reader.ReadBoolean();
         }
 
         public override void Write(BinaryWriter writer)
@@ -115,6 +115,7 @@ namespace CalteRia.Cutscenes
             writer.Write(Duration);
             writer.Write(TextID.ID);
             writer.Write(DialogSoundID.ID);
+            writer.Write(DialogSoundEnabled);
         }
 
         #endregion
