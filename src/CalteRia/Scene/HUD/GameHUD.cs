@@ -148,8 +148,8 @@ namespace CalteRia.Scene.HUD
 			this._fsm.PreTick();
 			this._fsm.Tick(deltaTime);
 			// Only one controller action is dispatched per tick, the first match in this order.
-			// The second LB and RB tests repeat earlier ones, so MenuPageLeft and MenuPageRight
-			// are never reached from this chain.
+			// LB and RB also page, as in MenuBase, so one press runs both the action and the page
+			// handler.
 			if (this._controller != null && !this.DisableInput && !this._fsm.HasChanged)
 			{
 				if (this._controller.IsJustTriggered(this._controller.MenuActionX))
@@ -163,10 +163,12 @@ namespace CalteRia.Scene.HUD
 				else if (this._controller.IsJustTriggered(this._controller.MenuActionLB))
 				{
 					this.MenuActionLB();
+					this.MenuPageLeft();
 				}
 				else if (this._controller.IsJustTriggered(this._controller.MenuActionRB))
 				{
 					this.MenuActionRB();
+					this.MenuPageRight();
 				}
 				else if (this._controller.IsJustTriggered(this._controller.MenuAccept))
 				{
@@ -175,14 +177,6 @@ namespace CalteRia.Scene.HUD
 				else if (this._controller.IsJustTriggered(this._controller.MenuCancel))
 				{
 					this.Cancel();
-				}
-				else if (this._controller.IsJustTriggered(this._controller.MenuActionLB))
-				{
-					this.MenuPageLeft();
-				}
-				else if (this._controller.IsJustTriggered(this._controller.MenuActionRB))
-				{
-					this.MenuPageRight();
 				}
 				else if (this._controller.IsJustTriggered(this._controller.MenuBack))
 				{
