@@ -87,8 +87,8 @@ namespace CalteRia.Controller
                 }
             }
 
-            // MenuMoveSecondary is never ticked here, unlike MenuMove.
             MenuMove.Tick(_inputType, InputHandle, deltaTime);
+            MenuMoveSecondary.Tick(_inputType, InputHandle, deltaTime);
 
             MenuAccept.Tick(_inputType, InputHandle, deltaTime);
             MenuCancel.Tick(_inputType, InputHandle, deltaTime);
