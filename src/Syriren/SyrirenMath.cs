@@ -843,7 +843,7 @@ namespace Syriren {
         /// <param name="hitboxDepth">Box depth</param>
         /// <param name="nearestPoint">Nearest point on a collision with the box</param>
         /// <returns>True if the input box instersect the sphere, false otherwise</returns>
-        public static bool IntersectSphereHitbox(Vector3 sphereOrigin, float sphereRadius, Vector3 hitboxOrigin, Rectangle hitbox, Range hitboxDepth, Vector3? nearestPoint = null) {
+        public static bool IntersectSphereHitbox(Vector3 sphereOrigin, float sphereRadius, Vector3 hitboxOrigin, Rectangle hitbox, Range hitboxDepth, ref Vector3? nearestPoint) {
             // Clamping the sphere centre into the box on each axis gives the closest point of the
             // box. World Y is matched against the depth range, and world Z against the rectangle's
             // vertical span negated, since screen Y grows downward.

@@ -672,9 +672,10 @@ namespace CalteRia.Helper
         /// <summary>
         /// Hitbox X maps to world X, hitboxDepth to world Y, and the rectangle's vertical axis to
         /// -Z, which is why Top and Bottom are negated. A sphere merely touching the box is not a
-        /// hit because the comparison is strict.
+        /// hit because the comparison is strict. A non-null nearestPoint is given the box's point
+        /// nearest the sphere's centre.
         /// </summary>
-        public static bool IntersectSphereHitbox(Vector3 sphereOrigin, float sphereRadius, Vector3 hitboxOrigin, Rectangle hitbox, Range hitboxDepth, Vector3? nearestPoint = null)
+        public static bool IntersectSphereHitbox(Vector3 sphereOrigin, float sphereRadius, Vector3 hitboxOrigin, Rectangle hitbox, Range hitboxDepth, ref Vector3? nearestPoint)
         {
             // Find the closest point to the circle within the rectangle
             float closestX = Math.Max(hitboxOrigin.X + hitbox.Left, Math.Min(sphereOrigin.X, hitboxOrigin.X + hitbox.Right));
