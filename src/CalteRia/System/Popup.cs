@@ -408,7 +408,7 @@ namespace CalteRia.System
 
                     if (!currentPopup.CustomButtonPrompts)
                     {
-                        ButtonDisplay.SetLocID(MenuButtons.Cancel, new LocID("mnuNetworkKick"));
+                        ButtonDisplay.SetLocID(MenuButtons.Cancel, new LocID("mnuBack"));
                     }
                 }
 
