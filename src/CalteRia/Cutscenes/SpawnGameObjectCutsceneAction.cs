@@ -26,8 +26,7 @@ namespace CalteRia.Cutscenes
         }
 
         /// <summary>
-        /// Only used in Init to size the pool. It is not written to binary, so loaded steps always
-        /// keep the default of 1.
+        /// Only used in Init to size the pool.
         /// </summary>
         int _gameObjectPoolSize = 1;
         [Category("Specific")]
@@ -79,12 +78,14 @@ namespace CalteRia.Cutscenes
         {
             base.Read(reader);
             GameObjectPath = reader.ReadString();
+            GameObjectPoolSize = reader.ReadInt32();
         }
 
         public override void Write(BinaryWriter writer)
         {
             base.Write(writer);
             writer.Write(GameObjectPath);
+            writer.Write(GameObjectPoolSize);
         }
     }
 }
