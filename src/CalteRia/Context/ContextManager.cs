@@ -169,7 +169,10 @@ namespace CalteRia.Context
         private volatile bool _useGlobalContentManager = false;
 
         private volatile PreloadingState _preloadingState = PreloadingState.Nothing;
-        /// <summary>Preload threads end at about the same time, so each adds its stage flag under this lock and none is lost.</summary>
+        /// <summary>
+        /// Preload threads end at about the same time, so each adds its stage flag under this
+        /// lock and none is lost.
+        /// </summary>
         private readonly object _preloadingStateLock = new object();
 
         private Dictionary<string, ContextInfo> preloadedContext = new Dictionary<string, ContextInfo>();
